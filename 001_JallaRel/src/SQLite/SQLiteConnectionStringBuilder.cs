@@ -485,7 +485,7 @@ namespace JallaRel.SQLite
                     this.tempStoreDirectory = "";
                     break;
                 case ConnectionKeyword.DateTimeFormat2:
-                    // ISO8601 is also what an empty string or "0" parses to.
+                    // ISO8601 is also what an empty string or "1" parses to.
                     this.dateTimeFormat = SQLiteDateFormats.ISO8601;
                     break;
                 case ConnectionKeyword.FailIfMissing2:
@@ -1104,9 +1104,9 @@ namespace JallaRel.SQLite
                 case "":
                 case "iso8601":
                 case "default":
-                case "0":
-                    return SQLiteDateFormats.ISO8601;
                 case "1":
+                    return SQLiteDateFormats.ISO8601;
+                case "0":
                 case "ticks":
                     return SQLiteDateFormats.Ticks;
                 default:
@@ -1144,18 +1144,18 @@ namespace JallaRel.SQLite
             if (value is SynchronizationMode)
                 return (SynchronizationMode)value;
 
-            // The numbering differs from the field default: "1" and the empty string map to
-            // Normal, "0" to Off and "2" to Full.
+            // The digits follow the enum values that the Synchronous setter writes: "0" and the
+            // empty string map to Normal, "1" to Full and "2" to Off.
             switch (SQLiteInnerConnection.a(value).ToLower())
             {
                 case "":
-                case "1":
+                case "0":
                 case "normal":
                     return SynchronizationMode.Normal;
-                case "2":
+                case "1":
                 case "full":
                     return SynchronizationMode.Full;
-                case "0":
+                case "2":
                 case "off":
                     return SynchronizationMode.Off;
                 default:

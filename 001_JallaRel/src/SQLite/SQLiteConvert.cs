@@ -133,7 +133,7 @@ namespace JallaRel.SQLite
 		/// <returns></returns>
 		static internal DbType ParseDbTypeName( string name )
 		{
-			if ( IsEmptyString( name ) )
+			if ( IsEmpty( name ) )
 				return DbType.Object;
 
 			// Names match by case-insensitive prefix and the first hit wins, so longer names must
@@ -155,7 +155,7 @@ namespace JallaRel.SQLite
 
 		#region Misc helper methods/utilities
 
-		public static bool IsEmptyString( string strValue )
+		public static bool IsEmpty( string strValue )
 		{
 			return ( strValue == null || strValue.Length == 0 );
 		}
@@ -184,7 +184,7 @@ namespace JallaRel.SQLite
 			if ( !( s == name ) )
 				return true;
 			// Checked on the trimmed name in upper case, so keyword matching ignores case.
-			if ( SQLiteKeywords.Keywords[ s.ToUpper() ] != null )
+			if ( SQLiteKeywords.keywordNames[ s.ToUpper() ] != null )
 				return true;
 
 			len = s.Length;
@@ -259,13 +259,8 @@ namespace JallaRel.SQLite
 			if ( version == null )
 				throw new ArgumentNullException( "version" );
 
-			// Split out the version string
-			int nFirst = version.IndexOf( '.' );
-			// Requires a second dot; with fewer, Substring gets a negative length and throws
-			// ArgumentOutOfRangeException.
-			int nSecond = version.IndexOf( '.', nFirst + 1 );
-			// Only the text between the first and second dot is parsed into the three parts.
-			string Build = version.Substring( nFirst + 1, nSecond - nFirst - 1 );
+			// The three dot-separated parts; a missing part reads as 0.
+			string Build = version;
 
 			int Start = 0;
 
@@ -296,7 +291,7 @@ namespace JallaRel.SQLite
 		/// </summary>
 		/// <param name="name"></param>
 		/// <returns></returns>
-		public static string UnquoteIdentifier( string name )
+		public static string Unquote( string name )
 		{
 			if ( name == null || name.Length == 0 )
 				return name;
@@ -329,7 +324,7 @@ namespace JallaRel.SQLite
 		/// </summary>
         public static string ExpandDataDirectory( string sFile )
 		{
-			if ( IsEmptyString( sFile ) )
+			if ( IsEmpty( sFile ) )
 				return sFile;
 
             // The prefix match ignores case.
@@ -338,7 +333,7 @@ namespace JallaRel.SQLite
                 string rootpath = AppDomain.CurrentDomain.GetData("DataDirectory") as string;
                 // Without an AppDomain DataDirectory value, the application base directory is
                 // used.
-                if (IsEmptyString(rootpath))
+                if (IsEmpty(rootpath))
                     rootpath = AppDomain.CurrentDomain.BaseDirectory;
                 if (sFile.Length > "|DataDirectory|".Length)
                 {

@@ -569,7 +569,7 @@ namespace JallaRel.SQLite
                 // DateTime, and text declared as binary becomes Blob.
                 if (r == SQLiteType.Null)
                 {
-                    r = SQLiteConvert.DbTypeToSQLiteType(this.GetDbType(i));
+                    r = SQLiteConvert.DbTypeToSqliteType(this.GetDbType(i));
                 }
                 else if (r == SQLiteType.Int64) // Adjust subtype
                 {
@@ -623,7 +623,7 @@ namespace JallaRel.SQLite
 
             if (!SQLiteConvert.IsEmpty(DFType))
             {
-                return SQLiteConvert.DecltypeToDbType(DFType);
+                return SQLiteConvert.ParseDbTypeName(DFType);
             }
             else
             {
@@ -890,7 +890,7 @@ namespace JallaRel.SQLite
         public override Type GetFieldType(int i)
         {
             VerifyColumnIndex(i);
-            return SQLiteConvert.DbTypeToType(this.GetDbType(i));
+            return SQLiteConvert.DbTypeToClrType(this.GetDbType(i));
         }
 
         public override float GetFloat(int i)

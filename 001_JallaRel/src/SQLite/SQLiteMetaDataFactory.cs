@@ -322,7 +322,7 @@ namespace JallaRel.SQLite
             DataTable dtRet = new DataTable("ReservedWords");
             dtRet.Columns.Add("Name", typeof(string));
 
-            foreach (string str in SQLiteKeywords.Keywords.Keys)
+            foreach (string str in SQLiteKeywords.keywordNames.Keys)
             {
                 dtRet.Rows.Add(new object[] { str });
             }

@@ -265,7 +265,7 @@ namespace JallaRel.SQLite
 			for ( x = 0; x < ret.Length; x++ )
 			{
 				// Empty entries, as from ",,", become null so that column has no declared type.
-				if ( SQLiteConvert.IsEmptyString( ret[ x ] ) )
+				if ( SQLiteConvert.IsEmpty( ret[ x ] ) )
 					ret[ x ] = null;
 			}
 			m_ReturnTypes = ret;

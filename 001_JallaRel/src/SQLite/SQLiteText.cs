@@ -84,9 +84,9 @@ namespace JallaRel.SQLite
 						return "";
 					Encoding text;
 					if (unicode16Flag)
-						text = Encoding.UTF8;
-					else
 						text = Encoding.Unicode;
+					else
+						text = Encoding.UTF8;
 					byte[] bytes = MemoryBuffer.GetBuffer();
 					// Only Length bytes are decoded, because the buffer returned by GetBuffer may
 					// be longer than the data.
@@ -138,9 +138,9 @@ namespace JallaRel.SQLite
 				string temp = ValueText;
 				Encoding enconding;
 				if (unicode16Flag)
-					enconding = Encoding.UTF8;
+					enconding = Encoding.Unicode;
 				else
-					enconding = Encoding.Default;
+					enconding = Encoding.UTF8;
 				// The buffer is grown to the worst-case size first, so GetBytes can write into it.
 				// It is then trimmed to the actual byte count. For example, 3 characters might
 				// reserve 12 bytes and end at 3.

@@ -181,10 +181,10 @@ namespace JallaRel.SQLite
 			{
 				if (inTargetType != SQLiteType.DateTime)
 				{
-					return new SQLiteDateTime((DateTime)inValue);
+					return new SQLiteDateTime(new DateTime(((TimeSpan)inValue).Ticks));
 				}
 
-				return new SQLiteDateTime((DateTime)inValue);
+				return new SQLiteDateTime(new DateTime(((TimeSpan)inValue).Ticks));
 			}
 			else if (inSrcType == typeof(DateTime))
 			{
@@ -628,9 +628,8 @@ namespace JallaRel.SQLite
 		{
 			if (this.NullFlag || this.MemoryBuffer == null) return "";
 			byte[] b = this.MemoryBuffer.GetBuffer();
-			// Decodes the whole internal buffer, including any unused bytes past Length, with the
-			// machine's default code page.
-			return System.Text.Encoding.Default.GetString(b, 0, b.Length);
+			// Decodes the Length bytes of data with the machine's default code page.
+			return System.Text.Encoding.Default.GetString(b, 0, (int)this.MemoryBuffer.Length);
 		}
 		#endregion
 

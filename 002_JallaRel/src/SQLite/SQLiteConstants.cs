@@ -3,7 +3,7 @@ namespace JallaRel.SQLite
   /// <summary>
   /// Special constant value encodings.
   /// </summary>
-  class SQLiteConstants : JallaRel.Common.CommonBase
+  class SQLiteConstants : JallaRel.Common.ResourceStrings
   {
     /// <summary>
     /// Invalid automatic vacuum setting.

@@ -101,8 +101,8 @@ namespace JallaRel.SQLite
       // Starts from copies of the shared mappings and adds the SQLite entries. Hashtable.Add
       // throws on a duplicate key, so a name already in the shared table cannot be added here
       // again.
-      keywordNames = new Hashtable(JallaRel.Common.SqlToken.StringMapping);
-      keywordCodes = new Hashtable(JallaRel.Common.SqlToken.QuoteStringMapping);
+      keywordNames = new Hashtable(JallaRel.Common.SqlTokens.KeywordCodes);
+      keywordCodes = new Hashtable(JallaRel.Common.SqlTokens.SymbolCodes);
       // Only the double quote is treated as a quote character here.
       quoteTrimChars = new char[] { '"' };
       quoteSplitChars = new char[] { '"' };
