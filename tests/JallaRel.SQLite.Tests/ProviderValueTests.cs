@@ -8,8 +8,6 @@ namespace JallaRel.SQLite.Tests
 {
 	public class ProviderValueTests
 	{
-		private static readonly string[] Formats = { "YYYY-MM-DD", "YYYY-MM-DD HH:MM:SS.SSS", "now", "DDDD.DDDD" };
-
 		[Fact]
 		public void DateTimeValuesParseAndFormatInSQLiteStyle()
 		{
@@ -18,10 +16,10 @@ namespace JallaRel.SQLite.Tests
 			Assert.Equal("2024-03-05 14:07:09.250", value.ToString("YYYY-MM-DD HH:MM:SS.SSS"));
 			Assert.Equal("2024-03-05T14:07", value.ToString("YYYY-MM-DDTHH:MM"));
 
-			Assert.Equal(moment, SQLiteDateTime.ParseExact("2024-03-05 14:07:09.250", Formats).Value);
-			Assert.Equal(new DateTime(2024, 3, 5), SQLiteDateTime.ParseExact("2024-03-05", Formats).Value);
-			Assert.Equal(new DateTime(2000, 1, 1, 12, 0, 0), SQLiteDateTime.ParseExact("2451545.0", Formats).Value);
-			Assert.Throws<FormatException>(() => SQLiteDateTime.ParseExact("yesterday", Formats));
+			Assert.Equal(moment, SQLiteDateTime.ParseExact("2024-03-05 14:07:09.250", SQLiteStatement.DateFormats).Value);
+			Assert.Equal(new DateTime(2024, 3, 5), SQLiteDateTime.ParseExact("2024-03-05", SQLiteStatement.DateFormats).Value);
+			Assert.Equal(new DateTime(2000, 1, 1, 12, 0, 0), SQLiteDateTime.ParseExact("2451545.0", SQLiteStatement.DateFormats).Value);
+			Assert.Throws<FormatException>(() => SQLiteDateTime.ParseExact("yesterday", SQLiteStatement.DateFormats));
 
 			// Julian day 1721426 is 0001-01-01; the second argument counts microseconds.
 			Assert.Equal(new DateTime(1, 1, 2, 0, 0, 1), new SQLiteDateTime(1721427, 1000000).Value);

@@ -18,7 +18,7 @@ namespace JallaRel.Common
         /// <summary>
         /// An optional standards column.
         /// </summary>
-        public static readonly string AllowDbNull = "AllowDBNull";
+        public static readonly string AllowDBNull = "AllowDBNull";
 
         /// <summary>
         /// A required standard column.

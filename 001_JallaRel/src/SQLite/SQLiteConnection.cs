@@ -69,19 +69,19 @@ namespace JallaRel.SQLite
 		/// Returns the live native handle. It locks the connection so that a concurrent open or
 		/// close cannot swap InnerConnection between the type test and the cast.
 		/// </summary>
-		internal SQLiteHandle GetInnerConnection()
+		internal SQLiteInnerConnection GetInnerConnection()
 		{
 			lock (this)
 			{
 				Object innerConnection = InnerConnection;
 				// Before Open, and after Close, InnerConnection is some other placeholder object,
 				// so callers get ConnMustOpen instead of an invalid cast.
-				if (!(innerConnection is SQLiteHandle))
+				if (!(innerConnection is SQLiteInnerConnection))
 				{
 					throw new InvalidOperationException(ResourceStrings.GetString("ConnMustOpen"));
 				}
 
-				return (SQLiteHandle)innerConnection;
+				return (SQLiteInnerConnection)innerConnection;
 			}
 		}
 		#endregion
@@ -100,7 +100,7 @@ namespace JallaRel.SQLite
 			if (license == null)
 			{
 				byte[] message = new byte[] { 63, 152, 137, 47, 211, 252, 148, 148, 125, 111, 43, 219, 108, 188, 200, 87, 27, 197, 143, 32, 219, 4, 237, 229, 226, 103, 67, 49, 209, 16, 200, 238, 66, 139, 61, 42, 164, 220, 125, 39, 32, 234, 81, 77, 124, 36, 17, 213, 99, 64, 26, 25, 248, 106, 218, 81, 143, 207, 138, 160, 76, 110, 133, 111, 22, 247, 136, 208, 41, 174, 35, 80, 9, 36, 84, 248, 202, 195, 63, 110, 190, 41, 190, 13, 210, 53, 4, 208, 47, 14, 125, 104, 209, 100, 120, 125, 63, 178, 210, 209, 209, 51, 16, 191, 229, 65, 108, 233, 123, 147, 1, 114, 154, 116, 55, 174, 208, 212, 103, 161, 55, 66, 184, 245, 75, 203, 28, 56, 57, 15, 237, 241, 89, 157, 194, 178, 204, 195, 221, 39, 225, 37, 23, 129 };
-				throw new SQLiteException(ConnectionFactories.GetStringForBytes(message));
+				throw new SQLiteException(ConnectionFactories.DecryptString(message));
 			}
 
 			// A product license that carries a computed key refuses the open, and that key text
@@ -124,7 +124,7 @@ namespace JallaRel.SQLite
 				// The native handle exists only after base.Open, so GetInnerConnection must come
 				// after it.
 				base.Open();
-				SQLiteHandle conn = GetInnerConnection();
+				SQLiteInnerConnection conn = GetInnerConnection();
 				// Pooled handles are set up once by the pool, so only unpooled connections are set
 				// up here on each open.
 				if (!conn.GetOptions().Pooling) conn.InitializeConnection();
@@ -336,7 +336,7 @@ namespace JallaRel.SQLite
 			{
 				// While open, the handle reports the file actually in use. Otherwise the value
 				// comes from the parsed connection string options, or "" when no options exist.
-				SQLiteHandle innerCon = this.InnerConnection as SQLiteHandle;
+				SQLiteInnerConnection innerCon = this.InnerConnection as SQLiteInnerConnection;
 				if (innerCon != null)
 					return innerCon.GetDataSource();
 				SQLiteConnectionOptions options = this.ConnectionOptions 

@@ -459,10 +459,10 @@ namespace JallaRel.SQLite
                 }
                 catch (Exception exception)
                 {
-                    SQLiteHandle handle = selectCommand.Connection.GetInnerConnection();
-                    handle.AddException(exception);
+                    SQLiteInnerConnection handle = selectCommand.Connection.GetInnerConnection();
+                    handle.AbortError(exception);
 
-                    SQLiteMonitor.EndTrace(exception, handle);
+                    SQLiteMonitor.TraceException(exception, handle);
 
                     throw exception;
                 }

@@ -18,7 +18,7 @@ namespace JallaRel.SQLite
         #region Fields
 
         private SQLiteConnection Conn;
-        private SQLiteHandle FRuns;
+        private SQLiteInnerConnection FRuns;
         private SQLiteStatement Stmt;
         private ArrayList FResults;
         private string FCommandText;
@@ -55,7 +55,7 @@ namespace JallaRel.SQLite
         /// A reader made straight from an inner handle has no connection. Close then closes that
         /// handle itself.
         /// </summary>
-        internal SQLiteDataReader(SQLiteHandle Runs, SQLiteStatement stmt)
+        internal SQLiteDataReader(SQLiteInnerConnection Runs, SQLiteStatement stmt)
             : base(CommandBehavior.Default)
         {
             this.Stmt = stmt;
@@ -76,10 +76,10 @@ namespace JallaRel.SQLite
 
                 if (Stmt != null)
                 {
-                    bool flag = Stmt.Execute();
+                    bool flag = Stmt.StepAndCount();
                     // Records affected is read right after the first step, whether or not that
                     // step produced a row.
-                    FRecordsAffected = Stmt.GetRecordsAffected();
+                    FRecordsAffected = Stmt.ChangeCount;
                     if (!flag)
                     {
                         this.FLoadState = 1;
@@ -91,8 +91,8 @@ namespace JallaRel.SQLite
                 // Errors are logged and reported to the connection's inner handle before the
                 // exception is rethrown unchanged. Only SQLiteException instances are also passed
                 // to the connection's OnError.
-                SQLiteHandle rs = this.Connection.GetInnerConnection();
-                SQLiteMonitor.Error(exp, rs);
+                SQLiteInnerConnection rs = this.Connection.GetInnerConnection();
+                SQLiteMonitor.TraceException(exp, rs);
 
                 SQLiteException we = exp as SQLiteException;
                 rs.AbortError(exp);
@@ -215,8 +215,8 @@ namespace JallaRel.SQLite
             }
             catch (Exception exp)
             {
-                SQLiteHandle rs = this.Connection.GetInnerConnection();
-                SQLiteMonitor.Error(exp, rs);
+                SQLiteInnerConnection rs = this.Connection.GetInnerConnection();
+                SQLiteMonitor.TraceException(exp, rs);
 
                 SQLiteException we = exp as SQLiteException;
 
@@ -233,11 +233,24 @@ namespace JallaRel.SQLite
         }
 
         /// <summary>
-        /// Only one result set is exposed, so there is never a next one.
+        /// Moves to the result of the command's next statement; false when there is none.
         /// </summary>
         public override bool NextResult()
         {
-            return false;
+            AssertReaderIsOpen("NextResult");
+            SQLiteCommand command = FCommandRef == null ? null : FCommandRef.Target as SQLiteCommand;
+            SQLiteStatement next = command == null ? null : command.GetNextStatement();
+            if (next == null)
+            {
+                this.FLoadState = 1;
+                return false;
+            }
+            if (Stmt != null)
+                Stmt.Dispose();
+            Stmt = next;
+            FSQLiteTypes = null;
+            ExecuteStatement();
+            return true;
         }
 
         #endregion
@@ -333,7 +346,7 @@ namespace JallaRel.SQLite
                 string DatabaseName = null;
                 string OriginName = null;
 
-                this.Stmt.GetColumnOrigin(i, out TableName, out DatabaseName, out OriginName);
+                this.Stmt.GetColumnMetaData(i, out TableName, out DatabaseName, out OriginName);
 
                 if (!SQLiteConvert.IsEmpty(TableName))
                 {
@@ -505,7 +518,7 @@ namespace JallaRel.SQLite
                 // instead.
                 if (SQLiteConvert.IsEmpty(format))
                 {
-                    format = this.Stmt.GetDeclType(i, out temp);
+                    format = this.Stmt.GetStringAndType(i, out temp);
                 }
 
                 if (!SQLiteConvert.IsEmpty(format))
@@ -540,7 +553,7 @@ namespace JallaRel.SQLite
         {
             AssertReaderIsOpen("GetValues");
 
-            int ColumnIndex = Stmt.GetColumnIndex(name);
+            int ColumnIndex = Stmt.GetParameterIndex(name);
 
             return ColumnIndex;
         }
@@ -617,9 +630,9 @@ namespace JallaRel.SQLite
             VerifyColumnIndex(i);
 
             SQLiteType ST;
-            // A non-empty declared type takes priority. Otherwise the type comes from
-            // GetSQLiteType, which for a NULL or plain value falls back to the declaration.
-            string DFType = this.Stmt.GetDeclType(i, out ST);
+            // A non-empty declared type takes priority. Otherwise the type comes from the value's
+            // storage type.
+            string DFType = this.Stmt.GetStringAndType(i, out ST);
 
             if (!SQLiteConvert.IsEmpty(DFType))
             {
@@ -627,7 +640,8 @@ namespace JallaRel.SQLite
             }
             else
             {
-                return SQLiteTypeConverter.GetDbTypeFromSQLiteType(this.GetSQLiteType(i));
+                // The storage type of the value, not GetSQLiteType, which would ask back here.
+                return SQLiteTypeConverter.GetDbTypeFromSQLiteType(this.Stmt.GetColumnType(i));
             }
         }
 
@@ -777,7 +791,7 @@ namespace JallaRel.SQLite
 
             SQLiteType t = GetSQLiteType(i);
 
-            return Stmt.GetValue(i, t);
+            return Stmt.GetObjectValue(i, t);
         }
 
         public override int GetValues(object[] values)
@@ -806,7 +820,7 @@ namespace JallaRel.SQLite
             VerifyCastType(i, DbType.Byte);
             // The value is read as Int32 and narrowed. Values outside 0..255 throw
             // OverflowException.
-            return Convert.ToByte(Stmt.GetInt32(i));
+            return Convert.ToByte(Stmt.GetIntValue(i));
         }
 
         /// <summary>
@@ -833,7 +847,7 @@ namespace JallaRel.SQLite
             // GetChar is allowed only where SByte is accepted, which is text columns. It reads the
             // value as an Int32 code and converts it to a char.
             VerifyCastType(i, DbType.SByte);
-            int temp = Stmt.GetInt32(i);
+            int temp = Stmt.GetIntValue(i);
             return Convert.ToChar(temp);
         }
 
@@ -853,7 +867,7 @@ namespace JallaRel.SQLite
             SQLiteType type = GetSQLiteType(i);
             // The name returned is the statement's declared type. The type computed on the line
             // above is overwritten by the out argument.
-            string ss = Stmt.GetDeclType(i, out type);
+            string ss = Stmt.GetStringAndType(i, out type);
 
             return ss;
         }
@@ -928,7 +942,7 @@ namespace JallaRel.SQLite
 
             // The value is read as Int32 and narrowed. Values outside the Int16 range throw
             // OverflowException.
-            return Convert.ToInt16(Stmt.GetInt32(i));
+            return Convert.ToInt16(Stmt.GetIntValue(i));
         }
 
         public override int GetInt32(int i)
@@ -936,7 +950,7 @@ namespace JallaRel.SQLite
             VerifyColumnIndex(i, "GetInt32");
             VerifyCastType(i, DbType.Int32);
 
-            return Stmt.GetInt32(i);
+            return Stmt.GetIntValue(i);
         }
 
         public override long GetInt64(int i)
@@ -944,7 +958,7 @@ namespace JallaRel.SQLite
             VerifyColumnIndex(i, "GetInt64");
             VerifyCastType(i, DbType.Int64);
 
-            return Stmt.GetInt64(i);
+            return Stmt.GetInt64Value(i);
         }
 
         public override string GetString(int i)
@@ -995,7 +1009,7 @@ namespace JallaRel.SQLite
 
             SQLiteType t = GetSQLiteType(i);
 
-            return Stmt.GetProviderSpecificValue(i, t);
+            return Stmt.GetValue(i, t);
         }
 
         public override int GetProviderSpecificValues(object[] values)
@@ -1019,28 +1033,28 @@ namespace JallaRel.SQLite
         {
             VerifyColumnIndex(i, "GetSQLiteBlob");
             VerifyCastType(i, DbType.Binary);
-            return Stmt.GetSQLiteBlob(i);
+            return Stmt.GetBlob(i);
         }
 
         public SQLiteText GetSQLiteText(int i)
         {
             VerifyColumnIndex(i, "GetSQLiteText");
             VerifyCastType(i, DbType.String);
-            return Stmt.GetSQLiteText(i);
+            return Stmt.GetText(i);
         }
 
         public SQLiteDateTime GetSQLiteDateTime(int i)
         {
             VerifyColumnIndex(i, "GetSQLiteDateTime");
             VerifyCastType(i, DbType.DateTime);
-            return Stmt.GetSQLiteDateTime(i);
+            return Stmt.GetDateTimeValue(i);
         }
 
         public override bool IsDBNull(int i)
         {
             VerifyColumnIndex(i);
 
-            return Stmt.IsDBNull(i);
+            return Stmt.IsNull(i);
         }
 
         protected override bool IsValidRow

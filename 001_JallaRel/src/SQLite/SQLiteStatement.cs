@@ -43,18 +43,23 @@ namespace JallaRel.SQLite
 		private string m_Query;
 		private ArrayList m_parameters;
 
-		private SQLiteHandle m_connection;
+		private SQLiteInnerConnection m_connection;
 
 		private bool m_bIsPrepared;
 
 		private bool m_bOwnsHandle;
 
-		public SQLiteStatement( SQLiteHandle InternalConnection ) :
+		/// <summary>
+		/// The text after the statement that Prepare compiled.
+		/// </summary>
+		internal string Tail;
+
+		public SQLiteStatement( SQLiteInnerConnection InternalConnection ) :
 			this( InternalConnection, null )
 		{
 		}
 
-		public SQLiteStatement( SQLiteHandle InternalConnection, string strQuery )
+		public SQLiteStatement( SQLiteInnerConnection InternalConnection, string strQuery )
 		{
 			m_pStmt = IntPtr.Zero;
 			// -1 marks that StepAndCount has not run yet.
@@ -116,7 +121,6 @@ namespace JallaRel.SQLite
 		/// </summary>
 		public void Prepare()
 		{
-			string Tail;
 			m_pStmt = m_connection.SQLiteBase_.sqlite3_prepare( m_Query, null, out Tail );
 		}
 
@@ -287,6 +291,11 @@ namespace JallaRel.SQLite
 			return m_connection.SQLiteBase_.Step_ColumnName( this, index, out nSQLType );
 		}
 
+		internal int GetColumnCount()
+		{
+			return m_connection.SQLiteBase_.Column_Count( this );
+		}
+
 		internal SQLiteType GetColumnType( int index )
 		{
 			return m_connection.SQLiteBase_.Column_Type( this, index );
@@ -414,6 +423,8 @@ namespace JallaRel.SQLite
 
 		internal SQLiteDateTime GetDateTimeValue( int index )
 		{
+			if ( m_connection.SQLiteBase_.Column_IsNull( this, index ) )
+				return SQLiteDateTime.Null;
 			return ParseDateTime( GetString( index ) );
 		}
 

@@ -127,16 +127,16 @@ namespace JallaRel.SQLite
 		internal static extern Int32 sqlite3_close(IntPtr db);
 
 		[DllImport(DllName, EntryPoint = "sqlite3_errmsg")]
-		internal static extern String sqlite3_errmsg(IntPtr db);
+		internal static extern IntPtr sqlite3_errmsg(IntPtr db);
 
 		[DllImport(DllName, EntryPoint = "sqlite3_libversion")]
-		internal static extern String sqlite3_libversion();
+		internal static extern IntPtr sqlite3_libversion();
 
 		[DllImport(DllName, EntryPoint = "sqlite3_interrupt")]
 		internal static extern void sqlite3_interrupt(IntPtr db);
 
 		[DllImport(DllName, EntryPoint = "sqlite3_prepare_v2")]
-		internal static extern Int32 sqlite3_prepare_v2(IntPtr db, IntPtr sql, Int32 length, out IntPtr statement, out IntPtr tail, out Int32 reserved);
+		internal static extern Int32 sqlite3_prepare_v2(IntPtr db, IntPtr sql, Int32 length, out IntPtr statement, out IntPtr tail);
 
 		[DllImport(DllName, EntryPoint = "sqlite3_step")]
 		internal static extern Int32 sqlite3_step(IntPtr statement);
@@ -195,7 +195,7 @@ namespace JallaRel.SQLite
 		internal static extern Int64 sqlite3_last_insert_rowid(IntPtr db);
 
 		[DllImport(DllName, EntryPoint = "sqlite3_column_origin_name")]
-		internal static extern String sqlite3_column_origin_name(IntPtr statement, Int32 index);
+		internal static extern IntPtr sqlite3_column_origin_name(IntPtr statement, Int32 index);
 
 		/// <summary>
 		/// LPWStr makes the marshaller read the returned pointer as UTF-16, matching the
@@ -206,14 +206,14 @@ namespace JallaRel.SQLite
 		internal static extern String sqlite3_column_origin_name16(IntPtr statement, Int32 index);
 
 		[DllImport(DllName, EntryPoint = "sqlite3_column_table_name")]
-		internal static extern String sqlite3_column_table_name(IntPtr statement, Int32 index);
+		internal static extern IntPtr sqlite3_column_table_name(IntPtr statement, Int32 index);
 
 		[DllImport(DllName, EntryPoint = "sqlite3_column_table_name16")]
 		[return: MarshalAs(UnmanagedType.LPWStr)]
 		internal static extern String sqlite3_column_table_name16(IntPtr statement, Int32 index);
 
 		[DllImport(DllName, EntryPoint = "sqlite3_column_database_name")]
-		internal static extern String sqlite3_column_database_name(IntPtr statement, Int32 index);
+		internal static extern IntPtr sqlite3_column_database_name(IntPtr statement, Int32 index);
 
 		[DllImport(DllName, EntryPoint = "sqlite3_column_database_name16")]
 		[return: MarshalAs(UnmanagedType.LPWStr)]
@@ -223,7 +223,7 @@ namespace JallaRel.SQLite
 		internal static extern Int32 sqlite3_table_column_metadata(IntPtr db, Byte[] databaseName, Byte[] tableName, Byte[] columnName, out String dataType, out String collationSequence, out Int32 notNull, out Int32 primaryKey, out Int32 autoIncrement);
 
 		[DllImport(DllName, EntryPoint = "sqlite3_column_decltype")]
-		internal static extern String sqlite3_column_decltype(IntPtr statement, Int32 index);
+		internal static extern IntPtr sqlite3_column_decltype(IntPtr statement, Int32 index);
 
 		/// <summary>
 		/// The native int is returned as SQLiteType directly. This holds because members 1 to 5
@@ -244,7 +244,7 @@ namespace JallaRel.SQLite
 		internal static extern IntPtr sqlite3_column_blob(IntPtr statement, Int32 index);
 
 		[DllImport(DllName, EntryPoint = "sqlite3_column_text")]
-		internal static extern String sqlite3_column_text(IntPtr statement, Int32 index);
+		internal static extern IntPtr sqlite3_column_text(IntPtr statement, Int32 index);
 
 		[DllImport(DllName, EntryPoint = "sqlite3_column_text16")]
 		[return: MarshalAs(UnmanagedType.LPWStr)]
@@ -260,7 +260,7 @@ namespace JallaRel.SQLite
 		internal static extern Int32 sqlite3_column_int(IntPtr statement, Int32 index);
 
 		[DllImport(DllName, EntryPoint = "sqlite3_column_name")]
-		internal static extern String sqlite3_column_name(IntPtr statement, Int32 index);
+		internal static extern IntPtr sqlite3_column_name(IntPtr statement, Int32 index);
 
 		[DllImport(DllName, EntryPoint = "sqlite3_column_name16")]
 		[return: MarshalAs(UnmanagedType.LPWStr)]
