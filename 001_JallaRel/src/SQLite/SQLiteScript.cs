@@ -11,7 +11,7 @@ namespace JallaRel.SQLite
     [ResourceDescription("DbScript_Description")]
 	public class SQLiteScript : DbScript
 	{
-		public SQLiteScript() : this(null, (SQLiteConnection)null)
+		public SQLiteScript() : this((string)null, (SQLiteConnection)null)
 		{
 		}
 
@@ -20,7 +20,7 @@ namespace JallaRel.SQLite
 		}
 
 		public SQLiteScript(string scriptText, SQLiteConnection connection)
-			: base(new Lexer(scriptText, SQLiteKeywords.LS, SQLiteKeywords.TS, LexerBehavior.HaveNational | LexerBehavior.LimitNameLength))
+			: base(new Lexer(scriptText, SQLiteKeywords.keywordCodes, SQLiteKeywords.keywordNames, LexerBehavior.HaveNational | LexerBehavior.LimitNameLength))
 		{
 			Connection = connection;
 			ScriptText = scriptText;
@@ -35,13 +35,13 @@ namespace JallaRel.SQLite
 		}
 
 		public SQLiteScript(Stream stream, SQLiteConnection connection)
-			: base(new Lexer(new StreamReader(stream, Encoding.Default), SQLiteKeywords.LS, SQLiteKeywords.TS, LexerBehavior.HaveNational))
+			: base(new Lexer(new StreamReader(stream, Encoding.Default), SQLiteKeywords.keywordCodes, SQLiteKeywords.keywordNames, LexerBehavior.HaveNational))
 		{
 			Connection = connection;
 		}
 
 		public SQLiteScript(TextReader reader, SQLiteConnection connection)
-			: base(new Lexer(reader, SQLiteKeywords.LS, SQLiteKeywords.TS, LexerBehavior.HaveNational))
+			: base(new Lexer(reader, SQLiteKeywords.keywordCodes, SQLiteKeywords.keywordNames, LexerBehavior.HaveNational))
 		{
 			Connection = connection;
 		}
@@ -80,16 +80,15 @@ namespace JallaRel.SQLite
 			Token firstToken = lexer.PeekNextToken();
 			Token token;
 
-			bool hasBody = false;
+			int body = 0;
 			do
 			{
 				token = lexer.GetNextToken();
 
-				// A statement ends at end of input, at a semicolon unless a body has been seen, or
-				// at END only when it is the first token on its line.
+				// A statement ends at end of input, or at a semicolon outside a body: CASE ... END,
+				// or BEGIN ... END in a statement that starts with CREATE (a trigger).
 				if (token.Type == TokenType.EndOfStream ||
-					token.Id == (int)Tokens.SCOLON && !hasBody ||
-					token.Id == (int)Tokens.END && token.LineBegin == token.StartPosition)
+					token.Id == (int)Tokens.SCOLON && body == 0)
 				{
 					if (firstToken.StartPosition < token.StartPosition)
 					{
@@ -107,17 +106,17 @@ namespace JallaRel.SQLite
 						// Nothing precedes the delimiter, as with ";;", so no empty statement is
 						// returned and the next token starts the statement.
 						firstToken = lexer.PeekNextToken();
+						lexer.BeginBlock();
 					}
 				}
 				else
 				{
 					lexer.PeekPreviousToken();
-					Token nextToken = lexer.PeekNextToken();
-					// Once set, hasBody stays true for the rest of this statement, so later
-					// semicolons no longer split it. CREATE counts only as the statement's first
-					// token followed by IS.
-					hasBody = hasBody || token.Id == (int)Tokens.CASE ||
-						nextToken.Id == (int)Tokens.IS && token.Id == (int)Tokens.CREATE && token.StartPosition == firstToken.StartPosition;
+					// Bodies nest; each END closes the innermost one.
+					if (token.Id == (int)Tokens.CASE || token.Id == (int)Tokens.BEGIN && firstToken.Id == (int)Tokens.CREATE)
+						body++;
+					else if (token.Id == (int)Tokens.END && body > 0)
+						body--;
 				}
 			}
 			while (token.Type != TokenType.EndOfStream);

@@ -115,7 +115,8 @@ namespace JallaRel.SQLite
 		/// <summary>
 		/// Brings the clause text in line with its values. delta is how far earlier edits have
 		/// moved the text; an unchanged clause only moves its stored positions by it, while a
-		/// changed one replaces its inclusive span _begin.._end with freshly rendered text.
+		/// changed one moves its span by it, replaces its inclusive span _begin.._end with freshly
+		/// rendered text and then stands as written.
 		/// </summary>
 		internal void WriteTo(StringBuilder text, ref int delta)
 		{
@@ -127,9 +128,12 @@ namespace JallaRel.SQLite
 				return;
 			}
 
+			Shift(delta);
 			// The span is inclusive, hence the +1: a clause at 10..24 removes 15 characters.
 			text.Remove(_begin, _end - _begin + 1);
 			text.Insert(_begin, ToString());
+			_end = _begin + ToString().Length - 1;
+			MakeUnbind();
 		}
 
 		/// <summary>

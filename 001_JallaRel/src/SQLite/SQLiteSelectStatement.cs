@@ -113,7 +113,7 @@ namespace JallaRel.SQLite
 		/// </summary>
 		protected override object CreateLexer()
 		{
-			var lexer = new Lexer(_statementText, SQLiteKeywords.Table, SQLiteKeywords.Keyword, _statementlexerBehavior)
+			var lexer = new Lexer(_statementText, SQLiteKeywords.keywordCodes, SQLiteKeywords.keywordNames, _statementlexerBehavior)
 			{
 				DecimalSeparator = NumberFormatInfo.InvariantInfo.NumberDecimalSeparator
 			};
@@ -168,12 +168,13 @@ namespace JallaRel.SQLite
 		{
 			var lexer1 = (Lexer)lexer;
 			Token Token = lexer1.Current;
-			// Skips tokens until FROM, LIMIT or OFFSET appears outside brackets, or until the next
-			// token is BY after GROUP or ORDER. It returns true at the end of the text as well.
+			// Skips tokens until FROM, LIMIT, OFFSET or a token ParseTail takes appears outside
+			// brackets, or until the next token is BY after GROUP or ORDER. It returns true at the
+			// end of the text as well.
 			if (Token.Id == (select ? SelectTokenId : FromTokenId))
 			{
 				bool Continue = true;
-				byte parenth = 0;
+				int parenth = 0;
 				string keywordEnd = string.Empty;
 				Token = lexer1.GetNextToken();
 				while (Continue)
@@ -189,6 +190,9 @@ namespace JallaRel.SQLite
 									case FromTokenId:
 									case OffsetTokenId:
 									case LimitTokenId:
+									case ByTokenId:
+									case UnionTokenId:
+									case UnionAllTokenId:
 										return true;
 									case GroupTokenId:
 									case OrderTokenId:
@@ -242,7 +246,7 @@ namespace JallaRel.SQLite
 		private void UpdateSQLite()
 		{
 			var statementText = new StringBuilder();
-			statementText.Append("SELECT ");
+			statementText.Append(base.Distinct ? "SELECT DISTINCT " : "SELECT ");
 			foreach (SelectColumn column in Columns)
 				statementText.Append(column.Render(AsKeyword) + ",");
 			statementText.Remove(statementText.Length - 1, 1);
@@ -259,6 +263,8 @@ namespace JallaRel.SQLite
 					statementText.Append(groupByColumn.Render(null) + ",");
 				statementText.Remove(statementText.Length - 1, 1);
 			}
+			if (_havingString != null && _havingString.Length != 0)
+				statementText.Append(" HAVING " + _havingString);
 			if (OrderBy.Count > 0)
 			{
 				statementText.Append(" ORDER BY ");

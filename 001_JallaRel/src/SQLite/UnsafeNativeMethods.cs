@@ -46,7 +46,10 @@ namespace JallaRel.SQLite
 		/// </summary>
 		None		= 0,
 		ReadOnly	= 1,
-		ReadWrite	= 2
+		ReadWrite	= 2,
+		// The names the SELECT parser uses for its ALL and DISTINCT options.
+		All			= ReadOnly,
+		Distinct	= ReadWrite
 	}
 
 	#endregion
