@@ -50,11 +50,11 @@ namespace JallaRel.SQLite.Tests
 				// The trigger ran: it set every x to CASE WHEN x THEN 1 END.
 				Assert.Equal(",1", new SQLiteCommand("SELECT group_concat(ifnull(x, '')) FROM a", connection).ExecuteScalar());
 
-				var failing = new SQLiteScript("INSERT INTO a VALUES (3); INSERT INTO missing VALUES (1); INSERT INTO a VALUES (4)", connection);
+				var failing = new SQLiteScript("CREATE TABLE b (y); INSERT INTO b VALUES (3); INSERT INTO missing VALUES (1); INSERT INTO b VALUES (4)", connection);
 				var error = Assert.Throws<SQLiteException>(() => failing.Execute());
 				Assert.Contains("no such table", error.Message);
-				Assert.Equal(1L, new SQLiteCommand("SELECT count(*) FROM a WHERE x = 3", connection).ExecuteScalar());
-				Assert.Equal(0L, new SQLiteCommand("SELECT count(*) FROM a WHERE x = 4", connection).ExecuteScalar());
+				Assert.Equal(1L, new SQLiteCommand("SELECT count(*) FROM b WHERE y = 3", connection).ExecuteScalar());
+				Assert.Equal(0L, new SQLiteCommand("SELECT count(*) FROM b WHERE y = 4", connection).ExecuteScalar());
 			}
 		}
 	}
