@@ -71,10 +71,13 @@ namespace JallaRel.SQLite.Tests
 			var connection = TestConnections.Open(connectionString);
 			var inner = connection.GetInnerConnection();
 			Assert.Equal(321L, Pragma(connection, "cache_size"));
+			connection.BeginTransaction();
 			connection.Close();
 
+			// The reused handle is out of the transaction its last connection left open.
 			var second = TestConnections.Open(connectionString);
 			Assert.Same(inner, second.GetInnerConnection());
+			second.BeginTransaction().Commit();
 			second.Close();
 
 			SQLiteConnection.ClearPool(second);

@@ -124,6 +124,18 @@ namespace JallaRel.SQLite
 		}
 
 		/// <summary>
+		/// A transaction the connection left open is rolled back before the handle goes back to
+		/// its pool.
+		/// </summary>
+		internal override void CloseConnection(object owner)
+		{
+			SQLiteConnection connection = owner as SQLiteConnection;
+			if (connection != null && connection.Transaction != null)
+				RollbackTransaction(null);
+			base.CloseConnection(owner);
+		}
+
+		/// <summary>
 		/// Called after a statement failed: a corrupt database file keeps the handle out of its
 		/// pool.
 		/// </summary>
