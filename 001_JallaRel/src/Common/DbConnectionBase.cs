@@ -118,6 +118,29 @@ namespace JallaRel.Common
 			OnStateChange(new StateChangeEventArgs(ConnectionState.Open, ConnectionState.Closed));
 		}
 
+		public override DataTable GetSchema()
+		{
+			return GetSchema(DbMetaDataCollectionNames.MetaDataCollections, null);
+		}
+
+		public override DataTable GetSchema(string collectionName)
+		{
+			return GetSchema(collectionName, null);
+		}
+
+		/// <summary>
+		/// The rows of the named schema collection, narrowed by the restriction values; the
+		/// connection must be open.
+		/// </summary>
+		public override DataTable GetSchema(string collectionName, string[] restrictionValues)
+		{
+			DbConnectionInternal inner = innerConnection;
+			if (inner == null)
+				throw new InvalidOperationException(ResourceStrings.GetString("ConnMustOpen"));
+			DbMetaDataFactory factory = connectionFactory.CreateMetaDataFactory(inner);
+			return factory.GetSchema(this, inner, collectionName, restrictionValues);
+		}
+
 		internal void AddReader(DbDataReader reader)
 		{
 			readers.Add(reader);

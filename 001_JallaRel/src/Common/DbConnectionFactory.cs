@@ -20,6 +20,11 @@ namespace JallaRel.Common
 		internal abstract DbConnectionInternal CreateConnection(DbConnectionPool pool, DbConnectionOptions options);
 
 		/// <summary>
+		/// The factory of the schema collections of the open inner connection.
+		/// </summary>
+		internal abstract DbMetaDataFactory CreateMetaDataFactory(DbConnectionInternal connection);
+
+		/// <summary>
 		/// Whether an idle pooled connection may still be used.
 		/// </summary>
 		internal virtual bool CheckVersion(DbConnectionInternal connection)

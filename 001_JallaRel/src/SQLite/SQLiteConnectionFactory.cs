@@ -39,6 +39,11 @@ namespace JallaRel.SQLite
 			}
 			return connection;
 		}
+
+		internal override DbMetaDataFactory CreateMetaDataFactory(DbConnectionInternal connection)
+		{
+			return new SQLiteMetaDataFactory(connection.ServerVersion, ((SQLiteInnerConnection)connection).ServerVersionNormalized);
+		}
 	}
 
 	/// <summary>

@@ -76,7 +76,8 @@ namespace JallaRel.SQLite
 
                 if (Stmt != null)
                 {
-                    bool flag = Stmt.StepAndCount();
+                    // A schema-only reader does not step, so the statement has no effect and no rows.
+                    bool flag = !IsCommandBehavior(CommandBehavior.SchemaOnly) && Stmt.StepAndCount();
                     // Records affected is read right after the first step, whether or not that
                     // step produced a row.
                     FRecordsAffected = Stmt.ChangeCount;
@@ -348,7 +349,7 @@ namespace JallaRel.SQLite
 
                 this.Stmt.GetColumnMetaData(i, out TableName, out DatabaseName, out OriginName);
 
-                if (!SQLiteConvert.IsEmpty(TableName))
+                if (SQLiteConvert.IsEmpty(TableName))
                 {
                     TableName = "main";
                 }
@@ -383,6 +384,7 @@ namespace JallaRel.SQLite
                 {
                     bool IsAutoIncrement = false;
                     bool IsHidden = false;
+                    int KeyColumns = 0;
                     string[] WithSize = new string[] { };
 
                     // Table and catalog names are put inside [..] brackets, so any ']' in them is
@@ -398,8 +400,13 @@ namespace JallaRel.SQLite
                             {
                                 // TABLE_INFO rows are matched by column name, case-insensitively.
                                 // Columns used are 1 for the name, 2 for the declared type, 3 and
-                                // 5 for the flags and 4 for the default. The first match ends the
-                                // search.
+                                // 5 for the flags and 4 for the default. Every row is read to count
+                                // the columns of the primary key.
+                                if (!dr.IsDBNull(5) && dr.GetInt32(5) > 0)
+                                {
+                                    KeyColumns++;
+                                }
+
                                 if (String.Compare((string)r[SchemaTableColumn.BaseColumnName], dr.GetString(1), true, CultureInfo.InvariantCulture) == 0)
                                 {
                                     if (!dr.IsDBNull(2))
@@ -421,22 +428,20 @@ namespace JallaRel.SQLite
                                     {
                                         r[SchemaTableOptionalColumn.DefaultValue] = dr[4];
                                     }
-
-                                    break;
                                 }
                             }
                         }
                     }
 
-                    // Either flag makes the column non-nullable. IsKey and IsUnique follow the
-                    // flag read from column 5.
+                    // Either flag makes the column non-nullable. IsKey follows the flag read from
+                    // column 5, IsUnique too when the key has that one column.
                     if (IsAutoIncrement || IsHidden)
                     {
                         r[SchemaTableColumn.AllowDBNull] = false;
                     }
                     r[SchemaTableColumn.IsKey] = IsHidden;
 
-                    if (IsHidden)
+                    if (IsHidden && KeyColumns == 1)
                     {
                         r[SchemaTableColumn.IsUnique] = IsHidden;
                     }

@@ -44,7 +44,7 @@ namespace JallaRel.SQLite
 
             // Collection names are matched case-insensitively. Unknown names throw
             // ArgumentException.
-            switch (collectionName.ToLower())
+            switch (collectionName.ToLowerInvariant())
             {
                 case "metadatacollections":
                     return GetMetaDataCollections(connection, restrictions);
@@ -374,11 +374,11 @@ namespace JallaRel.SQLite
                         cnn.ServerVersion,
                         ((SQLiteConnection)(cnn)).GetInnerConnection().ServerVersionNormalized,
                         (int)GroupByBehavior.MustContainAll,
-                        @"(^\`\p{Lo}\p{Lu}\p{Ll}_@#][\p{Lo}\p{Lu}\p{Ll}\p{Nd}@$#_]*$)|(^\`[^\`\0]|\`\`+\`$)|(^\"" + [^\""\0]|\""\""+\""$)",
+                        @"(^[\p{Lo}\p{Lu}\p{Ll}_@#][\p{Lo}\p{Lu}\p{Ll}\p{Nd}@$#_]*$)|(^\`[^\`\0]|\`\`+\`$)|(^\""[^\""\0]|\""\""+\""$)",
                         (int)IdentifierCase.Insensitive,
                         false,
                         ":{0}",
-                        @"@[\p{Lo}\p{Lu}\p{Ll}\p{Lm}_@#][\p{Lo}\p{Lu}\p{Ll}\p{Lm}\p{Nd}\uff3f_@#\$]*(?=\s+|$)",
+                        @"[:@$][\p{Lo}\p{Lu}\p{Ll}\p{Lm}_@#][\p{Lo}\p{Lu}\p{Ll}\p{Lm}\p{Nd}\uff3f_@#\$]*(?=\s+|$)",
                         255,
                         @"^[\p{Lo}\p{Lu}\p{Ll}\p{Lm}_@#][\p{Lo}\p{Lu}\p{Ll}\p{Lm}\p{Nd}\uff3f_@#\$]*(?=\s+|$)",
                         "(([^\"]|\"\")*)",
@@ -483,7 +483,7 @@ namespace JallaRel.SQLite
                         {
                             while (colrdr.Read())
                             {
-                                if (colrdr.GetInt32(5) == 1)
+                                if (colrdr.GetInt32(5) > 0)
                                 {
                                     columns.Add(colrdr.GetInt32(0));
 
@@ -495,8 +495,7 @@ namespace JallaRel.SQLite
 
                         // Only a single-column primary key declared as INTEGER gets a synthetic
                         // row. Multi-column keys are left for the sqlite_autoindex check below.
-                        // Table_info column 5 is read as the pk flag, and only the value 1 counts
-                        // here.
+                        // Table_info column 5 is the column's position in the key, 0 outside it.
                         if (columns.Count == 1) // if columns greater than 1, skip because sqlite-automatic-index inspection will find it and notice it's a primary key and add it.
                         {
                             if (hasIllegalPrimaryKey)
@@ -935,7 +934,7 @@ namespace JallaRel.SQLite
                                         row["View"] = rdr.GetString(2); ;
                                         row["TableCatalog"] = cat;
                                         row["TableName"] = viewSchemaRow[SchemaTableColumn.BaseTableName];
-                                        row["TableColumn"] = viewSchemaRow[SchemaTableColumn.ColumnName];
+                                        row["TableColumn"] = viewSchemaRow[SchemaTableColumn.BaseColumnName];
                                         row["Name"] = schemaRow[SchemaTableColumn.ColumnName];
                                         ret.Rows.Add(row);
                                     }
@@ -1007,7 +1006,7 @@ namespace JallaRel.SQLite
                         {
                             while (colrdr.Read())
                             {
-                                if (colrdr.GetInt32(5) == 1)
+                                if (colrdr.GetInt32(5) > 0)
                                 {
                                     columns.Add(colrdr.GetInt32(0), colrdr.GetString(1));
 
@@ -1145,10 +1144,11 @@ namespace JallaRel.SQLite
 
             // string.Format is called here without a culture, and it will throw FormatException if
             // the script holds a placeholder index beyond Params.Length - 1.
-            using (SQLiteDataAdapter da = new SQLiteDataAdapter(string.Format(script, Params), (SQLiteConnection)cnn))
+            using (SQLiteCommand cmd = new SQLiteCommand(string.Format(script, Params), (SQLiteConnection)cnn))
+            using (SQLiteDataReader rdr = cmd.ExecuteReader())
             {
                 DataTable dtRet = new DataTable(tableName);
-                da.Fill(dtRet);
+                dtRet.Load(rdr);
                 return dtRet;
             }
         }
