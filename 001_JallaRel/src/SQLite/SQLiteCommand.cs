@@ -27,6 +27,8 @@ namespace JallaRel.SQLite
 		/// </summary>
 		private string pending;
 
+		private bool parameterCheck;
+
 		public SQLiteCommand()
 			: this(null, null)
 		{
@@ -210,6 +212,17 @@ namespace JallaRel.SQLite
 			return reader;
 		}
 
+		/// <summary>
+		/// A reader on the rows of the result from startRecord on, at most pageSize of them (every
+		/// one when pageSize is 0).
+		/// </summary>
+		internal SQLiteDataReader ExecutePageReader(CommandBehavior behavior, int startRecord, int pageSize)
+		{
+			SQLiteDataReader reader = ExecuteReader(behavior);
+			reader.SetPage(startRecord, pageSize);
+			return reader;
+		}
+
 		protected override DbDataReader ExecuteDbDataReader(CommandBehavior behavior)
 		{
 			return ExecuteReader(behavior);
@@ -223,6 +236,36 @@ namespace JallaRel.SQLite
 			return NextStatement(ref pending);
 		}
 
+		/// <summary>
+		/// The rowid of the last row inserted on the connection.
+		/// </summary>
+		internal long InsertID
+		{
+			get { return connection.GetInnerConnection().SQLiteBase_.LastInsertRowId; }
+		}
+
+		/// <summary>
+		/// When set, SQLiteCommandBuilder.DeriveParameters keeps the parameters as they are.
+		/// </summary>
+		[DefaultValue(false)]
+		public bool ParameterCheck
+		{
+			get { return parameterCheck; }
+			set { parameterCheck = value; }
+		}
+
+		/// <summary>
+		/// Adds a parameter for each placeholder of the text: one for each name (without its
+		/// prefix) where it first appears, and an unnamed one for each plain ?.
+		/// </summary>
+		internal void DeriveParameters()
+		{
+			ArrayList names = new ArrayList();
+			GetStatementParameters(GetCommandSql(), names);
+			foreach (string name in names)
+				parameters.Add(new SQLiteParameter(name.Substring(1), null));
+		}
+
 		public object Clone()
 		{
 			SQLiteCommand clone = new SQLiteCommand(commandText, connection);
@@ -231,6 +274,7 @@ namespace JallaRel.SQLite
 			clone.CommandTimeout = CommandTimeout;
 			clone.UpdatedRowSource = UpdatedRowSource;
 			clone.DesignTimeVisible = DesignTimeVisible;
+			clone.ParameterCheck = ParameterCheck;
 			foreach (SQLiteParameter parameter in parameters)
 				clone.Parameters.Add((SQLiteParameter)parameter.Clone());
 			return clone;
@@ -271,7 +315,7 @@ namespace JallaRel.SQLite
 						statement.Dispose();
 						continue;
 					}
-					statement.Parameters = GetStatementParameters(text);
+					statement.Parameters = GetStatementParameters(text, new ArrayList());
 					statement.BindParameters();
 					return statement;
 				}
@@ -289,10 +333,10 @@ namespace JallaRel.SQLite
 		/// The parameters for the placeholders of one statement, in SQLite's order: a name
 		/// (:name, @name, $name, ?NNN) takes a place where it first appears, each plain ? the next
 		/// parameter of the collection by position. A placeholder without a parameter gets null.
+		/// names receives the placeholders in that order, "?" for each plain one.
 		/// </summary>
-		private ArrayList GetStatementParameters(string sql)
+		private ArrayList GetStatementParameters(string sql, ArrayList names)
 		{
-			ArrayList names = new ArrayList();
 			ArrayList result = new ArrayList();
 			int positional = 0;
 			for (int i = 0; i < sql.Length; i++)
@@ -321,6 +365,7 @@ namespace JallaRel.SQLite
 				else if (c == '?' && !Char.IsDigit(next))
 				{
 					result.Add(positional < parameters.Count ? parameters[positional] : null);
+					names.Add("?");
 					positional++;
 				}
 				else if (c == ':' || c == '@' || c == '$' || c == '?')

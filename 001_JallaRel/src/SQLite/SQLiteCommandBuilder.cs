@@ -119,7 +119,7 @@ namespace JallaRel.SQLite
         /// <summary>
         /// Clears BaseCatalogName in every schema row. A null schema table is returned as is.
         /// </summary>
-        protected override DataTable GetSchemaTableNoCatalog(DbCommand sourceCommand)
+        protected override DataTable GetSchemaTable(DbCommand sourceCommand)
         {
             DataTable dataTable = base.GetSchemaTable(sourceCommand);
             if (dataTable != null)
@@ -179,8 +179,8 @@ namespace JallaRel.SQLite
 
         /// <summary>
         /// Each dot-separated part is quoted on its own, with embedded quotes doubled: main.my"tab
-        /// becomes "main"."my""tab". Every part must be non-empty, because str[0] throws
-        /// IndexOutOfRangeException for the empty part in "a..b".
+        /// becomes "main"."my""tab". A part already quoted is kept as it is. Every part must be
+        /// non-empty, because str[0] throws IndexOutOfRangeException for the empty part in "a..b".
         /// </summary>
         public override string QuoteIdentifier(string unquotedIdentifier)
         {
@@ -198,12 +198,12 @@ namespace JallaRel.SQLite
             for (int i = 0; i < strs.Length; i++)
             {
                 string str = strs[i];
+                if (i > 0)
+                {
+                    dstBuilder.Append(".");
+                }
                 if ((str[0] != QuotePrefix[0] || str[str.Length - 1] != QuoteSuffix[0]))
                 {
-                    if (i > 0)
-                    {
-                        dstBuilder.Append(".");
-                    }
                     if (Quoted)
                     {
                         dstBuilder.Append(QuotePrefix + strs[i].Replace("\"", "\"\"") + QuoteSuffix);
@@ -212,6 +212,10 @@ namespace JallaRel.SQLite
                     {
                         dstBuilder.Append(strs[i]);
                     }
+                }
+                else
+                {
+                    dstBuilder.Append(str);
                 }
             }
             return dstBuilder.ToString();

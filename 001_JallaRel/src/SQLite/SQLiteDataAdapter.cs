@@ -360,8 +360,8 @@ namespace JallaRel.SQLite
                 readerColumnNames.Add(columnName);
             }
 
-            // The second pass reuses a table column that has the unique name. Otherwise it adds
-            // one, named through the column mapping and typed as a managed or provider wrapper
+            // The second pass names the column through the column mapping and reuses a table
+            // column of that name. Otherwise it adds one, typed as a managed or provider wrapper
             // type.
             for (int i = 0; i < numfields; i++)
             {
@@ -369,6 +369,11 @@ namespace JallaRel.SQLite
                 string columnName = (string)readerColumnNames[i];
 
                 bool columnExists = false;
+
+                if (tableMapping != null && tableMapping.ColumnMappings.Contains(columnName))
+                {
+                    columnName = tableMapping.ColumnMappings[columnName].DataSetColumn;
+                }
 
                 int schemaInfoColumnOrder = dataTable.Columns.IndexOf(columnName);
                 if (schemaInfoColumnOrder >= 0)
@@ -379,11 +384,6 @@ namespace JallaRel.SQLite
                     {
                         mappings[i] = schemaInfoColumnOrder;
                     }
-                }
-
-                if (tableMapping != null && tableMapping.ColumnMappings.Contains(columnName))
-                {
-                    columnName = tableMapping.ColumnMappings[columnName].DataSetColumn;
                 }
 
                 if (!columnExists)

@@ -33,6 +33,11 @@ namespace JallaRel.SQLite
 
         private SQLiteType[] FSQLiteTypes;
 
+        /// <summary>
+        /// The rows Read may still return, -1 for all of them. SetPage sets it.
+        /// </summary>
+        private int FRowsLeft = -1;
+
         #endregion
 
         #region Create and dispose
@@ -182,9 +187,34 @@ namespace JallaRel.SQLite
         #region Read methods
 
         /// <summary>
+        /// Skips startRecord rows, then lets Read return at most pageSize rows (all when 0).
+        /// </summary>
+        internal void SetPage(int startRecord, int pageSize)
+        {
+            for (int i = 0; i < startRecord && ReadRow(); i++)
+            {
+            }
+            FRowsLeft = pageSize > 0 ? pageSize : -1;
+        }
+
+        public override bool Read()
+        {
+            if (FRowsLeft == 0)
+            {
+                return false;
+            }
+            bool read = ReadRow();
+            if (read && FRowsLeft > 0)
+            {
+                FRowsLeft--;
+            }
+            return read;
+        }
+
+        /// <summary>
         /// Go to be row
         /// </summary>
-        public override bool Read()
+        private bool ReadRow()
         {
             bool r = false;
 

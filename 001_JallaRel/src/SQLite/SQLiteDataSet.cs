@@ -17,7 +17,7 @@ namespace JallaRel.SQLite
 	Designer("JallaRel.SQLite.Design.SQLiteDataSetDesigner, JallaRel.SQLite.Design"),
 	DesignTimeVisible(true), 
 	DesignerSerializer("JallaRel.SQLite.Design.SQLiteDataSetSerializer, JallaRel.SQLite.Design", "System.ComponentModel.Design.Serialization.CodeDomSerializer, System.Design"),
-	ToolboxItem(typeof(SQLiteDataSetToolboxItem))]
+	ToolboxItem("JallaRel.SQLite.SQLiteDataSetToolboxItem, JallaRel.SQLite")]
 	public class SQLiteDataSet : DbDataSet
 	{
 		public SQLiteDataSet() : base() { }

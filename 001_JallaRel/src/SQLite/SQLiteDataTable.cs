@@ -7,6 +7,8 @@ using System.Data.Common;
 using System.Reflection;
 using System.Runtime.Serialization;
 using JallaRel.Common;
+using SchemaTableColumn = JallaRel.Common.SchemaTableColumn;
+using SchemaTableOptionalColumn = JallaRel.Common.SchemaTableOptionalColumn;
 
 namespace JallaRel.SQLite
 {
@@ -196,7 +198,7 @@ namespace JallaRel.SQLite
 			((SQLiteDataAdapter)dataAdapter).RowUpdated += new SQLiteRowUpdatedEventHandler(OnRowUpdated);
 			((SQLiteDataAdapter)dataAdapter).RowUpdating += new SQLiteRowUpdatingEventHandler(OnRowUpdating);
 
-			base.CreateDataAdapter();
+			base.InitializeDataAdapter();
 
 		}
 
@@ -222,7 +224,7 @@ namespace JallaRel.SQLite
 		/// <param name="control">The owner control.</param>
 		protected override void SetOwner(object control)
 		{
-			SetOwnerReal(control);
+			base.SetOwner(control);
 		}
 
 		/// <summary>
@@ -248,7 +250,7 @@ namespace JallaRel.SQLite
 				// leak into this one. FillRow relies on it being filled here before any row is
 				// read.
 				readerMappings = new Hashtable();
-				SQLiteDataAdapter.FillMappedColumns(this, SQLiteReader, TableMapping,
+				SQLiteDataAdapter.MapAndCreateColumns(this, SQLiteReader, TableMapping,
                     ReturnProviderSpecificTypes, readerMappings);
 
 						
@@ -269,7 +271,7 @@ namespace JallaRel.SQLite
 						{
 							DataRow row = schemaTable.Rows[i];
 							DataColumn column = Columns[readerMapping];
-							string baseTableName = row[SchemaTableColumn.d] as string;
+							string baseTableName = row[SchemaTableColumn.BaseTableName] as string;
 							// The first mapped column fixes the table name. A null base table
 							// marks a computed column. A query with one computed column, or with
 							// columns from two base tables, gets an empty table name and no
@@ -298,18 +300,18 @@ namespace JallaRel.SQLite
 							{
 								// Only a boolean true counts. DBNull or any other value leaves the
 								// column out.
-								object Temp = row[SchemaTableColumn.k];
+								object Temp = row[SchemaTableColumn.IsKey];
 								if (Temp is Boolean && (bool)Temp)
 									keyColumns.Add(column);
 							}
-							object Temp2 = row[SchemaTableColumn.m];
+							object Temp2 = row[SchemaTableColumn.IsUnique];
 							if (Temp2 is Boolean && (bool)Temp2)
 								uniqueColumns.Add(column);
 
 							// These casts assume both schema cells hold booleans. A DBNull in
 							// either cell throws InvalidCastException.
-							column.ReadOnly = (bool)row[SchemaTableOptionalColumn.l] == true;
-							column.AllowDBNull = (bool)row[SchemaTableColumn.a] == true;
+							column.ReadOnly = (bool)row[SchemaTableOptionalColumn.IsReadOnly] == true;
+							column.AllowDBNull = (bool)row[SchemaTableColumn.AllowDBNull] == true;
 						}
 					}
 					// With no flagged columns the existing PrimaryKey is kept rather than cleared.
@@ -417,7 +419,7 @@ namespace JallaRel.SQLite
 		protected override PropertyDescriptorCollection GetFilteredProperties(PropertyDescriptor[] listProperties)
 		{
 			if (listProperties == null || listProperties.Length == 0 || Columns.IndexOf(listProperties[0].Name) < 0)
-				return base.GetProperties(listProperties);
+				return base.GetFilteredProperties(listProperties);
 
 			PropertyDescriptorCollection list = new PropertyDescriptorCollection(null);
 			PropertyDescriptor prop = listProperties[0];
@@ -441,7 +443,7 @@ namespace JallaRel.SQLite
 
 		protected override object ReadPropertyValue(object owner, Type valueType, IEditableObject valueOwner, PropertyDescriptor prop)
 		{
-			return base.GetPropertyValue(owner, valueType, valueOwner, prop);
+			return base.ReadPropertyValue(owner, valueType, valueOwner, prop);
 		}
 
 
@@ -452,7 +454,7 @@ namespace JallaRel.SQLite
 
 		protected override void OnInitNewRow(DataRow row)
 		{
-			base.InitNewRow(row);
+			base.OnInitNewRow(row);
 		}
 
 
@@ -472,7 +474,7 @@ namespace JallaRel.SQLite
 			SQLiteDataReader reader = ((SQLiteCommand)command).ExecutePageReader(behavior, startRecord, pageSize);
 			try
 			{
-				return ((SQLiteDataAdapter)DataAdapter).FillFromReader(this, reader);
+				return ((SQLiteDataAdapter)DataAdapter).FillTable(this, reader);
 			}
 			finally
 			{
@@ -482,7 +484,7 @@ namespace JallaRel.SQLite
 
 		protected override void AddColumnDescriptor(PropertyDescriptorCollection list, DataColumn column)
 		{
-			base.AddPropertyDescriptor(list, column);
+			base.AddColumnDescriptor(list, column);
 		}
 
 		#endregion Methods

@@ -1,0 +1,36 @@
+using System;
+using System.Data;
+using System.Data.Common;
+using System.Runtime.Serialization;
+
+namespace JallaRel.Common
+{
+	/// <summary>
+	/// The base of the provider's data sets. Its tables that have no connection of their own use
+	/// the data set's Connection.
+	/// </summary>
+	public abstract class DbDataSet : DataSet
+	{
+		private DbConnection connection;
+
+		protected DbDataSet() : base()
+		{
+		}
+
+		protected DbDataSet(SerializationInfo info, StreamingContext context, bool constructSchema)
+			: base(info, context, constructSchema)
+		{
+		}
+
+		/// <summary>
+		/// A new empty table of the provider's type.
+		/// </summary>
+		public abstract DbDataTable CreateDataTable();
+
+		public DbConnection Connection
+		{
+			get { return connection; }
+			set { connection = value; }
+		}
+	}
+}
