@@ -1,9 +1,7 @@
 using System;
 using System.Data;
-using System.Data.Common;
 using JallaRel.SQLite;
 using Xunit;
-using Xunit.Abstractions;
 
 namespace JallaRel.SQLite.Tests
 {
@@ -37,7 +35,7 @@ namespace JallaRel.SQLite.Tests
 		internal const string People = "CREATE TABLE people (id INTEGER PRIMARY KEY, name TEXT NOT NULL, score REAL)";
 		internal const string Rows = "INSERT INTO people VALUES (1, 'Ann', 1.5), (2, 'Bob', 2.5), (3, 'Cy', NULL)";
 
-		private static string Names(SQLiteConnection connection)
+		internal static string Names(SQLiteConnection connection)
 		{
 			return (string)new SQLiteCommand("SELECT group_concat(id || name || ifnull(score, ''), ',') FROM people", connection).ExecuteScalar();
 		}

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Reflection;
 using JallaRel.SQLite;
 using Xunit;
 
@@ -7,8 +8,8 @@ namespace JallaRel.SQLite.Tests
 {
 	public class DataTableTests
 	{
-		private const string People = "CREATE TABLE people (id INTEGER PRIMARY KEY, name TEXT NOT NULL, score REAL)";
-		private const string Rows = "INSERT INTO people VALUES (1, 'Ann', 1.5), (2, 'Bob', 2.5), (3, 'Cy', NULL)";
+		private const string People = DataAdapterTests.People;
+		private const string Rows = DataAdapterTests.Rows;
 
 		/// <summary>
 		/// Reaches the protected FillPage as a table of a derived type would.
@@ -21,11 +22,6 @@ namespace JallaRel.SQLite.Tests
 			{
 				return FillPage(SelectCommand, startRecord, pageSize);
 			}
-		}
-
-		private static string Names(SQLiteConnection connection)
-		{
-			return (string)new SQLiteCommand("SELECT group_concat(id || name || ifnull(score, ''), ',') FROM people", connection).ExecuteScalar();
 		}
 
 		[Fact]
@@ -48,7 +44,7 @@ namespace JallaRel.SQLite.Tests
 				table.Rows.Add(4, "Dee", 4.5);
 				Assert.Equal(3, table.Update());
 				Assert.Equal("UDI", updating);
-				Assert.Equal("1Anne1.5,3Cy,4Dee4.5", Names(connection));
+				Assert.Equal("1Anne1.5,3Cy,4Dee4.5", DataAdapterTests.Names(connection));
 				Assert.Equal(DataRowState.Unchanged, table.Rows[2].RowState);
 
 				table.Active = false;
@@ -58,6 +54,19 @@ namespace JallaRel.SQLite.Tests
 				Assert.Equal(0, table.Rows.Count);
 				table.EndInit();
 				Assert.Equal(3, table.Rows.Count);
+			}
+		}
+
+		[Fact]
+		public void CreateColumnsBuildsTheSchemaWithoutRows()
+		{
+			using (var connection = SchemaConnection.OpenNew(People, Rows))
+			{
+				var table = new SQLiteDataTable("SELECT * FROM people", connection);
+				typeof(SQLiteDataTable).GetMethod("CreateColumns", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(table, null);
+				Assert.Equal(3, table.Columns.Count);
+				Assert.Equal(new[] { table.Columns["id"] }, table.PrimaryKey);
+				Assert.Equal(0, table.Rows.Count);
 			}
 		}
 
@@ -101,14 +110,15 @@ namespace JallaRel.SQLite.Tests
 				var table = Assert.IsType<SQLiteDataTable>(set.CreateDataTable());
 				table.TableName = "people";
 				table.SelectCommand = new SQLiteCommand("SELECT * FROM people");
+				table.TableMapping.ColumnMappings.Add("score", "Points");
 				set.Tables.Add(table);
 				table.Active = true;
 				Assert.Equal(3, table.Rows.Count);
 				Assert.Null(table.SelectCommand.Connection);
 
-				table.Rows[2]["score"] = 3.5;
+				table.Rows[2]["Points"] = 3.5;
 				Assert.Equal(1, table.Update());
-				Assert.Equal("1Ann1.5,2Bob2.5,3Cy3.5", Names(connection));
+				Assert.Equal("1Ann1.5,2Bob2.5,3Cy3.5", DataAdapterTests.Names(connection));
 			}
 		}
 	}
