@@ -5,31 +5,6 @@ using Xunit;
 
 namespace JallaRel.SQLite.Tests
 {
-	/// <summary>
-	/// A connection whose GetSchema answers Indexes and IndexColumns with empty collections, which
-	/// is all the reader's GetSchemaTable asks of it, until the provider's metadata factory lands.
-	/// </summary>
-	internal class SchemaConnection : SQLiteConnection
-	{
-		public SchemaConnection(string connectionString) : base(connectionString) { }
-
-		public override DataTable GetSchema(string collectionName, string[] restrictionValues)
-		{
-			var table = new DataTable(collectionName);
-			table.Columns.Add("Name", typeof(string));
-			table.Columns.Add("Unique", typeof(bool));
-			return table;
-		}
-
-		internal static SQLiteConnection OpenNew(params string[] statements)
-		{
-			var connection = TestConnections.Open(new SchemaConnection("Data Source=" + TestConnections.NewDatabase() + ";Pooling=False"));
-			foreach (string sql in statements)
-				new SQLiteCommand(sql, connection).ExecuteNonQuery();
-			return connection;
-		}
-	}
-
 	public class DataAdapterTests
 	{
 		internal const string People = "CREATE TABLE people (id INTEGER PRIMARY KEY, name TEXT NOT NULL, score REAL)";
@@ -143,7 +118,7 @@ namespace JallaRel.SQLite.Tests
 		[Fact]
 		public void BuilderGeneratesQuotedCommandsForTheKeyedTable()
 		{
-			using (var connection = SchemaConnection.OpenNew(People, Rows))
+			using (var connection = TestConnections.OpenNew(People, Rows))
 			{
 				var adapter = new SQLiteDataAdapter("SELECT * FROM people", connection);
 				var builder = new SQLiteCommandBuilder(adapter);

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Linq;
 using System.Reflection;
 using JallaRel.SQLite;
 using Xunit;
@@ -27,7 +28,7 @@ namespace JallaRel.SQLite.Tests
 		[Fact]
 		public void ActiveTableFillsItselfWithSchemaRulesAndWritesBack()
 		{
-			using (var connection = SchemaConnection.OpenNew(People, Rows))
+			using (var connection = TestConnections.OpenNew(People, Rows, "CREATE UNIQUE INDEX people_name ON people (name)"))
 			{
 				var table = new SQLiteDataTable("SELECT * FROM people", connection);
 				string updating = "";
@@ -36,6 +37,7 @@ namespace JallaRel.SQLite.Tests
 				Assert.Equal(3, table.Rows.Count);
 				Assert.Equal(new[] { table.Columns["id"] }, table.PrimaryKey);
 				Assert.False(table.Columns["name"].AllowDBNull);
+				Assert.Contains(table.Constraints.Cast<Constraint>(), c => c is UniqueConstraint && ((UniqueConstraint)c).Columns.Contains(table.Columns["name"]));
 				Assert.True(table.Columns["score"].AllowDBNull);
 				Assert.Equal(typeof(long), table.Columns["id"].DataType);
 
@@ -60,7 +62,7 @@ namespace JallaRel.SQLite.Tests
 		[Fact]
 		public void CreateColumnsBuildsTheSchemaWithoutRows()
 		{
-			using (var connection = SchemaConnection.OpenNew(People, Rows))
+			using (var connection = TestConnections.OpenNew(People, Rows))
 			{
 				var table = new SQLiteDataTable("SELECT * FROM people", connection);
 				typeof(SQLiteDataTable).GetMethod("CreateColumns", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(table, null);
@@ -73,7 +75,7 @@ namespace JallaRel.SQLite.Tests
 		[Fact]
 		public void FillPageReadsOnePageOfRows()
 		{
-			using (var connection = SchemaConnection.OpenNew(People, Rows, "INSERT INTO people VALUES (4, 'Dee', NULL)"))
+			using (var connection = TestConnections.OpenNew(People, Rows, "INSERT INTO people VALUES (4, 'Dee', NULL)"))
 			{
 				var table = new PagedTable("SELECT * FROM people ORDER BY id", connection);
 				Assert.Equal(2, table.Page(1, 2));
@@ -86,7 +88,7 @@ namespace JallaRel.SQLite.Tests
 		[Fact]
 		public void ResultsNotOfOneTableGetNoKeyAndMappedNames()
 		{
-			using (var connection = SchemaConnection.OpenNew(People, Rows, "CREATE TABLE pets (id INTEGER PRIMARY KEY, owner INTEGER)", "INSERT INTO pets VALUES (7, 1)"))
+			using (var connection = TestConnections.OpenNew(People, Rows, "CREATE TABLE pets (id INTEGER PRIMARY KEY, owner INTEGER)", "INSERT INTO pets VALUES (7, 1)"))
 			{
 				var join = new SQLiteDataTable("SELECT pets.id AS pet, people.name AS name FROM pets JOIN people ON people.id = pets.owner", connection);
 				join.TableMapping.ColumnMappings.Add("name", "Owner");
@@ -104,7 +106,7 @@ namespace JallaRel.SQLite.Tests
 		[Fact]
 		public void TypedDataSetTablesUseItsConnection()
 		{
-			using (var connection = SchemaConnection.OpenNew(People, Rows))
+			using (var connection = TestConnections.OpenNew(People, Rows))
 			{
 				var set = new SQLiteDataSet { Connection = connection };
 				var table = Assert.IsType<SQLiteDataTable>(set.CreateDataTable());

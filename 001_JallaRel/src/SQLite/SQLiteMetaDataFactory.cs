@@ -1144,11 +1144,10 @@ namespace JallaRel.SQLite
 
             // string.Format is called here without a culture, and it will throw FormatException if
             // the script holds a placeholder index beyond Params.Length - 1.
-            using (SQLiteCommand cmd = new SQLiteCommand(string.Format(script, Params), (SQLiteConnection)cnn))
-            using (SQLiteDataReader rdr = cmd.ExecuteReader())
+            using (SQLiteDataAdapter da = new SQLiteDataAdapter(string.Format(script, Params), (SQLiteConnection)cnn))
             {
                 DataTable dtRet = new DataTable(tableName);
-                dtRet.Load(rdr);
+                da.Fill(dtRet);
                 return dtRet;
             }
         }
