@@ -18,11 +18,6 @@ namespace JallaRel.Common
 			this.pool = pool;
 		}
 
-		internal DbConnectionPool Pool
-		{
-			get { return pool; }
-		}
-
 		public abstract string ServerVersion { get; }
 
 		/// <summary>

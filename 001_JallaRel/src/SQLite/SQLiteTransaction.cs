@@ -11,12 +11,10 @@ namespace JallaRel.SQLite
 	public sealed class SQLiteTransaction : DbTransaction
 	{
 		private SQLiteConnection connection;
-		private readonly SQLiteTransactionMode mode;
 
 		internal SQLiteTransaction(SQLiteConnection connection, SQLiteTransactionMode mode)
 		{
 			Utils.CheckConnectionOpen(connection);
-			this.mode = mode;
 			using (SQLiteCommand command = new SQLiteCommand("BEGIN " + mode.ToString().ToUpperInvariant(), connection))
 				command.ExecuteNonQuery();
 			this.connection = connection;
@@ -36,11 +34,6 @@ namespace JallaRel.SQLite
 		public override IsolationLevel IsolationLevel
 		{
 			get { return IsolationLevel.Serializable; }
-		}
-
-		public SQLiteTransactionMode TransactionMode
-		{
-			get { return mode; }
 		}
 
 		public override void Commit()
