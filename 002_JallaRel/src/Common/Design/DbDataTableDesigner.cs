@@ -13,7 +13,7 @@ using System.Data.Common;
 
 namespace JallaRel.Common.Design
 {
-    using INameCreationService = System.ComponentModel.Design.INameCreationService;
+    using INameCreationService = System.ComponentModel.Design.Serialization.INameCreationService;
 
     internal abstract class DbDataTableDesigner : CRComponentDesigner
     {

@@ -1,0 +1,82 @@
+using System;
+using System.ComponentModel;
+using System.ComponentModel.Design;
+using System.Windows.Forms;
+using System.Windows.Forms.Design;
+
+namespace JallaRel.SQLite.Design.Tests
+{
+	/// <summary>
+	/// A design surface whose UI and editor services answer each dialog with Answer.
+	/// </summary>
+	internal class Surface : DesignSurface, IUIService, IWindowsFormsEditorService
+	{
+		public Func<Form, DialogResult> Answer;
+		public int Dialogs;
+
+		public Surface()
+		{
+			ServiceContainer.AddService(typeof(IUIService), this);
+			BeginLoad(typeof(UserControl));
+		}
+
+		public IDesignerHost Host
+		{
+			get { return (IDesignerHost)GetService(typeof(IDesignerHost)); }
+		}
+
+		public T Add<T>(T component, string name) where T : IComponent
+		{
+			ComponentContainer.Add(component, name);
+			return component;
+		}
+
+		public DialogResult ShowDialog(Form form)
+		{
+			Dialogs++;
+			return Answer(form);
+		}
+
+		/// <summary>
+		/// Answers the next form of type T that the code shows modally itself.
+		/// </summary>
+		public static void AnswerModal<T>(Func<T, DialogResult> answer) where T : Form
+		{
+			Timer timer = new Timer();
+			timer.Interval = 50;
+			timer.Tick += delegate
+			{
+				foreach (Form form in Application.OpenForms)
+				{
+					T found = form as T;
+					if (found != null && found.Visible)
+					{
+						timer.Stop();
+						timer.Dispose();
+						found.DialogResult = answer(found);
+						return;
+					}
+				}
+			};
+			timer.Start();
+		}
+
+		// IUIService
+		bool IUIService.CanShowComponentEditor(object component) { return false; }
+		IWin32Window IUIService.GetDialogOwnerWindow() { return null; }
+		void IUIService.SetUIDirty() { }
+		bool IUIService.ShowComponentEditor(object component, IWin32Window parent) { return false; }
+		void IUIService.ShowError(string message) { throw new InvalidOperationException(message); }
+		void IUIService.ShowError(Exception ex) { throw ex; }
+		void IUIService.ShowError(Exception ex, string message) { throw ex; }
+		void IUIService.ShowMessage(string message) { }
+		void IUIService.ShowMessage(string message, string caption) { }
+		DialogResult IUIService.ShowMessage(string message, string caption, MessageBoxButtons buttons) { return DialogResult.OK; }
+		bool IUIService.ShowToolWindow(Guid toolWindow) { return false; }
+		System.Collections.IDictionary IUIService.Styles { get { return new System.Collections.Hashtable(); } }
+
+		// IWindowsFormsEditorService
+		void IWindowsFormsEditorService.CloseDropDown() { }
+		void IWindowsFormsEditorService.DropDownControl(Control control) { }
+	}
+}
