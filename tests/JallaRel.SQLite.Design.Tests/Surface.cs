@@ -7,17 +7,40 @@ using System.Windows.Forms.Design;
 namespace JallaRel.SQLite.Design.Tests
 {
 	/// <summary>
+	/// The designed root: Mono's root designers of controls take every selected component for a
+	/// control, and the one of a plain component is not implemented.
+	/// </summary>
+	[Designer(typeof(RootDesigner), typeof(IRootDesigner))]
+	internal class Root : Component
+	{
+	}
+
+	internal class RootDesigner : ComponentDesigner, IRootDesigner
+	{
+		ViewTechnology[] IRootDesigner.SupportedTechnologies
+		{
+			get { return new ViewTechnology[] { ViewTechnology.Default }; }
+		}
+
+		object IRootDesigner.GetView(ViewTechnology technology)
+		{
+			return null;
+		}
+	}
+
+	/// <summary>
 	/// A design surface whose UI and editor services answer each dialog with Answer.
 	/// </summary>
 	internal class Surface : DesignSurface, IUIService, IWindowsFormsEditorService
 	{
 		public Func<Form, DialogResult> Answer;
 		public int Dialogs;
+		private bool disposed;
 
 		public Surface()
 		{
 			ServiceContainer.AddService(typeof(IUIService), this);
-			BeginLoad(typeof(UserControl));
+			BeginLoad(typeof(Root));
 		}
 
 		public IDesignerHost Host
@@ -29,6 +52,24 @@ namespace JallaRel.SQLite.Design.Tests
 		{
 			ComponentContainer.Add(component, name);
 			return component;
+		}
+
+		/// <summary>
+		/// Mono's host unloads from a copy of its components and fails on one that an earlier
+		/// removal took away (a table's columns go with it): the last added go first here.
+		/// </summary>
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing && !disposed)
+			{
+				disposed = true;
+				IComponent[] components = new IComponent[ComponentContainer.Components.Count];
+				ComponentContainer.Components.CopyTo(components, 0);
+				for (int i = components.Length - 1; i > 0; i--)
+					if (components[i].Site != null)
+						ComponentContainer.Remove(components[i]);
+			}
+			base.Dispose(disposing);
 		}
 
 		public DialogResult ShowDialog(Form form)

@@ -32,5 +32,21 @@ namespace JallaRel.Common
 			get { return connection; }
 			set { connection = value; }
 		}
+
+		/// <summary>
+		/// The copy and its tables keep the connections, commands and settings of these.
+		/// </summary>
+		public override DataSet Clone()
+		{
+			DbDataSet clone = (DbDataSet)base.Clone();
+			clone.connection = connection;
+			for (int i = 0; i < Tables.Count; i++)
+			{
+				DbDataTable table = Tables[i] as DbDataTable;
+				if (table != null)
+					table.CopySettingsTo((DbDataTable)clone.Tables[i]);
+			}
+			return clone;
+		}
 	}
 }

@@ -328,6 +328,16 @@ namespace JallaRel.Common
 		public override DataTable Clone()
 		{
 			DbDataTable clone = (DbDataTable)base.Clone();
+			CopySettingsTo(clone);
+			return clone;
+		}
+
+		/// <summary>
+		/// Gives the table the connection, commands and settings of this one (a data set's Clone
+		/// makes its tables without the table's Clone).
+		/// </summary>
+		internal void CopySettingsTo(DbDataTable clone)
+		{
 			clone.connection = connection;
 			clone.currenSelectCommand = currenSelectCommand;
 			clone.insertCommand = insertCommand;
@@ -337,7 +347,6 @@ namespace JallaRel.Common
 			clone.updatingKeyFields = updatingKeyFields;
 			clone.updatingFields = updatingFields;
 			clone.returnProviderSpecificTypes = returnProviderSpecificTypes;
-			return clone;
 		}
 
 		/// <summary>
