@@ -4,7 +4,7 @@ using System.Drawing.Design;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 
-namespace JallaRel.Design
+namespace JallaRel.Common.Design
 {
 	/// <summary>
 	/// A type editor that shows a form for the instance and, on OK, returns the value GetValue
