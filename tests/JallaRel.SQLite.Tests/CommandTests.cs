@@ -67,6 +67,38 @@ namespace JallaRel.SQLite.Tests
 		}
 
 		[Fact]
+		public void OnlyStatementsThatChangeRowsCountThem()
+		{
+			using (var connection = TestConnections.OpenNew(Table, "INSERT INTO t (i) VALUES (1), (2), (3)"))
+			{
+				Assert.Equal(3, new SQLiteCommand("UPDATE t SET r = 1", connection).ExecuteNonQuery());
+				Assert.Equal(-1, new SQLiteCommand("CREATE TABLE u (x); BEGIN; COMMIT", connection).ExecuteNonQuery());
+				Assert.Equal(3, new SQLiteCommand("UPDATE t SET r = 2; CREATE TABLE v (x); /* c */ DELETE FROM t WHERE 0", connection).ExecuteNonQuery());
+				using (var reader = new SQLiteCommand("DELETE FROM t WHERE i = 1; CREATE TABLE w (x)", connection).ExecuteReader())
+				{
+					Assert.Equal(1, reader.RecordsAffected);
+					Assert.True(reader.NextResult());
+					Assert.Equal(-1, reader.RecordsAffected);
+				}
+			}
+		}
+
+		[Fact]
+		public void BlobParametersStoreTheBlobsBytes()
+		{
+			var blob = new SQLiteBlob();
+			blob.Write(new byte[] { 7, 8, 9 }, 0, 3);
+			Assert.Equal(new byte[] { 7, 8, 9 }, blob.Value);
+			using (var connection = TestConnections.OpenNew(Table))
+			{
+				var insert = new SQLiteCommand("INSERT INTO t (b) VALUES (:b)", connection);
+				insert.Parameters.Add("b", SQLiteType.Blob).Value = blob;
+				insert.ExecuteNonQuery();
+				Assert.Equal(3L, new SQLiteCommand("SELECT length(b) FROM t", connection).ExecuteScalar());
+			}
+		}
+
+		[Fact]
 		public void ReadsResultsOfSeveralStatements()
 		{
 			using (var connection = TestConnections.OpenNew(Table, "INSERT INTO t (i, s) VALUES (1, 'one'), (2, NULL)"))

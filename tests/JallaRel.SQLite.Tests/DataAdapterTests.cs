@@ -163,13 +163,35 @@ namespace JallaRel.SQLite.Tests
 		}
 
 		[Fact]
+		public void TicksDatesFillAsDateTime()
+		{
+			var moment = new DateTime(2024, 3, 5, 14, 7, 9);
+			using (var connection = TestConnections.Open("Data Source=" + TestConnections.NewDatabase() + ";Pooling=False;DateTime Format=Ticks"))
+			{
+				new SQLiteCommand("CREATE TABLE d (d DATETIME)", connection).ExecuteNonQuery();
+				var insert = new SQLiteCommand("INSERT INTO d VALUES (:d)", connection);
+				insert.Parameters.AddWithValue("d", moment);
+				insert.ExecuteNonQuery();
+				using (var reader = new SQLiteCommand("SELECT d FROM d", connection).ExecuteReader())
+				{
+					Assert.True(reader.Read());
+					Assert.Equal(moment, reader.GetValue(0));
+					Assert.Equal(moment, ((SQLiteDateTime)reader.GetProviderSpecificValue(0)).Value);
+				}
+				var table = new DataTable();
+				new SQLiteDataAdapter("SELECT d FROM d", connection).Fill(table);
+				Assert.Equal(moment, table.Rows[0][0]);
+			}
+		}
+
+		[Fact]
 		public void BuilderQuotingRules()
 		{
 			var builder = new SQLiteCommandBuilder();
 			Assert.Equal("\"main\".\"my\"\"tab\"", builder.QuoteIdentifier("main.my\"tab"));
 			Assert.Equal("\"main\".\"tab\"", builder.QuoteIdentifier("\"main\".tab"));
 			Assert.Equal("my\"tab", builder.UnquoteIdentifier("\"my\"\"tab\""));
-			Assert.Throws<ArgumentException>(() => builder.UnquoteIdentifier("tab"));
+			Assert.Equal("The identifier tab is not quoted.", Assert.Throws<ArgumentException>(() => builder.UnquoteIdentifier("tab")).Message);
 			builder.Quoted = false;
 			Assert.Equal("main.tab", builder.QuoteIdentifier("main.tab"));
 			Assert.Throws<InvalidOperationException>(() => builder.SchemaSeparator = ":");

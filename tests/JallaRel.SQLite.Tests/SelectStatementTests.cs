@@ -71,6 +71,16 @@ namespace JallaRel.SQLite.Tests
 			Assert.Equal("SELECT DISTINCT b FROM t GROUP BY a HAVING count(*) > 1", s.ToString());
 		}
 
+		[Fact]
+		public void DistinctEditsTheParsedText()
+		{
+			SQLiteSelectStatement s = SQLiteSelectStatement.Parse("SELECT a FROM t", ParserBehavior.All);
+			s.Distinct = true;
+			Assert.Equal("SELECT distinct a FROM t", s.ToString());
+			s.Distinct = false;
+			Assert.DoesNotContain("distinct", s.ToString());
+		}
+
 		[Theory]
 		[InlineData("SELECT a FROM t WHERE (a = 1))")]
 		[InlineData("SELECT (a FROM t")]

@@ -2,6 +2,7 @@ using System;
 using System.Globalization;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace JallaRel.SQLite
 {
@@ -320,14 +321,21 @@ namespace JallaRel.SQLite
 		}
 
 		/// <summary>
-		/// The rows the statement changed; -1 for a statement that returns columns.
+		/// The rows the statement changed; -1 for a statement that returns columns or is no
+		/// INSERT, UPDATE, DELETE or REPLACE, as sqlite3_changes keeps the count of the last of those.
 		/// </summary>
 		internal int Rows_AffectCount(SQLiteStatement statement)
 		{
-			if (Column_Count(statement) > 0)
+			if (Column_Count(statement) > 0 || !ChangingStatement.IsMatch(statement.Sql ?? ""))
 				return -1;
 			return SQLiteNativeMethods.sqlite3_changes(db);
 		}
+
+		/// <summary>
+		/// A statement text that starts, past blanks and comments, with a word that changes rows.
+		/// </summary>
+		private static readonly Regex ChangingStatement = new Regex(@"^(?>\s|--[^\n]*|/\*.*?\*/)*(INSERT|UPDATE|DELETE|REPLACE|WITH)\b",
+			RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.CultureInvariant);
 
 		private static byte[] ToUtf8(string text, bool terminate)
 		{

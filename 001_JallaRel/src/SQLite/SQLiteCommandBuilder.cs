@@ -235,7 +235,7 @@ namespace JallaRel.SQLite
                 if (quotedIdentifier.Length < 2 || !quotedIdentifier.StartsWith(QuotePrefix) ||
                     !quotedIdentifier.EndsWith(QuoteSuffix))
                 {
-                    throw new ArgumentException(ResourceStrings.GetString("IdentifierIsNotQuoted"));
+                    throw new ArgumentException(String.Format(ResourceStrings.GetString("IdentifierIsNotQuoted"), quotedIdentifier));
                 }
 
                 return quotedIdentifier.Substring(QuotePrefix.Length,

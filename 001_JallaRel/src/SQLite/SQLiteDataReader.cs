@@ -613,8 +613,8 @@ namespace JallaRel.SQLite
 
                 // The value's storage type is refined by the declared type. A NULL value takes its
                 // type entirely from the declaration. An integer declared as INT/BOOL/DOUBLE
-                // narrows to Int32, Int16 or Double. Text declared as a date or time becomes
-                // DateTime, and text declared as binary becomes Blob.
+                // narrows to Int32, Int16 or Double. Text or an integer (Ticks format) declared as
+                // a date or time becomes DateTime, and text declared as binary becomes Blob.
                 if (r == SQLiteType.Null)
                 {
                     r = SQLiteConvert.DbTypeToSqliteType(this.GetDbType(i));
@@ -637,6 +637,12 @@ namespace JallaRel.SQLite
                     if (dt == DbType.Double)
                     {
                         r = SQLiteType.Double;
+                    }
+                    if (dt == DbType.Date ||
+                        dt == DbType.DateTime ||
+                        dt == DbType.Time)
+                    {
+                        r = SQLiteType.DateTime;
                     }
                 }
                 else if (r == SQLiteType.Text)

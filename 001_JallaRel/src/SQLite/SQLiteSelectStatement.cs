@@ -316,6 +316,8 @@ namespace JallaRel.SQLite
 		/// </summary>
 		private void TransformDistinctOptions(StringBuilder text, ref int delta, ref int endPos)
 		{
+			// Distinct stands for the DISTINCT word; ALL stays as parsed.
+			_sqliteselectOptions = base.Distinct ? _sqliteselectOptions | SelectOption.Distinct : _sqliteselectOptions & ~SelectOption.Distinct;
 			if (_sqliteselectOptions == SelectOption.None && _using == null)
 				return;
 			if (_sqliteselectOptions == SelectOption.None && _using != null)
@@ -541,7 +543,7 @@ namespace JallaRel.SQLite
 		internal SelectOption SelectOptions
 		{
 			get { return _sqliteselectOptions; }
-			set { _sqliteselectOptions = value; }
+			set { _sqliteselectOptions = value; base.Distinct = (value & SelectOption.Distinct) != 0; }
 		}
 
 		/// <summary>

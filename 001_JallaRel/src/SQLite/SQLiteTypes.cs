@@ -478,7 +478,7 @@ namespace JallaRel.SQLite
 		{
 			// A null blob gives an empty array, never null.
 			if (this.NullFlag || MemoryBuffer == null) return new byte[0];
-			else return this.MemoryBuffer.GetBuffer();
+			else return this.MemoryBuffer.ToArray();
 		}
 		
 		#endregion
@@ -557,9 +557,8 @@ namespace JallaRel.SQLite
 		/// </summary>
 		public byte[] Value
 		{
-			// Returns the internal array, so writing to it changes the blob. A null blob returns
-			// null.
-			get { return this.NullFlag || this.MemoryBuffer == null ? null : MemoryBuffer.GetBuffer(); }
+			// Returns a copy of the Length bytes of data. A null blob returns null.
+			get { return this.NullFlag || this.MemoryBuffer == null ? null : MemoryBuffer.ToArray(); }
 		}		
 													  
 		/// <summary>
