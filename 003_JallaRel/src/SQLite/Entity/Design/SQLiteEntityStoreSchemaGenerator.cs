@@ -32,7 +32,7 @@ namespace JallaRel.SQLite.Entity.Design {
 
             /// <summary>
             /// Null connection, null or empty DataSource, and ":memory:" in any letter case all
-            /// give "memory". Any other DataSource gives the file name after SQLitePathHelper.b,
+            /// give "memory". Any other DataSource gives the file name after SQLiteConvert.ExpandDataDirectory,
             /// minus its extension, so a path ending in shop.db gives shop.
             /// </summary>
             private string GetCatalogName(SQLiteConnection connection) {
@@ -46,7 +46,7 @@ namespace JallaRel.SQLite.Entity.Design {
                 if (string.Compare(str, ":MEMORY:", true, CultureInfo.InvariantCulture) == 0)
                     str = "memory";
                 else {
-                    str = System.IO.Path.GetFileNameWithoutExtension(SQLitePathHelper.b(str));
+                    str = System.IO.Path.GetFileNameWithoutExtension(SQLiteConvert.ExpandDataDirectory(str));
                 }
                 return str;
             }
@@ -133,19 +133,22 @@ namespace JallaRel.SQLite.Entity.Design {
                             newRow[generator.g()] = tableColumn["Nullable"];
                             newRow[generator.i()] = SQLiteTypeMapper.a(tableColumn["TypeName"] as string);
                             bool isIndex = false;
-                            // A column counts as a key when any index-column row has the same
-                            // name, ignoring case; the first match ends the search.
+                            bool isIdentity = false;
+                            // A primary-key column counts as a key when an index-column row has
+                            // the same name, ignoring case; the first match ends the search. Only
+                            // an INTEGER PRIMARY KEY (the rowid, which the database assigns) has
+                            // the provider's sqlite_master_PK_ index, and only it is an identity.
                             foreach (System.Data.DataRow indexRow in indexDetails.Rows) {
-                                if (string.Compare((string)indexRow["Name"], (string)tableColumn["Name"], true) == 0) {
+                                if (string.Compare((string)indexRow["Name"], (string)tableColumn["Name"], true) == 0 && (bool)tableColumn["PrimaryKey"]) {
                                     isIndex = true;
+                                    isIdentity = ((string)indexRow["Index"]).StartsWith("sqlite_master_PK_", System.StringComparison.Ordinal);
                                     break;
                                 }
                             }
                             // A key column reuses its one-based column ordinal as its key ordinal,
-                            // so the third column (Position 2) gets 3. Other columns get DBNull,
-                            // and IsIdentity follows the same test.
+                            // so the third column (Position 2) gets 3. Other columns get DBNull.
                             newRow[generator.k()] = isIndex ? newRow[generator.n()] : System.DBNull.Value;
-                            newRow["IsIdentity"] = isIndex;
+                            newRow["IsIdentity"] = isIdentity;
                         }
                     }
                 }

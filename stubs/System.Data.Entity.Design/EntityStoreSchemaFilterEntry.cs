@@ -1,0 +1,39 @@
+// Stand-in: the filter types of System.Data.Entity.Design, which the .NET Framework has and Mono
+// lacks. They only carry the values the store-schema generator reads: which objects (by name and
+// type) a generation allows or excludes.
+using System;
+
+namespace System.Data.Entity.Design
+{
+	[Flags]
+	public enum EntityStoreSchemaFilterObjectTypes
+	{
+		None = 0,
+		Table = 1,
+		View = 2,
+	}
+
+	public enum EntityStoreSchemaFilterEffect
+	{
+		Allow = 0,
+		Exclude = 1,
+	}
+
+	public class EntityStoreSchemaFilterEntry
+	{
+		public EntityStoreSchemaFilterEntry(string catalog, string schema, string name, EntityStoreSchemaFilterObjectTypes types, EntityStoreSchemaFilterEffect effect)
+		{
+			Catalog = catalog;
+			Schema = schema;
+			Name = name;
+			Types = types;
+			Effect = effect;
+		}
+
+		public string Catalog { get; private set; }
+		public string Schema { get; private set; }
+		public string Name { get; private set; }
+		public EntityStoreSchemaFilterObjectTypes Types { get; private set; }
+		public EntityStoreSchemaFilterEffect Effect { get; private set; }
+	}
+}

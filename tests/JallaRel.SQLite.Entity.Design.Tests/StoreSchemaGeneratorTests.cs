@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.Data.Entity.Design;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using JallaRel.SQLite.Entity.Design;
+using JallaRel.SQLite.Tests;
+using Xunit;
+
+namespace JallaRel.SQLite.Entity.Design.Tests
+{
+	public class StoreSchemaGeneratorTests
+	{
+		private static readonly XNamespace Ssdl = "http://schemas.microsoft.com/ado/2006/04/edm/ssdl";
+
+		private static readonly string[] Shop = {
+			"CREATE TABLE customer (id INTEGER PRIMARY KEY, name VARCHAR(50) NOT NULL, note TEXT)",
+			"CREATE INDEX customer_name ON customer (name)",
+			"CREATE TABLE line (orderno INT NOT NULL, pos INT NOT NULL, customer_id INTEGER REFERENCES customer (id), price REAL, PRIMARY KEY (orderno, pos))",
+			"CREATE VIEW names AS SELECT id, name FROM customer",
+			"CREATE TABLE log (text TEXT)",
+		};
+
+		/// <summary>
+		/// A generator on a new database file whose store connection is opened behind the licence
+		/// check and holds the statements' objects.
+		/// </summary>
+		private static SQLiteEntityStoreSchemaGenerator Generator(string dataSource, params string[] statements)
+		{
+			var generator = new SQLiteEntityStoreSchemaGenerator("JallaRel.SQLite", "Data Source=" + dataSource + ";Pooling=False", "Shop.Store");
+			var connection = TestConnections.Open((SQLiteConnection)generator.schemaGenerator.GetStoreConnection());
+			foreach (string sql in statements)
+				using (var command = new SQLiteCommand(sql, connection))
+					command.ExecuteNonQuery();
+			return generator;
+		}
+
+		private static EntityStoreSchemaFilterEntry Entry(string name, EntityStoreSchemaFilterObjectTypes types, EntityStoreSchemaFilterEffect effect = EntityStoreSchemaFilterEffect.Allow)
+		{
+			return new EntityStoreSchemaFilterEntry(null, null, name, types, effect);
+		}
+
+		private static List<EntityStoreSchemaFilterEntry> Allow(params string[] names)
+		{
+			return names.Select(n => Entry(n, EntityStoreSchemaFilterObjectTypes.Table | EntityStoreSchemaFilterObjectTypes.View)).ToList();
+		}
+
+		private static XElement Write(SQLiteEntityStoreSchemaGenerator generator)
+		{
+			string file = Path.Combine(Path.GetTempPath(), "jallarel-" + Guid.NewGuid().ToString("N") + ".ssdl");
+			generator.WriteStoreSchema(file);
+			return XElement.Load(file);
+		}
+
+		private static XElement EntityType(XElement schema, string name)
+		{
+			return schema.Elements(Ssdl + "EntityType").SingleOrDefault(e => (string)e.Attribute("Name") == name);
+		}
+
+		private static string Property(XElement entityType, string name)
+		{
+			var p = entityType.Elements(Ssdl + "Property").Single(e => (string)e.Attribute("Name") == name);
+			return string.Join(" ", new[] { "Type", "Nullable", "StoreGeneratedPattern" }.Select(a => (string)p.Attribute(a)).Where(v => v != null));
+		}
+
+		private static string[] Keys(XElement entityType)
+		{
+			return entityType.Element(Ssdl + "Key").Elements().Select(e => (string)e.Attribute("Name")).ToArray();
+		}
+
+		[Fact]
+		public void GenerateWritesTablesViewsKeysAndForeignKeys()
+		{
+			var generator = Generator(TestConnections.NewDatabase(), Shop);
+
+			var errors = generator.GenerateStoreMetadata(Allow("customer", "line", "names"));
+			var schema = Write(generator);
+
+			Assert.Empty(errors);
+			Assert.Equal("Shop.Store", (string)schema.Attribute("Namespace"));
+			Assert.Equal("JallaRel.SQLite", (string)schema.Attribute("Provider"));
+			var sets = schema.Element(Ssdl + "EntityContainer").Elements(Ssdl + "EntitySet").Select(e => (string)e.Attribute("Name"));
+			Assert.Equal(new[] { "customer", "line", "names" }, sets);
+
+			var customer = EntityType(schema, "customer");
+			Assert.Equal(new[] { "id" }, Keys(customer));
+			Assert.Equal("INTEGER false Identity", Property(customer, "id"));
+			Assert.Equal("TEXT false", Property(customer, "name"));
+			Assert.Equal("TEXT true", Property(customer, "note"));
+
+			var line = EntityType(schema, "line");
+			Assert.Equal(new[] { "orderno", "pos" }, Keys(line));
+			Assert.Equal("INT false", Property(line, "orderno"));
+			Assert.Equal("REAL true", Property(line, "price"));
+
+			var names = EntityType(schema, "names");
+			Assert.Equal(new[] { "id" }, Keys(names));
+			Assert.Equal("TEXT true", Property(names, "name"));
+
+			var association = schema.Element(Ssdl + "Association");
+			Assert.Equal(new[] { "customer 0..1", "line *" }, association.Elements(Ssdl + "End").Select(e => e.Attribute("Role").Value + " " + e.Attribute("Multiplicity").Value));
+			var constraint = association.Element(Ssdl + "ReferentialConstraint");
+			Assert.Equal("id", constraint.Element(Ssdl + "Principal").Element(Ssdl + "PropertyRef").Attribute("Name").Value);
+			Assert.Equal("customer_id", constraint.Element(Ssdl + "Dependent").Element(Ssdl + "PropertyRef").Attribute("Name").Value);
+			Assert.Single(schema.Element(Ssdl + "EntityContainer").Elements(Ssdl + "AssociationSet"));
+		}
+
+		[Fact]
+		public void FirstFilterEntryCoveringTheTypeDecides()
+		{
+			var generator = Generator(TestConnections.NewDatabase(), Shop);
+
+			generator.GenerateStoreMetadata(new[] {
+				Entry("CUSTOMER", EntityStoreSchemaFilterObjectTypes.View),
+				Entry("customer", EntityStoreSchemaFilterObjectTypes.Table, EntityStoreSchemaFilterEffect.Exclude),
+				Entry("customer", EntityStoreSchemaFilterObjectTypes.Table),
+				Entry("LINE", EntityStoreSchemaFilterObjectTypes.Table),
+				Entry("names", EntityStoreSchemaFilterObjectTypes.Table),
+			});
+
+			Assert.Equal(new[] { "line" }, generator.EntityContainer.BaseEntitySets.Select(s => s.Name));
+		}
+
+		[Fact]
+		public void UnknownNameAndEmptyFiltersReadNothing()
+		{
+			var generator = Generator(TestConnections.NewDatabase(), Shop);
+
+			Assert.Empty(generator.GenerateStoreMetadata(Allow("nothing")));
+			Assert.Empty(generator.EntityContainer.BaseEntitySets);
+			TestConnections.Open((SQLiteConnection)generator.schemaGenerator.GetStoreConnection());
+			Assert.Empty(generator.GenerateStoreMetadata(new EntityStoreSchemaFilterEntry[0]));
+			Assert.Empty(Write(generator).Elements(Ssdl + "EntityType"));
+		}
+
+		[Fact]
+		public void KeylessTableAndForeignKeyToAnExcludedTableAreLeftOutWithWarnings()
+		{
+			var generator = Generator(TestConnections.NewDatabase(), Shop);
+
+			var errors = generator.GenerateStoreMetadata(Allow("line", "log"));
+
+			Assert.Equal(new[] { "line" }, generator.EntityContainer.BaseEntitySets.Select(s => s.Name));
+			Assert.Equal(2, errors.Count);
+			Assert.Contains(errors, e => e.Message.Contains("'log'"));
+			Assert.Contains(errors, e => e.Message.Contains("FK_line_customer_0"));
+		}
+
+		[Fact]
+		public void CatalogIsTheFileNameOrMemory()
+		{
+			string file = Path.Combine(Path.GetTempPath(), "shop-" + Guid.NewGuid().ToString("N") + ".db");
+			SQLiteConnection.CreateFile(file);
+			var onFile = Generator(file, Shop).schemaGenerator.GenerateStoreSchema(Allow("customer"));
+			var inMemory = Generator(":memory:", Shop).schemaGenerator.GenerateStoreSchema(Allow("customer"));
+
+			Assert.Equal(Path.GetFileNameWithoutExtension(file), onFile.Rows[0][onFile.l()]);
+			Assert.Equal("memory", inMemory.Rows[0][inMemory.l()]);
+		}
+
+		[Fact]
+		public void GenerationOpensThroughTheLicenceCheck()
+		{
+			var generator = new SQLiteEntityStoreSchemaGenerator("JallaRel.SQLite", "Data Source=" + TestConnections.NewDatabase(), "Shop.Store");
+
+			Assert.Throws<SQLiteException>(() => generator.GenerateStoreMetadata(Allow("customer")));
+		}
+	}
+}
