@@ -15,7 +15,7 @@ namespace JallaRel.SQLite.Entity.Design.Tests
 		private static readonly XNamespace Ssdl = "http://schemas.microsoft.com/ado/2006/04/edm/ssdl";
 
 		private static readonly string[] Shop = {
-			"CREATE TABLE customer (id INTEGER PRIMARY KEY, name VARCHAR(50) NOT NULL, note TEXT)",
+			"CREATE TABLE customer (id INTEGER PRIMARY KEY, name VARCHAR(50) NOT NULL, note TEXT, active BOOLEAN, joined DATE, uid UNIQUEIDENTIFIER, photo)",
 			"CREATE INDEX customer_name ON customer (name)",
 			"CREATE TABLE line (orderno INT NOT NULL, pos INT NOT NULL, customer_id INTEGER REFERENCES customer (id), price REAL, PRIMARY KEY (orderno, pos))",
 			"CREATE VIEW names AS SELECT id, name FROM customer",
@@ -88,6 +88,7 @@ namespace JallaRel.SQLite.Entity.Design.Tests
 			Assert.Equal("INTEGER false Identity", Property(customer, "id"));
 			Assert.Equal("TEXT false", Property(customer, "name"));
 			Assert.Equal("TEXT true", Property(customer, "note"));
+			Assert.Equal(new[] { "BOOL true", "DATETIME true", "GUID true", "BLOB true" }, new[] { "active", "joined", "uid", "photo" }.Select(c => Property(customer, c)));
 
 			var line = EntityType(schema, "line");
 			Assert.Equal(new[] { "orderno", "pos" }, Keys(line));
