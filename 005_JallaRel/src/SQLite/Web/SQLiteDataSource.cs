@@ -193,10 +193,13 @@ namespace JallaRel.SQLite.Web
                         // The count query wraps the original, unpaged command text, so it must be
                         // built before that text is rewritten below. It then counts every matching
                         // row, not just the current page. It reuses the select command's
-                        // connection.
-                        SetRecordCountCommand(new SQLiteCommand(
+                        // connection and copies of its parameters.
+                        SQLiteCommand countCommand = new SQLiteCommand(
                           "select count(*) from (" + args.Command.CommandText + ") a",
-                          (SQLiteConnection)args.Command.Connection));
+                          (SQLiteConnection)args.Command.Connection);
+                        foreach (SQLiteParameter parameter in args.Command.Parameters)
+                            countCommand.Parameters.Add((SQLiteParameter)parameter.Clone());
+                        SetRecordCountCommand(countCommand);
 
                         // Parsing the whole statement lets ORDER BY and LIMIT be replaced
                         // structurally instead of by string edits.
@@ -213,10 +216,12 @@ namespace JallaRel.SQLite.Web
                         }
 
                         // These values come from the bound control's page. For the third page of
-                        // 10 rows it passes StartRowIndex 20 and MaximumRows 10.
-                        selectStmt.Limit = new SQLiteSelectLimit(
-                            args.Arguments.StartRowIndex,
-                            args.Arguments.MaximumRows);
+                        // 10 rows it passes StartRowIndex 20 and MaximumRows 10; MaximumRows 0
+                        // asks for no page, and the command keeps its own LIMIT.
+                        if (args.Arguments.MaximumRows > 0)
+                            selectStmt.Limit = new SQLiteSelectLimit(
+                                args.Arguments.StartRowIndex,
+                                args.Arguments.MaximumRows);
 
                         args.Command.CommandText = selectStmt.ToString();
                     }
