@@ -150,9 +150,11 @@ namespace JallaRel.Common.Web.Providers
                 string sql = scope == PersonalizationScope.Shared
                     ? "SELECT path, lastupdateddate, LENGTH(pagesettings)," +
                         " (SELECT COALESCE(SUM(LENGTH(u.pagesettings)), 0) FROM aspnet_personalization u" +
-                        " WHERE u.applicationname = s.applicationname AND u.path = s.path AND u.username <> '')," +
+                        " WHERE LOWER(u.applicationname) = LOWER(s.applicationname)" +
+                        " AND LOWER(u.path) = LOWER(s.path) AND u.username <> '')," +
                         " (SELECT COUNT(*) FROM aspnet_personalization u" +
-                        " WHERE u.applicationname = s.applicationname AND u.path = s.path AND u.username <> '')," +
+                        " WHERE LOWER(u.applicationname) = LOWER(s.applicationname)" +
+                        " AND LOWER(u.path) = LOWER(s.path) AND u.username <> '')," +
                         " username FROM aspnet_personalization s"
                     : "SELECT path, lastupdateddate, LENGTH(pagesettings), 0, 0, username FROM aspnet_personalization";
                 DbCommand cmd = CreateStateCommand(sql, " ORDER BY path, username LIMIT :pagesize OFFSET :offset",
