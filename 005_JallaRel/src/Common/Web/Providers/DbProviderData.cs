@@ -22,21 +22,6 @@ namespace JallaRel.Common.Web.Providers
             _applicationName = applicationName;
         }
 
-        internal ProviderBase Owner
-        {
-            get { return _owner; }
-        }
-
-        internal DbProviderFactory Factory
-        {
-            get { return _factory; }
-        }
-
-        internal string ApplicationName
-        {
-            get { return _applicationName; }
-        }
-
         /// <summary>
         /// Replaces the ":" before each parameter name in the SQL text.
         /// </summary>
