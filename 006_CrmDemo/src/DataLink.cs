@@ -1,0 +1,59 @@
+using System.ComponentModel;
+using System.Data;
+using System.Runtime.CompilerServices;
+using System.Windows.Forms;
+
+namespace JallaRel.Data
+{
+    /// <summary>
+    /// A binding source. A DataMember that names a relation of the DataSource table makes the
+    /// link show the child rows of the current row of the table's main link (the link last given
+    /// that table with no DataMember) and follow that row as the main link moves.
+    /// </summary>
+    public class DataLink : BindingSource
+    {
+        private static readonly ConditionalWeakTable<object, DataLink> mainLinks = new ConditionalWeakTable<object, DataLink>();
+        private object dataSource;
+        private string dataMember = "";
+
+        [AttributeProvider(typeof(IListSource))]
+        [RefreshProperties(RefreshProperties.Repaint)]
+        [DefaultValue(null)]
+        public new object DataSource
+        {
+            get { return dataSource; }
+            set
+            {
+                dataSource = value;
+                Link();
+            }
+        }
+
+        [RefreshProperties(RefreshProperties.Repaint)]
+        [DefaultValue("")]
+        public new string DataMember
+        {
+            get { return dataMember; }
+            set
+            {
+                dataMember = value == null ? "" : value;
+                Link();
+            }
+        }
+
+        private void Link()
+        {
+            DataTable table = dataSource as DataTable;
+            DataLink mainLink = null;
+            if (table != null && dataMember.Length > 0 && table.ChildRelations.Contains(dataMember))
+                mainLinks.TryGetValue(table, out mainLink);
+            base.DataSource = mainLink != null ? mainLink : dataSource;
+            base.DataMember = dataMember;
+            if (dataSource != null && dataMember.Length == 0)
+            {
+                mainLinks.Remove(dataSource);
+                mainLinks.Add(dataSource, this);
+            }
+        }
+    }
+}

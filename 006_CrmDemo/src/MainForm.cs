@@ -1,0 +1,197 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Windows.Forms;
+using JallaRel.Common;
+using JallaRel.SQLite;
+
+namespace CrmDemo
+{
+    /// <summary>
+    /// The demo's window: crmDemoDataSet holds the orders of the demo's database, which an
+    /// OrderFormControl edits; the navigator moves between the orders and saves them.
+    /// </summary>
+    public class MainForm : Form
+    {
+        /// <summary>
+        /// The database file beside the program; created with CrmDemo.sql when it is missing.
+        /// </summary>
+        private static readonly string folder = AppDomain.CurrentDomain.BaseDirectory;
+
+        private SQLiteDataSet crmDemoDataSet;
+        private BindingNavigator ordersNavigator;
+        private ToolStripButton saveButton;
+        private StatusStrip statusStrip;
+        private ToolStripStatusLabel statusLabel;
+        private OrderFormControl orderFormControl;
+        private string error;
+
+        public MainForm()
+            : this(new SQLiteConnection("Data Source=" + Path.Combine(folder, "CrmDemo.db")))
+        {
+        }
+
+        /// <summary>
+        /// A closed connection is opened here; an open one is used as it is.
+        /// </summary>
+        public MainForm(SQLiteConnection connection)
+        {
+            InitializeComponent();
+            crmDemoDataSet.Connection = connection;
+            // OrderFormControl finds the tables by name.
+            GlobalComponentsCache.Add("MainForm.crmDemoDataSet", crmDemoDataSet);
+            LoadData();
+            orderFormControl = new OrderFormControl();
+            orderFormControl.Dock = DockStyle.Fill;
+            Controls.Add(orderFormControl);
+            Controls.SetChildIndex(orderFormControl, 0);
+            ordersNavigator.BindingSource = orderFormControl.DataLink;
+        }
+
+        private void LoadData()
+        {
+            SQLiteConnection connection = crmDemoDataSet.Connection;
+            if (connection.State != ConnectionState.Open)
+            {
+                try
+                {
+                    connection.Open();
+                }
+                catch (SQLiteException e)
+                {
+                    error = "Open refused: no licence for this provider. " + e.Message;
+                    statusLabel.Text = error;
+                    return;
+                }
+            }
+            using (SQLiteCommand command = new SQLiteCommand("SELECT count(*) FROM sqlite_master WHERE name = :name", connection))
+            {
+                command.Parameters.Add("name", SQLiteType.Text).Value = "Orders";
+                if (Convert.ToInt64(command.ExecuteScalar()) == 0)
+                    new SQLiteScript(File.ReadAllText(Path.Combine(folder, "CrmDemo.sql")), connection).Execute();
+            }
+            // Parent tables come first in the data set, so that each line finds its order.
+            foreach (SQLiteDataTable table in crmDemoDataSet.Tables)
+                table.Fill();
+        }
+
+        /// <summary>
+        /// Commits the pending edits of the bound controls and writes all changes to the database.
+        /// </summary>
+        public void Save()
+        {
+            Validate();
+            EndEdits(this);
+            foreach (SQLiteDataTable table in crmDemoDataSet.Tables)
+                table.Update();
+        }
+
+        private static void EndEdits(Control parent)
+        {
+            foreach (Control control in parent.Controls)
+            {
+                foreach (Binding binding in control.DataBindings)
+                    binding.BindingManagerBase.EndCurrentEdit();
+                DataGridView grid = control as DataGridView;
+                if (grid != null && grid.DataSource != null)
+                {
+                    grid.EndEdit();
+                    grid.BindingContext[grid.DataSource, grid.DataMember].EndCurrentEdit();
+                }
+                EndEdits(control);
+            }
+        }
+
+        private void saveButton_Click(object sender, EventArgs e)
+        {
+            Save();
+            statusLabel.Text = "Saved.";
+        }
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            // Mono's combo boxes take their bound value before their list, and then select the
+            // list's first item: the values are read again now that all are bound.
+            orderFormControl.DataLink.ResetCurrentItem();
+        }
+
+        protected override void OnShown(EventArgs e)
+        {
+            base.OnShown(e);
+            if (error != null)
+                MessageBox.Show(this, error, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
+
+        /// <summary>
+        /// Adds a table that fills itself with all rows of the database table of its name; the
+        /// columns come in pairs of name and type.
+        /// </summary>
+        private SQLiteDataTable AddTable(string name, params object[] columns)
+        {
+            SQLiteDataTable table = new SQLiteDataTable(name);
+            table.SelectCommand = new SQLiteCommand("SELECT * FROM " + name);
+            for (int i = 0; i < columns.Length; i += 2)
+                table.Columns.Add((string)columns[i], (Type)columns[i + 1]);
+            crmDemoDataSet.Tables.Add(table);
+            return table;
+        }
+
+        private void InitializeComponent()
+        {
+            this.crmDemoDataSet = new JallaRel.SQLite.SQLiteDataSet();
+            this.ordersNavigator = new System.Windows.Forms.BindingNavigator(true);
+            this.saveButton = new System.Windows.Forms.ToolStripButton();
+            this.statusStrip = new System.Windows.Forms.StatusStrip();
+            this.statusLabel = new System.Windows.Forms.ToolStripStatusLabel();
+            this.SuspendLayout();
+            // 
+            // crmDemoDataSet
+            // 
+            this.crmDemoDataSet.DataSetName = "CrmDemoDataSet";
+            AddTable("Company", "CompanyID", typeof(long), "CompanyName", typeof(string));
+            AddTable("PersonContact", "ContactID", typeof(long), "CompanyID", typeof(long), "FirstName", typeof(string),
+                "LastName", typeof(string));
+            AddTable("Products", "ProductID", typeof(long), "ProductName", typeof(string), "Price", typeof(double));
+            DataTable orders = AddTable("Orders", "OrderID", typeof(long), "CompanyID", typeof(long), "ContactID", typeof(long),
+                "OrderDate", typeof(DateTime), "Freight", typeof(double), "ShipDate", typeof(DateTime),
+                "ShipCompanyID", typeof(long), "Discount", typeof(double));
+            DataTable orderDetails = AddTable("OrderDetails", "OrderID", typeof(long), "ProductID", typeof(long),
+                "Price", typeof(double), "Quantity", typeof(long));
+            this.crmDemoDataSet.Relations.Add("OrderDetails_Order", orders.Columns["OrderID"], orderDetails.Columns["OrderID"]);
+            // 
+            // ordersNavigator
+            // 
+            this.ordersNavigator.Items.Add(this.saveButton);
+            this.ordersNavigator.Name = "ordersNavigator";
+            // 
+            // saveButton
+            // 
+            this.saveButton.DisplayStyle = System.Windows.Forms.ToolStripItemDisplayStyle.Text;
+            this.saveButton.Name = "saveButton";
+            this.saveButton.Text = "Save";
+            this.saveButton.Click += new System.EventHandler(this.saveButton_Click);
+            // 
+            // statusStrip
+            // 
+            this.statusStrip.Items.Add(this.statusLabel);
+            this.statusStrip.Name = "statusStrip";
+            // 
+            // statusLabel
+            // 
+            this.statusLabel.Name = "statusLabel";
+            // 
+            // MainForm
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(435, 370);
+            this.Controls.Add(this.ordersNavigator);
+            this.Controls.Add(this.statusStrip);
+            this.Name = "MainForm";
+            this.Text = "CRM Demo";
+            this.ResumeLayout(false);
+            this.PerformLayout();
+        }
+    }
+}

@@ -1,0 +1,112 @@
+using System;
+using System.Data;
+using System.Linq;
+using System.Reflection;
+using System.Windows.Forms;
+using CrmDemo;
+using JallaRel.Common;
+using JallaRel.SQLite;
+using JallaRel.SQLite.Tests;
+using Xunit;
+
+namespace CrmDemo.Tests
+{
+	public class MainFormTests
+	{
+		private static T Find<T>(Control parent, string name) where T : Control
+		{
+			return (T)parent.Controls.Find(name, true).Single();
+		}
+
+		private static object[] Quantities(DataGridView grid)
+		{
+			return grid.Rows.Cast<DataGridViewRow>().Where(row => !row.IsNewRow).Select(row => row.Cells[2].Value).ToArray();
+		}
+
+		private static object Scalar(SQLiteConnection connection, string sql)
+		{
+			return new SQLiteCommand(sql, connection).ExecuteScalar();
+		}
+
+		[Fact]
+		public void StartsOnANewDatabaseWithTheRowsOfItsScript()
+		{
+			using (var connection = TestConnections.OpenNew())
+			using (var form = new MainForm(connection))
+			{
+				var set = (DataSet)GlobalComponentsCache.GetObjectByName("MainForm.crmDemoDataSet");
+				Assert.Same(set.Tables["Orders"], GlobalComponentsCache.GetObjectByName("MainForm.crmDemoDataSet.Orders"));
+				Assert.Equal(new[] { 3, 3, 3, 2, 3 }, set.Tables.Cast<DataTable>().Select(table => table.Rows.Count));
+				var control = form.Controls.OfType<OrderFormControl>().Single();
+				Assert.Same(set, control.MainDataSet);
+				form.Show();
+				Application.DoEvents();
+				Assert.Equal("1", Find<TextBox>(control, "orderIDTextBox").Text);
+				Assert.Equal("Northwind Traders", Find<ComboBox>(control, "companyNameComboBox").Text);
+				Assert.Equal("Anna", Find<ComboBox>(control, "firstNameComboBox").Text);
+				Assert.Equal("Blue Sky Freight", Find<ComboBox>(control, "companyNameComboBox1").Text);
+				Assert.Equal(new DateTime(2024, 3, 1), Find<DateTimePicker>(control, "orderDateDateTimePicker").Value);
+				Assert.Equal(new object[] { 4L, 10L }, Quantities(Find<DataGridView>(control, "ordersDataGridView")));
+			}
+		}
+
+		[Fact]
+		public void EditsAnOrderAndItsLinesAndSavesThem()
+		{
+			using (var connection = TestConnections.OpenNew())
+			{
+				using (var form = new MainForm(connection))
+				{
+					form.Show();
+					Application.DoEvents();
+					var control = form.Controls.OfType<OrderFormControl>().Single();
+					var grid = Find<DataGridView>(control, "ordersDataGridView");
+					control.DataLink.MoveNext();
+					Application.DoEvents();
+					Assert.Equal("2", Find<TextBox>(control, "orderIDTextBox").Text);
+					Assert.Equal("Green Valley Foods", Find<ComboBox>(control, "companyNameComboBox").Text);
+					Assert.Equal(new object[] { 6L }, Quantities(grid));
+
+					var freight = Find<TextBox>(control, "freightTextBox");
+					freight.Focus();
+					freight.Text = "9.25";
+					grid.Focus();
+					grid.CurrentCell = grid[0, 0];
+					grid.BeginEdit(true);
+					var product = (DataGridViewComboBoxEditingControl)grid.EditingControl;
+					product.SelectedIndex = 2;
+					// .NET's editing control gives its text as its formatted value and raises TextChanged when
+					// its selection changes; Mono's does neither, so the test does it.
+					product.EditingControlFormattedValue = product.Text;
+					typeof(Control).GetMethod("OnTextChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(product, new object[] { EventArgs.Empty });
+					Assert.Equal(3.25, grid[1, 0].Value);
+					grid.EndEdit();
+					grid[2, 0].Value = 7L;
+					form.Save();
+					Assert.Equal(9.25, Scalar(connection, "SELECT Freight FROM Orders WHERE OrderID = 2"));
+					Assert.Equal("3,3.25,7", Scalar(connection, "SELECT ProductID || ',' || Price || ',' || Quantity FROM OrderDetails WHERE OrderID = 2"));
+				}
+				// A database that has its tables keeps its rows.
+				using (var form = new MainForm(connection))
+				{
+					var set = (DataSet)GlobalComponentsCache.GetObjectByName("MainForm.crmDemoDataSet");
+					Assert.Equal(9.25, set.Tables["Orders"].Rows.Find(2L)["Freight"]);
+				}
+			}
+		}
+
+		[Fact]
+		public void ShowsTheLicenceRefusalAndStaysEmpty()
+		{
+			string path = TestConnections.NewDatabase();
+			using (var form = new MainForm(new SQLiteConnection("Data Source=" + path)))
+			{
+				var status = Find<StatusStrip>(form, "statusStrip").Items["statusLabel"];
+				Assert.StartsWith("Open refused", status.Text);
+				var control = form.Controls.OfType<OrderFormControl>().Single();
+				Assert.Equal(0, control.DataLink.Count);
+				Assert.Equal(0L, new System.IO.FileInfo(path).Length);
+			}
+		}
+	}
+}
