@@ -91,7 +91,11 @@ namespace CrmDemo
             foreach (Control control in parent.Controls)
             {
                 foreach (Binding binding in control.DataBindings)
+                {
+                    // The value being typed: Mono's Validate does not write it.
+                    binding.WriteValue();
                     binding.BindingManagerBase.EndCurrentEdit();
+                }
                 DataGridView grid = control as DataGridView;
                 if (grid != null && grid.DataSource != null)
                 {

@@ -91,6 +91,13 @@ namespace CrmDemo.Tests
 				{
 					var set = (DataSet)GlobalComponentsCache.GetObjectByName("MainForm.crmDemoDataSet");
 					Assert.Equal(9.25, set.Tables["Orders"].Rows.Find(2L)["Freight"]);
+					// Saved while the field is still being typed.
+					form.Show();
+					var discount = Find<TextBox>(form, "discountTextBox");
+					discount.Focus();
+					discount.Text = "0.1";
+					form.Save();
+					Assert.Equal(0.1, Scalar(connection, "SELECT Discount FROM Orders WHERE OrderID = 1"));
 				}
 			}
 		}
