@@ -9,8 +9,7 @@ namespace JallaRel.SQLite.Design.Tests
 	{
 		/// <summary>
 		/// Mono's System.Design has no SqlDataSourceDesigner: only the web data source's designers
-		/// (DataSourceDesignerBase, SQLiteDataSourceDesigner; built where the web part is in the
-		/// tree) may fail to load.
+		/// (DataSourceDesignerBase, SQLiteDataSourceDesigner) may fail to load.
 		/// </summary>
 		[Fact]
 		public void EveryTypeButTheWebDataSourceDesignersLoads()
@@ -25,7 +24,9 @@ namespace JallaRel.SQLite.Design.Tests
 				foreach (Exception x in e.LoaderExceptions)
 					Assert.Contains("SqlDataSourceDesigner", x.Message);
 				Assert.Equal(2, e.Types.Count(t => t == null));
+				return;
 			}
+			Assert.NotNull(Type.GetType("System.Web.UI.Design.WebControls.SqlDataSourceDesigner, System.Design, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a"));
 		}
 	}
 }

@@ -4,6 +4,9 @@ using System.ComponentModel.Design;
 using System.Windows.Forms;
 using System.Windows.Forms.Design;
 
+// The designers' forms and the timers that answer them run on one thread at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace JallaRel.SQLite.Design.Tests
 {
 	/// <summary>

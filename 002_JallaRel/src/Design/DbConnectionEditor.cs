@@ -98,7 +98,11 @@ namespace JallaRel.Design
 				(IWindowsFormsEditorService)provider.GetService(typeof(IWindowsFormsEditorService));
 			if (service == null)
 				return value;
-			ArrayList values = GetValues(context == null ? null : context.Instance);
+			// A smart-tag list's property edits the list's component.
+			object instance = context == null ? null : context.Instance;
+			if (instance is DesignerActionList)
+				instance = ((DesignerActionList)instance).Component;
+			ArrayList values = GetValues(instance);
 			ListBox list = new ListBox();
 			list.Format += delegate(object sender, ListControlConvertEventArgs e) { e.Value = GetDisplayText(e.ListItem); };
 			list.FormattingEnabled = true;

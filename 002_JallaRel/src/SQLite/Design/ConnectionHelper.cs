@@ -8,12 +8,11 @@ using JallaRel.Common.Design;
 namespace JallaRel.SQLite.Design
 {
 	/// <summary>
-	/// SQLite connections at design time, for a designer or a site.
+	/// SQLite connections at design time, for a designer or a site: new SQLite connections and
+	/// the connection editor.
 	/// </summary>
 	internal class ConnectionHelper : ConnectionHelperService
 	{
-		private readonly IServiceProvider serviceProvider;
-
 		public ConnectionHelper(ComponentDesigner designer)
 			: this(designer.Component.Site, null)
 		{
@@ -21,7 +20,6 @@ namespace JallaRel.SQLite.Design
 
 		public ConnectionHelper(ISite site, IServiceProvider serviceProvider)
 		{
-			this.serviceProvider = serviceProvider != null ? serviceProvider : site;
 		}
 
 		public override ConnectionEditorForm CreateConnectionEditorForm(IServiceProvider provider)
