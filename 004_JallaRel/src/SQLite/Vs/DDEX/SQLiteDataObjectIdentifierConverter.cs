@@ -146,11 +146,12 @@ namespace JallaRel.SQLite.Vs.DDEX
             }
 
             // Quotes are removed only when the trimmed part starts with a double quote. In that
-            // case every double quote in the part is removed.
+            // case the enclosing quotes are removed and a doubled quote inside becomes one quote,
+            // as SplitIntoParts reads it.
             string identPart = identifierPart.Trim();
             if (identPart.StartsWith("\""))
             {
-                return identPart.Replace("\"", "");
+                return identPart.Substring(1, identPart.Length - (identPart.Length > 1 && identPart.EndsWith("\"") ? 2 : 1)).Replace("\"\"", "\"");
             }
             else
             {
@@ -178,7 +179,7 @@ namespace JallaRel.SQLite.Vs.DDEX
             // quotes are requested.
             if (withQuotes && identifierPart is string)
             {
-                return IdentifierFormatter.dd((string)identifierPart);
+                return SQLiteConvert.QuoteIfRequired((string)identifierPart);
             }
 
             return identifierPart.ToString();
@@ -186,7 +187,7 @@ namespace JallaRel.SQLite.Vs.DDEX
 
         private bool MustQuote(string name)
         {
-            return IdentifierFormatter.h(name);
+            return SQLiteConvert.NeedsQuoting(name);
         }
     }
 }

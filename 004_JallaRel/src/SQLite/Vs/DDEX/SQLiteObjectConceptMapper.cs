@@ -17,17 +17,17 @@ namespace JallaRel.SQLite.Vs.DDEX
     {
         protected override int GetNativeTypeId(string nativeType)
         {
-            return (int)IdentifierFormatter.b(IdentifierFormatter.a(nativeType));
+            return (int)SQLiteConvert.DbTypeToSqliteType(SQLiteConvert.ParseDbTypeName(nativeType));
         }
 
         protected override DbType GetDbType(string nativeType)
         {
-            return IdentifierFormatter.a(nativeType);
+            return SQLiteConvert.ParseDbTypeName(nativeType);
         }
 
         protected override Type GetClrType(string nativeType)
         {
-            return IdentifierFormatter.a(IdentifierFormatter.a(nativeType));
+            return SQLiteConvert.DbTypeToClrType(SQLiteConvert.ParseDbTypeName(nativeType));
         }
     }
 }
