@@ -48,13 +48,13 @@ namespace JallaRel.Common.Addin
                 ValidationState action = (ValidationState)(int)row["Action"];
                 Label text = new Label();
                 text.Location = new Point(4, y);
-                text.MaximumSize = new Size(width - (action == ValidationState.None ? 8 : 128), 0);
-                text.AutoSize = true;
+                int textWidth = width - (action == ValidationState.None ? 8 : 128);
                 text.ForeColor = (EditorMode)(int)row["Type"] == EditorMode.Error ? Color.DarkRed : SystemColors.ControlText;
                 EnvDTE.Project project = row["Project"] as EnvDTE.Project;
                 text.Text = (EditorMode)(int)row["Type"] + ": " + (project != null ? project.Name + ": " : "") + row["Description"];
+                text.Size = new Size(textWidth, TextRenderer.MeasureText(text.Text, text.Font, new Size(textWidth, 0), TextFormatFlags.WordBreak).Height + 2);
                 panel.Controls.Add(text);
-                int height = text.PreferredSize.Height;
+                int height = text.Height;
                 if (action != ValidationState.None)
                 {
                     Button fix = new Button();
