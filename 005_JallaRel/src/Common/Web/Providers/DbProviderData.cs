@@ -6,20 +6,15 @@ namespace JallaRel.Common.Web.Providers
 {
     /// <summary>
     /// What a provider needs to reach its database through ADO.NET: the factory that makes its
-    /// commands and parameters, the application name its rows are kept under, and the symbol that
-    /// the database puts before a parameter name.
+    /// commands and parameters, and the symbol that the database puts before a parameter name.
     /// </summary>
     internal abstract class DbProviderData
     {
-        private readonly ProviderBase _owner;
         private readonly DbProviderFactory _factory;
-        private readonly string _applicationName;
 
         protected DbProviderData(ProviderBase owner, DbProviderFactory factory, string applicationName)
         {
-            _owner = owner;
             _factory = factory;
-            _applicationName = applicationName;
         }
 
         /// <summary>
