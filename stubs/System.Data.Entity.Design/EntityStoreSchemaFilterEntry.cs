@@ -8,7 +8,6 @@ namespace System.Data.Entity.Design
 	[Flags]
 	public enum EntityStoreSchemaFilterObjectTypes
 	{
-		None = 0,
 		Table = 1,
 		View = 2,
 	}
@@ -23,15 +22,11 @@ namespace System.Data.Entity.Design
 	{
 		public EntityStoreSchemaFilterEntry(string catalog, string schema, string name, EntityStoreSchemaFilterObjectTypes types, EntityStoreSchemaFilterEffect effect)
 		{
-			Catalog = catalog;
-			Schema = schema;
 			Name = name;
 			Types = types;
 			Effect = effect;
 		}
 
-		public string Catalog { get; private set; }
-		public string Schema { get; private set; }
 		public string Name { get; private set; }
 		public EntityStoreSchemaFilterObjectTypes Types { get; private set; }
 		public EntityStoreSchemaFilterEffect Effect { get; private set; }

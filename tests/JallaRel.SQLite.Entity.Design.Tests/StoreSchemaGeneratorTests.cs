@@ -20,6 +20,7 @@ namespace JallaRel.SQLite.Entity.Design.Tests
 			"CREATE TABLE line (orderno INT NOT NULL, pos INT NOT NULL, customer_id INTEGER REFERENCES customer (id), price REAL, PRIMARY KEY (orderno, pos))",
 			"CREATE VIEW names AS SELECT id, name FROM customer",
 			"CREATE TABLE log (text TEXT)",
+			"CREATE TABLE note (id INTEGER PRIMARY KEY, customer_id INTEGER NOT NULL REFERENCES customer)",
 		};
 
 		/// <summary>
@@ -51,6 +52,11 @@ namespace JallaRel.SQLite.Entity.Design.Tests
 			string file = Path.Combine(Path.GetTempPath(), "jallarel-" + Guid.NewGuid().ToString("N") + ".ssdl");
 			generator.WriteStoreSchema(file);
 			return XElement.Load(file);
+		}
+
+		private static IEnumerable<string> Sets(SQLiteEntityStoreSchemaGenerator generator)
+		{
+			return Write(generator).Element(Ssdl + "EntityContainer").Elements().Select(e => (string)e.Attribute("Name"));
 		}
 
 		private static XElement EntityType(XElement schema, string name)
@@ -120,7 +126,7 @@ namespace JallaRel.SQLite.Entity.Design.Tests
 				Entry("names", EntityStoreSchemaFilterObjectTypes.Table),
 			});
 
-			Assert.Equal(new[] { "line" }, generator.EntityContainer.BaseEntitySets.Select(s => s.Name));
+			Assert.Equal(new[] { "line" }, Sets(generator));
 		}
 
 		[Fact]
@@ -129,10 +135,10 @@ namespace JallaRel.SQLite.Entity.Design.Tests
 			var generator = Generator(TestConnections.NewDatabase(), Shop);
 
 			Assert.Empty(generator.GenerateStoreMetadata(Allow("nothing")));
-			Assert.Empty(generator.EntityContainer.BaseEntitySets);
+			Assert.Empty(Sets(generator));
 			TestConnections.Open((SQLiteConnection)generator.schemaGenerator.GetStoreConnection());
 			Assert.Empty(generator.GenerateStoreMetadata(new EntityStoreSchemaFilterEntry[0]));
-			Assert.Empty(Write(generator).Elements(Ssdl + "EntityType"));
+			Assert.Empty(Sets(generator));
 		}
 
 		[Fact]
@@ -142,10 +148,22 @@ namespace JallaRel.SQLite.Entity.Design.Tests
 
 			var errors = generator.GenerateStoreMetadata(Allow("line", "log"));
 
-			Assert.Equal(new[] { "line" }, generator.EntityContainer.BaseEntitySets.Select(s => s.Name));
+			Assert.Equal(new[] { "line" }, Sets(generator));
 			Assert.Equal(2, errors.Count);
 			Assert.Contains(errors, e => e.Message.Contains("'log'"));
 			Assert.Contains(errors, e => e.Message.Contains("FK_line_customer_0"));
+		}
+
+		[Fact]
+		public void ForeignKeyWithoutColumnsReferencesTheKey()
+		{
+			var generator = Generator(TestConnections.NewDatabase(), Shop);
+
+			Assert.Empty(generator.GenerateStoreMetadata(Allow("customer", "note")));
+			var association = Write(generator).Element(Ssdl + "Association");
+
+			Assert.Equal(new[] { "customer 1", "note *" }, association.Elements(Ssdl + "End").Select(e => e.Attribute("Role").Value + " " + e.Attribute("Multiplicity").Value));
+			Assert.Equal("id", association.Element(Ssdl + "ReferentialConstraint").Element(Ssdl + "Principal").Element(Ssdl + "PropertyRef").Attribute("Name").Value);
 		}
 
 		[Fact]

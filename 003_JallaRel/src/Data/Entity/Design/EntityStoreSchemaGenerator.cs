@@ -42,14 +42,6 @@ namespace JallaRel.Data.Entity.Design
 			this.schemaGenerator = CreateSchemaGenerator(providerInvariantName, connectionString);
 		}
 
-		/// <summary>
-		/// The store container of the last generation; null before it.
-		/// </summary>
-		public EntityContainer EntityContainer
-		{
-			get { return entityContainer; }
-		}
-
 		internal abstract StoreSchemaGeneratorBase CreateSchemaGenerator(string providerInvariantName, string connectionString);
 
 		/// <summary>
@@ -207,7 +199,9 @@ namespace JallaRel.Data.Entity.Design
 				foreach (DataRow row in rows)
 				{
 					EdmMember pkColumn, fkColumn;
-					if (pkSet.ElementType.KeyMembers.TryGetValue((string)row[relationships.g()], false, out pkColumn) && fkSet.ElementType.Members.TryGetValue((string)row[relationships.h()], false, out fkColumn))
+					// A foreign key declared without the referenced columns references the key.
+					string pkName = row[relationships.g()] as string ?? (rows.Length == pkSet.ElementType.KeyMembers.Count ? pkSet.ElementType.KeyMembers[(int)row[relationships.c()] - 1].Name : string.Empty);
+					if (pkSet.ElementType.KeyMembers.TryGetValue(pkName, false, out pkColumn) && fkSet.ElementType.Members.TryGetValue((string)row[relationships.h()], false, out fkColumn))
 					{
 						pkColumns.Add((EdmProperty)pkColumn);
 						fkColumns.Add((EdmProperty)fkColumn);
