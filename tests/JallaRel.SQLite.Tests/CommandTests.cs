@@ -73,7 +73,7 @@ namespace JallaRel.SQLite.Tests
 			{
 				Assert.Equal(3, new SQLiteCommand("UPDATE t SET r = 1", connection).ExecuteNonQuery());
 				Assert.Equal(-1, new SQLiteCommand("CREATE TABLE u (x); BEGIN; COMMIT", connection).ExecuteNonQuery());
-				Assert.Equal(3, new SQLiteCommand("UPDATE t SET r = 2; CREATE TABLE v (x); /* c */ DELETE FROM t WHERE 0", connection).ExecuteNonQuery());
+				Assert.Equal(6, new SQLiteCommand("UPDATE t SET r = 2; CREATE TABLE v (x);; /* c */ UPDATE t SET r = 3", connection).ExecuteNonQuery());
 				using (var reader = new SQLiteCommand("DELETE FROM t WHERE i = 1; CREATE TABLE w (x)", connection).ExecuteReader())
 				{
 					Assert.Equal(1, reader.RecordsAffected);

@@ -79,6 +79,9 @@ namespace JallaRel.SQLite.Tests
 			Assert.Equal("SELECT distinct a FROM t", s.ToString());
 			s.Distinct = false;
 			Assert.DoesNotContain("distinct", s.ToString());
+			s = SQLiteSelectStatement.Parse("SELECT ALL a FROM t", ParserBehavior.All);
+			s.Distinct = true;
+			Assert.Equal("SELECT distinct a FROM t", s.ToString().Replace("  ", " "));
 		}
 
 		[Theory]

@@ -332,9 +332,10 @@ namespace JallaRel.SQLite
 		}
 
 		/// <summary>
-		/// A statement text that starts, past blanks and comments, with a word that changes rows.
+		/// A statement text that starts, past blanks, comments and empty statements, with a word that
+		/// changes rows.
 		/// </summary>
-		private static readonly Regex ChangingStatement = new Regex(@"^(?>\s|--[^\n]*|/\*.*?\*/)*(INSERT|UPDATE|DELETE|REPLACE|WITH)\b",
+		private static readonly Regex ChangingStatement = new Regex(@"^(?>\s|;|--[^\n]*|/\*.*?\*/)*(INSERT|UPDATE|DELETE|REPLACE|WITH)\b",
 			RegexOptions.IgnoreCase | RegexOptions.Singleline | RegexOptions.CultureInvariant);
 
 		private static byte[] ToUtf8(string text, bool terminate)

@@ -638,9 +638,9 @@ namespace JallaRel.SQLite
                     {
                         r = SQLiteType.Double;
                     }
-                    if (dt == DbType.Date ||
+                    if ((dt == DbType.Date ||
                         dt == DbType.DateTime ||
-                        dt == DbType.Time)
+                        dt == DbType.Time) && Stmt.Interop.DateTimeFormat == SQLiteDateFormats.Ticks)
                     {
                         r = SQLiteType.DateTime;
                     }

@@ -316,8 +316,9 @@ namespace JallaRel.SQLite
 		/// </summary>
 		private void TransformDistinctOptions(StringBuilder text, ref int delta, ref int endPos)
 		{
-			// Distinct stands for the DISTINCT word; ALL stays as parsed.
-			_sqliteselectOptions = base.Distinct ? _sqliteselectOptions | SelectOption.Distinct : _sqliteselectOptions & ~SelectOption.Distinct;
+			// Distinct stands for the DISTINCT word, which takes the place of ALL; clearing it
+			// leaves ALL as parsed.
+			_sqliteselectOptions = base.Distinct ? SelectOption.Distinct : _sqliteselectOptions & ~SelectOption.Distinct;
 			if (_sqliteselectOptions == SelectOption.None && _using == null)
 				return;
 			if (_sqliteselectOptions == SelectOption.None && _using != null)
