@@ -16,22 +16,12 @@ namespace Microsoft.ReportingServices.DataExtensions
 			connection = underlyingConnection;
 		}
 
-		public System.Data.IDbConnection UnderlyingConnection
-		{
-			get { return connection; }
-		}
-
 		public abstract string LocalizedName { get; }
 
 		public string ConnectionString
 		{
 			get { return connection.ConnectionString; }
 			set { connection.ConnectionString = value; }
-		}
-
-		public int ConnectionTimeout
-		{
-			get { return connection.ConnectionTimeout; }
 		}
 
 		public void Open()
@@ -81,11 +71,6 @@ namespace Microsoft.ReportingServices.DataExtensions
 			Transaction.Commit();
 		}
 
-		public void Rollback()
-		{
-			Transaction.Rollback();
-		}
-
 		public void Dispose()
 		{
 			Transaction.Dispose();
@@ -108,12 +93,6 @@ namespace Microsoft.ReportingServices.DataExtensions
 		{
 			get { return command.CommandText; }
 			set { command.CommandText = value; }
-		}
-
-		public int CommandTimeout
-		{
-			get { return command.CommandTimeout; }
-			set { command.CommandTimeout = value; }
 		}
 
 		public CommandType CommandType
@@ -145,11 +124,6 @@ namespace Microsoft.ReportingServices.DataExtensions
 		public IDataReader ExecuteReader(CommandBehavior behavior)
 		{
 			return new DataReaderWrapper(command.ExecuteReader((System.Data.CommandBehavior)behavior));
-		}
-
-		public void Cancel()
-		{
-			command.Cancel();
 		}
 
 		public void Dispose()

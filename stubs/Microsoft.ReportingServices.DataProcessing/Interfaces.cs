@@ -14,8 +14,7 @@ namespace Microsoft.ReportingServices.DataProcessing
 
 	public enum CommandBehavior
 	{
-		SingleResult = 1,
-		SchemaOnly = 2
+		SingleResult = 1
 	}
 
 	public interface IExtension
@@ -28,8 +27,6 @@ namespace Microsoft.ReportingServices.DataProcessing
 	public interface IDbConnection : IDisposable, IExtension
 	{
 		string ConnectionString { get; set; }
-
-		int ConnectionTimeout { get; }
 
 		void Open();
 
@@ -57,15 +54,11 @@ namespace Microsoft.ReportingServices.DataProcessing
 	public interface IDbTransaction : IDisposable
 	{
 		void Commit();
-
-		void Rollback();
 	}
 
 	public interface IDbCommand : IDisposable
 	{
 		string CommandText { get; set; }
-
-		int CommandTimeout { get; set; }
 
 		CommandType CommandType { get; set; }
 
@@ -76,8 +69,6 @@ namespace Microsoft.ReportingServices.DataProcessing
 		IDataParameter CreateParameter();
 
 		IDataReader ExecuteReader(CommandBehavior behavior);
-
-		void Cancel();
 	}
 
 	public interface IDataParameter

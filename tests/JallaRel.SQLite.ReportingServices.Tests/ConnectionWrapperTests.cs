@@ -1,7 +1,9 @@
 using System;
+using System.Reflection;
 using JallaRel.SQLite;
 using JallaRel.SQLite.ReportingServices;
 using JallaRel.SQLite.Tests;
+using Microsoft.ReportingServices.DataExtensions;
 using Microsoft.ReportingServices.DataProcessing;
 using Microsoft.ReportingServices.Diagnostics;
 using Xunit;
@@ -23,8 +25,18 @@ namespace JallaRel.SQLite.ReportingServices.Tests
 			wrapper.ConnectionString = "Data Source=" + file + ";Pooling=False";
 			wrapper.UserName = "reader";
 			wrapper.Password = "secret";
-			TestConnections.Open((SQLiteConnection)wrapper.UnderlyingConnection);
+			Open(wrapper);
 			return wrapper;
+		}
+
+		/// <summary>
+		/// Opens the wrapper's own connection, which the report server's stand-in keeps private,
+		/// behind the licence check.
+		/// </summary>
+		private static void Open(SQLiteConnectionWrapper wrapper)
+		{
+			FieldInfo connection = typeof(ConnectionWrapper).GetField("connection", BindingFlags.NonPublic | BindingFlags.Instance);
+			TestConnections.Open((SQLiteConnection)connection.GetValue(wrapper));
 		}
 
 		[Fact]
@@ -70,7 +82,7 @@ namespace JallaRel.SQLite.ReportingServices.Tests
 			using (var wrapper = new SQLiteConnectionWrapper())
 			{
 				wrapper.ConnectionString = "Data Source=" + file + ";Pooling=False";
-				TestConnections.Open((SQLiteConnection)wrapper.UnderlyingConnection);
+				Open(wrapper);
 				IDbCommand count = wrapper.CreateCommand();
 				count.CommandText = "SELECT count(*) FROM sale";
 				using (IDataReader reader = count.ExecuteReader(CommandBehavior.SingleResult))
