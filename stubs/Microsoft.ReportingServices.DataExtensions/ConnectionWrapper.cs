@@ -24,6 +24,11 @@ namespace Microsoft.ReportingServices.DataExtensions
 			set { connection.ConnectionString = value; }
 		}
 
+		public int ConnectionTimeout
+		{
+			get { return connection.ConnectionTimeout; }
+		}
+
 		public void Open()
 		{
 			connection.Open();
@@ -71,6 +76,11 @@ namespace Microsoft.ReportingServices.DataExtensions
 			Transaction.Commit();
 		}
 
+		public void Rollback()
+		{
+			Transaction.Rollback();
+		}
+
 		public void Dispose()
 		{
 			Transaction.Dispose();
@@ -93,6 +103,12 @@ namespace Microsoft.ReportingServices.DataExtensions
 		{
 			get { return command.CommandText; }
 			set { command.CommandText = value; }
+		}
+
+		public int CommandTimeout
+		{
+			get { return command.CommandTimeout; }
+			set { command.CommandTimeout = value; }
 		}
 
 		public CommandType CommandType
@@ -124,6 +140,11 @@ namespace Microsoft.ReportingServices.DataExtensions
 		public IDataReader ExecuteReader(CommandBehavior behavior)
 		{
 			return new DataReaderWrapper(command.ExecuteReader((System.Data.CommandBehavior)behavior));
+		}
+
+		public void Cancel()
+		{
+			command.Cancel();
 		}
 
 		public void Dispose()

@@ -14,7 +14,8 @@ namespace Microsoft.ReportingServices.DataProcessing
 
 	public enum CommandBehavior
 	{
-		SingleResult = 1
+		SingleResult = 1,
+		SchemaOnly = 2
 	}
 
 	public interface IExtension
@@ -27,6 +28,8 @@ namespace Microsoft.ReportingServices.DataProcessing
 	public interface IDbConnection : IDisposable, IExtension
 	{
 		string ConnectionString { get; set; }
+
+		int ConnectionTimeout { get; }
 
 		void Open();
 
@@ -54,11 +57,15 @@ namespace Microsoft.ReportingServices.DataProcessing
 	public interface IDbTransaction : IDisposable
 	{
 		void Commit();
+
+		void Rollback();
 	}
 
 	public interface IDbCommand : IDisposable
 	{
 		string CommandText { get; set; }
+
+		int CommandTimeout { get; set; }
 
 		CommandType CommandType { get; set; }
 
@@ -69,6 +76,8 @@ namespace Microsoft.ReportingServices.DataProcessing
 		IDataParameter CreateParameter();
 
 		IDataReader ExecuteReader(CommandBehavior behavior);
+
+		void Cancel();
 	}
 
 	public interface IDataParameter

@@ -45,11 +45,13 @@ namespace JallaRel.SQLite.ReportingServices.Tests
 		private sealed class StoredProcedureCommand : IDbCommand
 		{
 			public string CommandText { get; set; } = "report_sales";
+			public int CommandTimeout { get; set; }
 			public CommandType CommandType { get; set; } = CommandType.StoredProcedure;
 			public IDataParameterCollection Parameters { get { return null; } }
 			public IDbTransaction Transaction { get; set; }
 			public IDataParameter CreateParameter() { throw new NotSupportedException(); }
 			public IDataReader ExecuteReader(CommandBehavior behavior) { throw new NotSupportedException(); }
+			public void Cancel() { }
 			public void Dispose() { }
 		}
 	}
