@@ -37,7 +37,6 @@ namespace JallaRel.SQLite.Design.Tests
 	internal class Surface : DesignSurface, IUIService, IWindowsFormsEditorService
 	{
 		public Func<Form, DialogResult> Answer;
-		public int Dialogs;
 		private bool disposed;
 
 		public Surface()
@@ -77,7 +76,6 @@ namespace JallaRel.SQLite.Design.Tests
 
 		public DialogResult ShowDialog(Form form)
 		{
-			Dialogs++;
 			return Answer(form);
 		}
 

@@ -13,7 +13,7 @@ namespace JallaRel.Design
 {
 	/// <summary>
 	/// Drop-down of connections: "(none)", the connections of the parent component type in the
-	/// container, and "New...", which makes one in the connection editor.
+	/// container, and "New...".
 	/// </summary>
 	public class DbConnectionEditor : UITypeEditor
 	{
@@ -56,34 +56,10 @@ namespace JallaRel.Design
 		}
 
 		/// <summary>
-		/// "(none)" gives null, a listed connection its component, "New..." a new connection
-		/// component with the connection string made in the editor.
+		/// Applies the picked item to the value; the data source's editor handles each item it lists.
 		/// </summary>
 		protected virtual void SetValue(ITypeDescriptorContext context, object listItem, ref object value)
 		{
-			if (listItem is string && (string)listItem == "(none)")
-			{
-				value = null;
-			}
-			else if (listItem is DesignConnection)
-			{
-				value = ((DesignConnection)listItem).ConnectionComponent;
-			}
-			else if (listItem is string && (string)listItem == "New..." && ConnectionHelperService != null)
-			{
-				DesignConnection connection = new DesignConnection();
-				ConnectionEditorForm form = ConnectionHelperService.CreateConnectionEditorForm(serviceProvider);
-				form.SetConnectionHelper(ConnectionHelperService);
-				form.DesignConnection = connection;
-				if (DesignTimeHelper.ShowDialog(serviceProvider, form) != DialogResult.OK)
-					return;
-				DbConnection dbConnection = ConnectionHelperService.CreateConnection();
-				dbConnection.ConnectionString = connection.ConnectionString;
-				IDesignerHost host = (IDesignerHost)serviceProvider.GetService(typeof(IDesignerHost));
-				if (host != null)
-					host.Container.Add(dbConnection, DesignTimeHelper.CreateObjectName(host, "connection", false));
-				value = dbConnection;
-			}
 		}
 
 		protected virtual string GetDisplayText(object value)

@@ -24,10 +24,6 @@ namespace JallaRel.Common.Design
 				ccs.ComponentRemoved += new ComponentEventHandler(OnComponentRemoved);
 				ccs.ComponentChanged += new ComponentChangedEventHandler(OnComponentChanged);
 			}
-			// Known by its key, so that references waiting for it (a table's command) resolve.
-			string key = GlobalComponentsCache.GetKeyString(component);
-			if (key != null)
-				GlobalComponentsCache.Add(key, component);
 		}
 
 		protected override void Dispose(bool disposing)

@@ -31,12 +31,6 @@ namespace JallaRel.Common.Design
 
 		private readonly Hashtable links = new Hashtable();
 
-		public void AddLink(object component, PropertyInfo property, string parentKey)
-		{
-			lock (links)
-				links[new DictionaryEntry(component, property)] = new Link(parentKey);
-		}
-
 		public Link GetLink(object component, PropertyInfo property)
 		{
 			if (component == null || property == null)

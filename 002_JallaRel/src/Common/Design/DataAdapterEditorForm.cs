@@ -14,11 +14,6 @@ namespace JallaRel.Common.Design
 		internal readonly TextBox[] commandBoxes = new TextBox[4];
 		protected IDbDataAdapter adapter;
 
-		public IDbDataAdapter DataAdapter
-		{
-			get { return adapter; }
-		}
-
 		protected IDbCommand[] Commands
 		{
 			get { return new IDbCommand[] { adapter.SelectCommand, adapter.InsertCommand, adapter.UpdateCommand, adapter.DeleteCommand }; }

@@ -13,12 +13,10 @@ namespace JallaRel.Common.Design
 	{
 		internal readonly DataGridView grid = new DataGridView();
 		private readonly DbDataTable table;
-		private readonly ComponentDesigner designer;
 
 		public DataPreviewForm(DbDataTable table, ComponentDesigner designer)
 		{
 			this.table = table;
-			this.designer = designer;
 			Text = "Data Preview: " + table.TableName;
 			ClientSize = new Size(520, 340);
 			StartPosition = FormStartPosition.CenterParent;
@@ -36,11 +34,6 @@ namespace JallaRel.Common.Design
 			close.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 			Controls.AddRange(new Control[] { grid, refresh, close });
 			CancelButton = close;
-		}
-
-		internal DbDataTable Table
-		{
-			get { return table; }
 		}
 
 		protected override void OnLoad(EventArgs e)

@@ -18,7 +18,7 @@ namespace JallaRel.Common.Design
 
 		public PreviewForm(IListSource source)
 		{
-			dataSet = source as DataSet;
+			dataSet = (DataSet)source;
 			Text = "Data Preview";
 			ClientSize = new Size(520, 340);
 			StartPosition = FormStartPosition.CenterParent;
@@ -35,11 +35,8 @@ namespace JallaRel.Common.Design
 			close.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 			Controls.AddRange(new Control[] { tablesBox, grid, close });
 			CancelButton = close;
-			if (dataSet != null)
-				foreach (DataTable table in dataSet.Tables)
-					tablesBox.Items.Add(table.TableName);
-			else
-				grid.DataSource = source.GetList();
+			foreach (DataTable table in dataSet.Tables)
+				tablesBox.Items.Add(table.TableName);
 		}
 
 		protected override void OnLoad(EventArgs e)
