@@ -42,6 +42,15 @@ namespace CrmDemo
             GlobalComponentsCache.Add("MainForm.crmDemoDataSet", crmDemoDataSet);
             LoadData();
             orderFormControl = new OrderFormControl();
+            // The product cells of the lines edit with ProductEditingControl, which tells
+            // OrderFormControl of a pick on Mono too.
+            DataGridView lines = (DataGridView)orderFormControl.Controls["ordersDataGridView"];
+            DataGridViewComboBoxColumn products = (DataGridViewComboBoxColumn)lines.Columns[0];
+            ProductCell productCell = new ProductCell();
+            productCell.DataSource = products.DataSource;
+            productCell.DisplayMember = products.DisplayMember;
+            productCell.ValueMember = products.ValueMember;
+            products.CellTemplate = productCell;
             orderFormControl.Dock = DockStyle.Fill;
             Controls.Add(orderFormControl);
             Controls.SetChildIndex(orderFormControl, 0);
@@ -125,6 +134,33 @@ namespace CrmDemo
             base.OnShown(e);
             if (error != null)
                 MessageBox.Show(this, error, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+        }
+
+        /// <summary>
+        /// A product cell of a line whose editing control, as .NET's does and Mono's does not,
+        /// raises TextChanged when its selection changes and gives its text as its formatted value,
+        /// so that OrderFormControl fills in the picked product's price.
+        /// </summary>
+        private class ProductCell : DataGridViewComboBoxCell
+        {
+            public override Type EditType
+            {
+                get { return typeof(ProductEditingControl); }
+            }
+        }
+
+        private class ProductEditingControl : DataGridViewComboBoxEditingControl
+        {
+            public override object EditingControlFormattedValue
+            {
+                get { return Text; }
+            }
+
+            protected override void OnSelectedIndexChanged(EventArgs e)
+            {
+                base.OnSelectedIndexChanged(e);
+                OnTextChanged(e);
+            }
         }
 
         /// <summary>

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Linq;
-using System.Reflection;
 using System.Windows.Forms;
 using CrmDemo;
 using JallaRel.Common;
@@ -75,10 +74,6 @@ namespace CrmDemo.Tests
 					grid.BeginEdit(true);
 					var product = (DataGridViewComboBoxEditingControl)grid.EditingControl;
 					product.SelectedIndex = 2;
-					// .NET's editing control gives its text as its formatted value and raises TextChanged when
-					// its selection changes; Mono's does neither, so the test does it.
-					product.EditingControlFormattedValue = product.Text;
-					typeof(Control).GetMethod("OnTextChanged", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(product, new object[] { EventArgs.Empty });
 					Assert.Equal(3.25, grid[1, 0].Value);
 					grid.EndEdit();
 					grid[2, 0].Value = 7L;
