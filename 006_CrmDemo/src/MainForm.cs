@@ -50,6 +50,7 @@ namespace CrmDemo
             productCell.DataSource = products.DataSource;
             productCell.DisplayMember = products.DisplayMember;
             productCell.ValueMember = products.ValueMember;
+            productCell.DisplayStyleForCurrentCellOnly = products.DisplayStyleForCurrentCellOnly;
             products.CellTemplate = productCell;
             orderFormControl.Dock = DockStyle.Fill;
             Controls.Add(orderFormControl);
