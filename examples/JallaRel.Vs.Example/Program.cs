@@ -28,6 +28,13 @@ namespace JallaRel.Vs.Example
 		{
 			string folder = args.Length > 0 ? args[0] : SampleSolution();
 			Console.WriteLine("Solution folder: " + folder);
+			// The stand-in's solution is the folder: without it the dialog's fill fails, and the
+			// dialog shows that in a message box that no one closes here.
+			if (!Directory.Exists(folder))
+			{
+				Console.WriteLine("No such folder.");
+				return 1;
+			}
 			var dte = new DteStandIn.FolderDte(folder);
 
 			// Visual Studio sites the package, and SetSite runs Initialize. The shell package cannot be

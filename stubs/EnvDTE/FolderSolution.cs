@@ -69,11 +69,6 @@ namespace DteStandIn
 			this.folder = folder;
 		}
 
-		public override EnvDTE.DTE DTE
-		{
-			get { return dte; }
-		}
-
 		public override EnvDTE.Projects Projects
 		{
 			get
@@ -108,7 +103,7 @@ namespace DteStandIn
 
 		public override EnvDTE.Project Item(object index)
 		{
-			return index is int ? projects[(int)index - 1] : projects.First(p => p.Name == (string)index);
+			return projects[(int)index - 1];
 		}
 	}
 
@@ -323,7 +318,7 @@ namespace DteStandIn
 
 		public override EnvDTE.ProjectItem Item(object index)
 		{
-			return index is int ? List()[(int)index - 1] : List().First(i => i.Name == (string)index);
+			return List()[(int)index - 1];
 		}
 
 		/// <summary>
@@ -459,16 +454,6 @@ namespace DteStandIn
 		public FolderReferences(List<FolderReference> references)
 		{
 			this.references = references;
-		}
-
-		public override int Count
-		{
-			get { return references.Count; }
-		}
-
-		public override VSLangProj.Reference Item(object index)
-		{
-			return references[(int)index - 1];
 		}
 
 		public override VSLangProj.Reference Find(string bstrIdentity)

@@ -1,15 +1,9 @@
 // Stand-in for Microsoft.VisualStudio.Data.DataConnection (Visual Studio's data designers, not
-// served by NuGet): the connection that Visual Studio hands to a provider's DDEX objects. It holds
-// only the connection string that the host gives it.
+// served by NuGet): the connection that Visual Studio hands to a provider's DDEX objects, which
+// they keep and do not read.
 namespace Microsoft.VisualStudio.Data
 {
 	public class DataConnection
 	{
-		public DataConnection(string connectionString)
-		{
-			ConnectionString = connectionString;
-		}
-
-		public string ConnectionString { get; private set; }
 	}
 }

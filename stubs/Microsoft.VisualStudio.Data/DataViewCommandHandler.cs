@@ -31,17 +31,12 @@ namespace Microsoft.VisualStudio.Data
 
 	public enum OleCommandTextType
 	{
-		None,
-		Name,
-		StatusBar
+		None
 	}
 
 	public enum OleCommandExecutionOption
 	{
-		DoDefault,
-		PromptUser,
-		DoNotPromptUser,
-		ShowHelp
+		DoDefault
 	}
 
 	public class DataViewHierarchyAccessor

@@ -76,7 +76,7 @@ namespace JallaRel.SQLite.Vs.Tests
 		public void ResolverExpandsOnItsSite()
 		{
 			var resolver = Create<DataObjectIdentifierResolver>();
-			((IObjectWithSite)resolver).SetSite(new DataConnection("Data Source=a.db"));
+			((IObjectWithSite)resolver).SetSite(new DataConnection());
 			Assert.Equal(new object[] { "main", "t" }, resolver.ExpandIdentifier("Table", new object[] { "main", "t" }, false));
 			Assert.Null(resolver.ExpandIdentifier("Table", null, false));
 			Assert.Throws<ArgumentNullException>(() => resolver.ExpandIdentifier(null, new object[0], false));

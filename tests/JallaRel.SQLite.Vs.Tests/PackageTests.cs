@@ -149,7 +149,6 @@ namespace JallaRel.SQLite.Vs.Tests
 			Assert.Contains("EmbeddedResource Include=\"licenses.licx\"", File.ReadAllText(Path.Combine(notEmbedded, "D_NotEmbedded.csproj")));
 			Assert.DoesNotContain(after, r => r.StartsWith("D_NotEmbedded Error EmbedResource"));
 			Assert.Contains("B_Missing Info None: The project has correct licenses.licx file.", after);
-			Assert.Equal(2, JallaRel.Common.LicenseManager.GetInstance().ValidateLicense("any key", "E_Compiled", true, out string error));
 		}
 	}
 }

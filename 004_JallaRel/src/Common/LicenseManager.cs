@@ -18,27 +18,22 @@ namespace JallaRel.Common
         }
 
         /// <summary>
-        /// Looks for the provider assembly on this machine: 0 when it loads (edition: its
-        /// configuration, description: its location), 1 when it is not installed.
+        /// Looks for the provider assembly on this machine: 0 when it loads, 1 (description: why)
+        /// when it is not installed.
         /// </summary>
         public int CheckInstallation(out string edition, out string description)
         {
             edition = "";
             description = "";
-            Assembly provider;
             try
             {
-                provider = Assembly.Load("JallaRel.SQLite");
+                Assembly.Load("JallaRel.SQLite");
             }
             catch (Exception exception)
             {
                 description = exception.Message;
                 return 1;
             }
-            object[] attributes = provider.GetCustomAttributes(typeof(AssemblyConfigurationAttribute), false);
-            if (attributes.Length > 0)
-                edition = ((AssemblyConfigurationAttribute)attributes[0]).Configuration;
-            description = provider.Location;
             return 0;
         }
 
@@ -48,10 +43,6 @@ namespace JallaRel.Common
             {
                 case 1:
                     return "No license found" + (string.IsNullOrEmpty(argument) ? "." : " for " + argument + ".");
-                case 2:
-                    return "License is not valid" + (string.IsNullOrEmpty(argument) ? "." : ": " + argument);
-                case 3:
-                    return "License is expired.";
             }
             return "License check failed with code " + code + (string.IsNullOrEmpty(argument) ? "." : ": " + argument);
         }
