@@ -56,6 +56,26 @@ namespace JallaRel.Common
 			return result;
 		}
 
+		/// <summary>
+		/// At a quoted name or string, or a comment, of SQL text: the index of its last character
+		/// (-1 when it is not closed); elsewhere i itself.
+		/// </summary>
+		internal static int SkipQuoteOrComment(string sql, int i)
+		{
+			char c = sql[i];
+			char next = i + 1 < sql.Length ? sql[i + 1] : '\0';
+			if (c == '\'' || c == '"' || c == '`' || c == '[')
+				return sql.IndexOf(c == '[' ? ']' : c, i + 1);
+			if (c == '-' && next == '-')
+				return sql.IndexOf('\n', i);
+			if (c == '/' && next == '*')
+			{
+				int end = sql.IndexOf("*/", i + 2, StringComparison.Ordinal);
+				return end < 0 ? -1 : end + 1;
+			}
+			return i;
+		}
+
 		internal static bool IsEmpty(string value)
 		{
 			return value == null || value.Length == 0;

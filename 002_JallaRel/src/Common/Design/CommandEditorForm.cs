@@ -114,26 +114,11 @@ namespace JallaRel.Common.Design
 			for (int i = 0; i < sql.Length; i++)
 			{
 				char c = sql[i];
-				char next = i + 1 < sql.Length ? sql[i + 1] : '\0';
-				if (c == '\'' || c == '"' || c == '`' || c == '[')
-				{
-					i = sql.IndexOf(c == '[' ? ']' : c, i + 1);
-					if (i < 0)
-						break;
-				}
-				else if (c == '-' && next == '-')
-				{
-					i = sql.IndexOf('\n', i);
-					if (i < 0)
-						break;
-				}
-				else if (c == '/' && next == '*')
-				{
-					i = sql.IndexOf("*/", i + 2, StringComparison.Ordinal);
-					if (i < 0)
-						break;
-					i++;
-				}
+				int skipped = Utils.SkipQuoteOrComment(sql, i);
+				if (skipped < 0)
+					break;
+				if (skipped > i)
+					i = skipped;
 				else if (Array.IndexOf(prefixes, c) >= 0)
 				{
 					int end = i + 1;
