@@ -67,6 +67,9 @@ namespace JallaRel.SQLite.Vs.Tests
 			Assert.Equal(new object[] { "temp", "a\"b" }, converter.ConvertToArray("Table", "temp.\"a\"\"b\""));
 			Assert.Equal("\"main\".\"my table\"", converter.ConvertToString("Table", new object[] { "main", "my table" }));
 			Assert.Equal("t.c", converter.ConvertToString("Column", new object[] { "", "t", "c" }));
+			string quoted = converter.ConvertToString("Table", new object[] { "temp", "Sales\".2026" });
+			Assert.Equal("\"temp\".\"Sales\"\".2026\"", quoted);
+			Assert.Equal(new object[] { "temp", "Sales\".2026" }, converter.ConvertToArray("Table", quoted));
 
 			Assert.Throws<FormatException>(() => converter.ConvertToArray("Table", "a.b.c"));
 			Assert.Throws<NotSupportedException>(() => converter.ConvertToArray("Trigger", "a"));

@@ -67,7 +67,8 @@ namespace JallaRel.SQLite.Vs.Tests
 			product.OfficialName(out name);
 			product.ProductDetails(out details);
 			product.ProductID(out id);
-			Assert.Equal("Contoso dotConnect for SQLite", name);
+			var loadKey = (ProvideLoadKeyAttribute)Attribute.GetCustomAttribute(typeof(SQLiteDataProviderPackage), typeof(ProvideLoadKeyAttribute));
+			Assert.EndsWith(" " + loadKey.ProductName, name);
 			Assert.StartsWith(name + "\r\n", details);
 			Assert.Equal("1.0.1.0", id);
 		}

@@ -282,7 +282,7 @@ namespace JallaRel.SQLite
         public static string QuoteIfRequired( string name )
         {
             if ( NeedsQuoting( name ) )
-                return ( "\"" + name + "\"" );
+                return ( "\"" + name.Replace( "\"", "\"\"" ) + "\"" );
             return name;
         }
 

@@ -9,7 +9,8 @@ namespace JallaRel.SQLite.Addin
     {
         public SQLiteLicenseInformationDialog()
         {
-            ProductName = "dotConnect for SQLite";
+            ProductName = ((Microsoft.VisualStudio.Shell.ProvideLoadKeyAttribute)System.Attribute.GetCustomAttribute(
+                typeof(JallaRel.SQLite.Vs.SQLiteDataProviderPackage), typeof(Microsoft.VisualStudio.Shell.ProvideLoadKeyAttribute))).ProductName;
             ProductSuffix = "SQLite";
             ConnectionPrefix = "SQLite";
             VersionNumber = ProductInfo.Version;
