@@ -21,6 +21,10 @@ namespace JallaRel.SQLite.Entity.Design.Tests
 			"CREATE VIEW names AS SELECT id, name FROM customer",
 			"CREATE TABLE log (text TEXT)",
 			"CREATE TABLE note (id INTEGER PRIMARY KEY, customer_id INTEGER NOT NULL REFERENCES customer)",
+			"CREATE TABLE author (author_no INTEGER PRIMARY KEY, full_name TEXT)",
+			"CREATE TABLE edition (book_code CHAR(12) NOT NULL, printing SMALLINT NOT NULL, author_no INTEGER, PRIMARY KEY (book_code, printing))",
+			"CREATE VIEW author_list AS SELECT e.book_code, e.printing, a.author_no, a.full_name FROM edition e JOIN author a ON a.author_no = e.author_no",
+			"CREATE TABLE stock (id INTEGER PRIMARY KEY, book_code CHAR(12) NOT NULL, printing SMALLINT, FOREIGN KEY (book_code, printing) REFERENCES edition)",
 		};
 
 		/// <summary>
@@ -103,6 +107,7 @@ namespace JallaRel.SQLite.Entity.Design.Tests
 
 			var names = EntityType(schema, "names");
 			Assert.Equal(new[] { "id" }, Keys(names));
+			Assert.Equal("INTEGER false", Property(names, "id"));
 			Assert.Equal("TEXT true", Property(names, "name"));
 
 			var association = schema.Element(Ssdl + "Association");
@@ -164,6 +169,27 @@ namespace JallaRel.SQLite.Entity.Design.Tests
 
 			Assert.Equal(new[] { "customer 1", "note *" }, association.Elements(Ssdl + "End").Select(e => e.Attribute("Role").Value + " " + e.Attribute("Multiplicity").Value));
 			Assert.Equal("id", association.Element(Ssdl + "ReferentialConstraint").Element(Ssdl + "Principal").Element(Ssdl + "PropertyRef").Attribute("Name").Value);
+		}
+
+		[Fact]
+		public void ViewOverAJoinKeepsTheKeyColumnsOfBothTables()
+		{
+			var generator = Generator(TestConnections.NewDatabase(), Shop);
+
+			Assert.Empty(generator.GenerateStoreMetadata(Allow("author_list")));
+
+			Assert.Equal(new[] { "book_code", "printing", "author_no" }, Keys(EntityType(Write(generator), "author_list")));
+		}
+
+		[Fact]
+		public void ForeignKeyWithANotNullColumnReferencesExactlyOne()
+		{
+			var generator = Generator(TestConnections.NewDatabase(), Shop);
+
+			Assert.Empty(generator.GenerateStoreMetadata(Allow("edition", "stock")));
+			var association = Write(generator).Element(Ssdl + "Association");
+
+			Assert.Equal(new[] { "edition 1", "stock *" }, association.Elements(Ssdl + "End").Select(e => e.Attribute("Role").Value + " " + e.Attribute("Multiplicity").Value));
 		}
 
 		[Fact]

@@ -122,7 +122,8 @@ namespace JallaRel.Data.Entity.Design
 
 		/// <summary>
 		/// An entity type and set for each table named in the rows, with the rows' columns in their
-		/// order as its properties and the columns with a key ordinal, in that order, as its key.
+		/// order as its properties and the columns with a key ordinal, in that order, as its key (in
+		/// column order where ordinals repeat, as in a view over a join). Key members are not nullable.
 		/// </summary>
 		private void CreateEntitySets(SsdlSchema columns, Dictionary<string, PrimitiveType> types, EntityContainer container, Dictionary<string, EntitySet> sets, List<GlobalItem> items, List<EdmSchemaError> errors)
 		{
@@ -135,6 +136,7 @@ namespace JallaRel.Data.Entity.Design
 			{
 				List<EdmMember> members = new List<EdmMember>();
 				SortedList<int, string> keys = new SortedList<int, string>();
+				List<string> keyColumns = new List<string>();
 				string schema = null;
 				foreach (DataRow row in columns.Select(string.Format(CultureInfo.InvariantCulture, "TableName = '{0}'", tableName.Replace("'", "''"))))
 				{
@@ -146,14 +148,18 @@ namespace JallaRel.Data.Entity.Design
 						errors.Add(CreateWarning(6005, string.Format(CultureInfo.CurrentCulture, "The data type '{0}' of column '{1}' in table '{2}' is not supported; the column has been excluded.", row[columns.i()], columnName, tableName)));
 						continue;
 					}
+					bool isKey = row[columns.k()] != DBNull.Value;
 					List<Facet> facets = new List<Facet>();
-					facets.Add(CreateFacet("Nullable", PrimitiveTypeKind.Boolean, true, row[columns.g()]));
+					facets.Add(CreateFacet("Nullable", PrimitiveTypeKind.Boolean, true, isKey ? false : row[columns.g()]));
 					if ((bool)row["IsIdentity"])
 						facets.Add(CreateFacet(StoreGeneratedPattern, PrimitiveTypeKind.String, null, System.Data.Metadata.Edm.StoreGeneratedPattern.Identity));
 					TypeUsage typeUsage = ReflectionHelper.Create<TypeUsage>(new Type[] { typeof(EdmType), typeof(IEnumerable<Facet>) }, type, facets);
 					members.Add(ReflectionHelper.Create<EdmProperty>(columnName, typeUsage));
-					if (row[columns.k()] != DBNull.Value)
+					if (isKey)
+					{
 						keys[(int)row[columns.k()]] = columnName;
+						keyColumns.Add(columnName);
+					}
 				}
 				if (keys.Count == 0)
 				{
@@ -162,7 +168,7 @@ namespace JallaRel.Data.Entity.Design
 				}
 				EntityType entityType = ReflectionHelper.Create<EntityType>(
 					new Type[] { typeof(string), typeof(string), typeof(DataSpace), typeof(IEnumerable<string>), typeof(IEnumerable<EdmMember>) },
-					tableName, namespaceName, DataSpace.SSpace, keys.Values, members);
+					tableName, namespaceName, DataSpace.SSpace, keys.Count == keyColumns.Count ? keys.Values : keyColumns, members);
 				EntitySet set = ReflectionHelper.Create<EntitySet>(
 					new Type[] { typeof(string), typeof(string), typeof(string), typeof(string), typeof(EntityType) },
 					tableName, schema, tableName, null, entityType);
@@ -175,7 +181,7 @@ namespace JallaRel.Data.Entity.Design
 		/// <summary>
 		/// An association and its set for each relationship whose two tables are read and whose
 		/// referenced columns are the referenced table's key. The referenced end is one (zero or
-		/// one when a foreign column is nullable), the referencing end many.
+		/// one when every foreign column is nullable), the referencing end many.
 		/// </summary>
 		private void CreateAssociationSets(SsdlDocument relationships, EntityContainer container, Dictionary<string, EntitySet> sets, List<GlobalItem> items, List<EdmSchemaError> errors)
 		{
@@ -195,7 +201,7 @@ namespace JallaRel.Data.Entity.Design
 				}
 				List<EdmProperty> pkColumns = new List<EdmProperty>();
 				List<EdmProperty> fkColumns = new List<EdmProperty>();
-				bool nullable = false;
+				bool nullable = true;
 				foreach (DataRow row in rows)
 				{
 					EdmMember pkColumn, fkColumn;
@@ -205,7 +211,7 @@ namespace JallaRel.Data.Entity.Design
 					{
 						pkColumns.Add((EdmProperty)pkColumn);
 						fkColumns.Add((EdmProperty)fkColumn);
-						nullable |= ((EdmProperty)fkColumn).Nullable;
+						nullable &= ((EdmProperty)fkColumn).Nullable;
 					}
 				}
 				if (pkColumns.Count != rows.Length || pkColumns.Count != pkSet.ElementType.KeyMembers.Count)
