@@ -3,6 +3,7 @@ using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Windows.Forms;
 using JallaRel.Common.Design;
+using JallaRel.SQLite.Tests;
 using Xunit;
 
 namespace JallaRel.SQLite.Design.Tests
@@ -33,6 +34,28 @@ namespace JallaRel.SQLite.Design.Tests
 				SQLiteCommandBuilder.DeriveParameters(derived);
 				Assert.Equal(Names(derived.Parameters), Names(command.Parameters));
 				Assert.Equal(new[] { "a", "1", "c", "d" }, Names(command.Parameters));
+			}
+		}
+
+		[Fact]
+		public void EditorKeepsAPlainQuestionMarkParameterSoTheCommandRuns()
+		{
+			using (Surface surface = new Surface())
+			{
+				SQLiteCommand command = surface.Add(new SQLiteCommand("SELECT name FROM planet WHERE moons > ?",
+					TestConnections.OpenNew("CREATE TABLE planet (name TEXT, moons INT)", "INSERT INTO planet VALUES ('Earth', 1), ('Mars', 2)")), "command1");
+				surface.Answer = form =>
+				{
+					SQLiteCommandEditorForm editor = (SQLiteCommandEditorForm)form;
+					editor.OnDerive(null, null);
+					editor.parametersGrid.Rows[0].Cells[1].Value = 1;
+					editor.OnOk(null, null);
+					return DialogResult.OK;
+				};
+				((ComponentDesigner)surface.Host.GetDesigner(command)).Verbs[0].Invoke();
+
+				Assert.Equal("", Assert.Single(Names(command.Parameters)));
+				Assert.Equal("Mars", command.ExecuteScalar());
 			}
 		}
 

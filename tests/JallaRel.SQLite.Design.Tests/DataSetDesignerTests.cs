@@ -10,7 +10,7 @@ using Xunit;
 namespace JallaRel.SQLite.Design.Tests
 {
 	/// <summary>
-	/// A typed data set: dept on the data set's connection, emp on its own.
+	/// A typed data set: dept without a connection (it uses the data set's), emp with its own.
 	/// </summary>
 	public class DeptDataSet : SQLiteDataSet
 	{
@@ -25,7 +25,6 @@ namespace JallaRel.SQLite.Design.Tests
 			dataSet.Connection = TestConnections.OpenNew(create, "INSERT INTO dept VALUES (1, 'Sales')", "INSERT INTO dept VALUES (2, 'Research')");
 			SQLiteDataTable dept = new SQLiteDataTable();
 			dept.TableName = "dept";
-			dept.Connection = (SQLiteConnection)dataSet.Connection;
 			dept.SelectCommand = new SQLiteCommand("SELECT * FROM dept");
 			SQLiteDataTable emp = new SQLiteDataTable();
 			emp.TableName = "emp";

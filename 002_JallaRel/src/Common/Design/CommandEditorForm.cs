@@ -106,7 +106,8 @@ namespace JallaRel.Common.Design
 
 		/// <summary>
 		/// The names in the text, in order and each once: a prefix and the letters, digits and
-		/// underscores after it, outside quotes and comments. The names are given without prefix.
+		/// underscores after it, outside quotes and comments. The names are given without prefix;
+		/// each plain ? is an unnamed parameter, given as an empty name.
 		/// </summary>
 		public static ArrayList GetParameterNames(string sql, char[] prefixes)
 		{
@@ -125,7 +126,7 @@ namespace JallaRel.Common.Design
 					while (end < sql.Length && (Char.IsLetterOrDigit(sql[end]) || sql[end] == '_'))
 						end++;
 					string name = sql.Substring(i + 1, end - i - 1);
-					if (name.Length > 0 && !names.Contains(name))
+					if (name.Length > 0 ? !names.Contains(name) : c == '?')
 						names.Add(name);
 					i = end - 1;
 				}
@@ -134,7 +135,8 @@ namespace JallaRel.Common.Design
 		}
 
 		/// <summary>
-		/// Adds a row for each parameter of the text that the grid does not hold.
+		/// Adds a row for each parameter of the text that the grid does not hold (one for each
+		/// unnamed parameter).
 		/// </summary>
 		internal void OnDerive(object sender, EventArgs e)
 		{
@@ -143,13 +145,15 @@ namespace JallaRel.Common.Design
 				if (!row.IsNewRow)
 					present.Add(Convert.ToString(row.Cells[0].Value));
 			foreach (string name in GetParameterNames(textBox.Text, parameterPrefixes))
-				if (!present.Contains(name))
+				if (present.Contains(name))
+					present.Remove(name);
+				else
 					parametersGrid.Rows.Add(name, null);
 		}
 
 		/// <summary>
 		/// Writes text, type and parameters to the command; a parameter kept by name keeps its
-		/// other settings.
+		/// other settings, an unnamed one is made anew.
 		/// </summary>
 		internal void OnOk(object sender, EventArgs e)
 		{
@@ -167,7 +171,7 @@ namespace JallaRel.Common.Design
 				if (row.IsNewRow || row.Cells[0].Value == null)
 					continue;
 				string name = Convert.ToString(row.Cells[0].Value);
-				IDataParameter parameter = (IDataParameter)old[name];
+				IDataParameter parameter = name.Length > 0 ? (IDataParameter)old[name] : null;
 				if (parameter == null)
 				{
 					parameter = command.CreateParameter();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.ComponentModel;
 using System.ComponentModel.Design;
 using System.Data;
@@ -156,6 +157,21 @@ namespace JallaRel.Common.Design
 				dbParameter.Direction = parameter.Direction;
 				dbParameter.Value = parameter.DefaultValue == null ? (object)DBNull.Value : parameter.DefaultValue;
 				target.Add(dbParameter);
+			}
+		}
+
+		/// <summary>
+		/// The query properties that the base designer shows edit in the command text editor.
+		/// </summary>
+		protected override void PreFilterProperties(IDictionary properties)
+		{
+			base.PreFilterProperties(properties);
+			foreach (string name in new string[] { "SelectQuery", "InsertQuery", "UpdateQuery", "DeleteQuery" })
+			{
+				PropertyDescriptor property = (PropertyDescriptor)properties[name];
+				if (property != null)
+					properties[name] = TypeDescriptor.CreateProperty(property.ComponentType, property,
+						new EditorAttribute(typeof(DbSqlDataSourceCommandTextEditor), typeof(System.Drawing.Design.UITypeEditor)));
 			}
 		}
 

@@ -75,7 +75,7 @@ namespace JallaRel.Common.Design
 
                         // A table with its own connection gets that connection hidden and nested
                         // as well, named after the table so several tables do not collide.
-                        if (dataset.Connection != item.Connection)
+                        if (item.Connection != null && dataset.Connection != item.Connection)
                         {
                             PropertyDescriptor prop = TypeDescriptor.GetProperties(item.Connection)["DesignTimeVisible"];
                             if (prop != null)
