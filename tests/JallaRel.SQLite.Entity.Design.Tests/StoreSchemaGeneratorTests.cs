@@ -159,16 +159,19 @@ namespace JallaRel.SQLite.Entity.Design.Tests
 			Assert.Contains(errors, e => e.Message.Contains("FK_line_customer_0"));
 		}
 
+		/// <summary>
+		/// note's key is NOT NULL, stock's is partly NOT NULL: either makes the referenced end one.
+		/// </summary>
 		[Fact]
-		public void ForeignKeyWithoutColumnsReferencesTheKey()
+		public void ForeignKeyWithoutColumnsReferencesTheKeyAndANotNullColumnMakesItOne()
 		{
 			var generator = Generator(TestConnections.NewDatabase(), Shop);
 
-			Assert.Empty(generator.GenerateStoreMetadata(Allow("customer", "note")));
-			var association = Write(generator).Element(Ssdl + "Association");
+			Assert.Empty(generator.GenerateStoreMetadata(Allow("customer", "note", "edition", "stock")));
+			var associations = Write(generator).Elements(Ssdl + "Association");
 
-			Assert.Equal(new[] { "customer 1", "note *" }, association.Elements(Ssdl + "End").Select(e => e.Attribute("Role").Value + " " + e.Attribute("Multiplicity").Value));
-			Assert.Equal("id", association.Element(Ssdl + "ReferentialConstraint").Element(Ssdl + "Principal").Element(Ssdl + "PropertyRef").Attribute("Name").Value);
+			Assert.Equal(new[] { "customer 1 note *", "edition 1 stock *" }, associations.Select(a => string.Join(" ", a.Elements(Ssdl + "End").Select(e => e.Attribute("Role").Value + " " + e.Attribute("Multiplicity").Value))));
+			Assert.Equal("id", associations.First().Element(Ssdl + "ReferentialConstraint").Element(Ssdl + "Principal").Element(Ssdl + "PropertyRef").Attribute("Name").Value);
 		}
 
 		[Fact]
@@ -179,17 +182,6 @@ namespace JallaRel.SQLite.Entity.Design.Tests
 			Assert.Empty(generator.GenerateStoreMetadata(Allow("author_list")));
 
 			Assert.Equal(new[] { "book_code", "printing", "author_no" }, Keys(EntityType(Write(generator), "author_list")));
-		}
-
-		[Fact]
-		public void ForeignKeyWithANotNullColumnReferencesExactlyOne()
-		{
-			var generator = Generator(TestConnections.NewDatabase(), Shop);
-
-			Assert.Empty(generator.GenerateStoreMetadata(Allow("edition", "stock")));
-			var association = Write(generator).Element(Ssdl + "Association");
-
-			Assert.Equal(new[] { "edition 1", "stock *" }, association.Elements(Ssdl + "End").Select(e => e.Attribute("Role").Value + " " + e.Attribute("Multiplicity").Value));
 		}
 
 		[Fact]
