@@ -41,6 +41,18 @@ namespace JallaRel.Data
             }
         }
 
+        /// <summary>
+        /// A new child list comes with a metadata change first, which Mono's currency manager passes on
+        /// while it still holds its position in the old list; a grid then moves to a position past the
+        /// new list and fails. Refresh first puts the position inside the new list.
+        /// </summary>
+        protected override void OnListChanged(ListChangedEventArgs e)
+        {
+            if (e.ListChangedType == ListChangedType.PropertyDescriptorChanged && base.DataSource is DataLink && Position >= Count)
+                CurrencyManager.Refresh();
+            base.OnListChanged(e);
+        }
+
         private void Link()
         {
             DataTable table = dataSource as DataTable;

@@ -98,6 +98,34 @@ namespace CrmDemo.Tests
 		}
 
 		[Fact]
+		public void MovesFromASelectedLineToOrdersWithFewerLinesOrNone()
+		{
+			using (var connection = TestConnections.OpenNew())
+			{
+				using (new MainForm(connection))
+				{
+				}
+				Scalar(connection, "INSERT INTO Orders SELECT 3, CompanyID, ContactID, OrderDate, Freight, ShipDate, ShipCompanyID, Discount FROM Orders WHERE OrderID = 2");
+				using (var form = new MainForm(connection))
+				{
+					form.Show();
+					var grid = Find<DataGridView>(form, "ordersDataGridView");
+					var navigator = Find<BindingNavigator>(form, "ordersNavigator");
+					grid.Focus();
+					grid.CurrentCell = grid[2, 1];
+					navigator.MoveNextItem.PerformClick();
+					Application.DoEvents();
+					Assert.Equal("2", Find<TextBox>(form, "orderIDTextBox").Text);
+					Assert.Equal(new object[] { 6L }, Quantities(grid));
+					navigator.MoveNextItem.PerformClick();
+					Assert.Empty(Quantities(grid));
+					navigator.MoveFirstItem.PerformClick();
+					Assert.Equal(new object[] { 4L, 10L }, Quantities(grid));
+				}
+			}
+		}
+
+		[Fact]
 		public void ShowsTheLicenceRefusalAndStaysEmpty()
 		{
 			string path = TestConnections.NewDatabase();
