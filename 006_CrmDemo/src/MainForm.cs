@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.ComponentModel;
 using System.Data;
 using System.IO;
 using System.Windows.Forms;
@@ -148,6 +150,39 @@ namespace CrmDemo
             {
                 get { return typeof(ProductEditingControl); }
             }
+
+            // Mono's combo cell maps no ValueMember to DisplayMember: the cell shows the product's
+            // name, its editor starts on it, and a picked name is written back as its id.
+            public override void InitializeEditingControl(int rowIndex, object initialFormattedValue, DataGridViewCellStyle dataGridViewCellStyle)
+            {
+                base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
+                ComboBox products = (ComboBox)DataGridView.EditingControl;
+                products.SelectedIndex = products.FindStringExact((string)initialFormattedValue);
+            }
+
+            protected override object GetFormattedValue(object value, int rowIndex, ref DataGridViewCellStyle cellStyle,
+                TypeConverter valueTypeConverter, TypeConverter formattedValueTypeConverter, DataGridViewDataErrorContexts context)
+            {
+                DataRowView product = Find(ValueMember, value);
+                return base.GetFormattedValue(product == null ? value : product[DisplayMember], rowIndex, ref cellStyle,
+                    valueTypeConverter, formattedValueTypeConverter, context);
+            }
+
+            public override object ParseFormattedValue(object formattedValue, DataGridViewCellStyle cellStyle,
+                TypeConverter formattedValueTypeConverter, TypeConverter valueTypeConverter)
+            {
+                DataRowView product = Find(DisplayMember, formattedValue);
+                return product == null ? base.ParseFormattedValue(formattedValue, cellStyle, formattedValueTypeConverter, valueTypeConverter)
+                    : product[ValueMember];
+            }
+
+            private DataRowView Find(string member, object value)
+            {
+                foreach (DataRowView product in (IList)DataSource)
+                    if (Equals(product[member], value))
+                        return product;
+                return null;
+            }
         }
 
         private class ProductEditingControl : DataGridViewComboBoxEditingControl
@@ -161,6 +196,15 @@ namespace CrmDemo
             {
                 base.OnSelectedIndexChanged(e);
                 OnTextChanged(e);
+            }
+
+            // Mono leaves a closed editor on the products link, where it would take the next
+            // editor's picks into its own line.
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing)
+                    DataSource = null;
+                base.Dispose(disposing);
             }
         }
 

@@ -126,6 +126,32 @@ namespace CrmDemo.Tests
 		}
 
 		[Fact]
+		public void ShowsAndPicksTheProductsOfLinesByName()
+		{
+			using (var connection = TestConnections.OpenNew())
+			using (var form = new MainForm(connection))
+			{
+				form.Show();
+				var grid = Find<DataGridView>(form, "ordersDataGridView");
+				Assert.Equal(new object[] { "Coffee", "Sugar" }, new[] { grid[0, 0].FormattedValue, grid[0, 1].FormattedValue });
+				grid.Focus();
+				grid.CurrentCell = grid[0, 1];
+				grid.BeginEdit(true);
+				Assert.Equal("Sugar", grid.EditingControl.Text);
+				((ComboBox)grid.EditingControl).SelectedIndex = 1;
+				grid.CurrentCell = grid[2, 1];
+				Assert.Same(grid[2, 1], grid.CurrentCell);
+				Assert.Equal("Tea", grid[0, 1].FormattedValue);
+				// The next editor starts on its own line's product and leaves the picked line as it is.
+				grid.CurrentCell = grid[0, 0];
+				grid.BeginEdit(true);
+				Assert.Equal("Coffee", grid.EditingControl.Text);
+				grid.CurrentCell = grid[2, 0];
+				Assert.Equal(new object[] { 1L, 2L }, new[] { grid[0, 0].Value, grid[0, 1].Value });
+			}
+		}
+
+		[Fact]
 		public void ShowsTheLicenceRefusalAndStaysEmpty()
 		{
 			string path = TestConnections.NewDatabase();
