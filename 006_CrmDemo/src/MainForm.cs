@@ -104,8 +104,16 @@ namespace CrmDemo
             {
                 foreach (Binding binding in control.DataBindings)
                 {
-                    // The value being typed: Mono's Validate does not write it.
-                    binding.WriteValue();
+                    // The value being typed: Mono's Validate does not write it. One that does not
+                    // parse gets the field's value back, as .NET's binding does; Mono's throws.
+                    try
+                    {
+                        binding.WriteValue();
+                    }
+                    catch (ArgumentException)
+                    {
+                        binding.ReadValue();
+                    }
                     binding.BindingManagerBase.EndCurrentEdit();
                 }
                 DataGridView grid = control as DataGridView;

@@ -152,6 +152,25 @@ namespace CrmDemo.Tests
 		}
 
 		[Fact]
+		public void SaveGivesAFieldThatDoesNotParseItsValueBack()
+		{
+			using (var connection = TestConnections.OpenNew())
+			using (var form = new MainForm(connection))
+			{
+				form.Show();
+				var freight = Find<TextBox>(form, "freightTextBox");
+				freight.Focus();
+				freight.Text = "fifty";
+				var discount = Find<TextBox>(form, "discountTextBox");
+				discount.Focus();
+				discount.Text = "0.2";
+				Find<BindingNavigator>(form, "ordersNavigator").Items["saveButton"].PerformClick();
+				Assert.Equal("10", freight.Text);
+				Assert.Equal("10.0,0.2", Scalar(connection, "SELECT Freight || ',' || Discount FROM Orders WHERE OrderID = 1"));
+			}
+		}
+
+		[Fact]
 		public void ShowsTheLicenceRefusalAndStaysEmpty()
 		{
 			string path = TestConnections.NewDatabase();
