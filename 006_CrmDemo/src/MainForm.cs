@@ -54,6 +54,13 @@ namespace CrmDemo
             productCell.ValueMember = products.ValueMember;
             productCell.DisplayStyleForCurrentCellOnly = products.DisplayStyleForCurrentCellOnly;
             products.CellTemplate = productCell;
+            // Mono's grid keeps a new line uncommitted when an edit in it ends, and fails as it
+            // moves on from it: the line, with the picked product's id and price, is committed then.
+            lines.CellEndEdit += delegate(object sender, DataGridViewCellEventArgs e)
+            {
+                if (e.RowIndex == lines.NewRowIndex)
+                    lines.BindingContext[lines.DataSource, lines.DataMember].EndCurrentEdit();
+            };
             orderFormControl.Dock = DockStyle.Fill;
             Controls.Add(orderFormControl);
             Controls.SetChildIndex(orderFormControl, 0);

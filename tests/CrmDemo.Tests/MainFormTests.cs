@@ -171,6 +171,26 @@ namespace CrmDemo.Tests
 		}
 
 		[Fact]
+		public void SavesANewLineWithThePickedProduct()
+		{
+			using (var connection = TestConnections.OpenNew())
+			using (var form = new MainForm(connection))
+			{
+				form.Show();
+				var grid = Find<DataGridView>(form, "ordersDataGridView");
+				grid.Focus();
+				grid.CurrentCell = grid[0, 2];
+				grid.BeginEdit(true);
+				((ComboBox)grid.EditingControl).SelectedIndex = 1;
+				grid.CurrentCell = grid[2, 2];
+				grid.BeginEdit(true);
+				grid.EditingControl.Text = "5";
+				Find<BindingNavigator>(form, "ordersNavigator").Items["saveButton"].PerformClick();
+				Assert.Equal("8.0,5", Scalar(connection, "SELECT Price || ',' || Quantity FROM OrderDetails WHERE OrderID = 1 AND ProductID = 2"));
+			}
+		}
+
+		[Fact]
 		public void ShowsTheLicenceRefusalAndStaysEmpty()
 		{
 			string path = TestConnections.NewDatabase();
