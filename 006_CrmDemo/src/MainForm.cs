@@ -61,10 +61,31 @@ namespace CrmDemo
                 if (e.RowIndex == lines.NewRowIndex)
                     lines.BindingContext[lines.DataSource, lines.DataMember].EndCurrentEdit();
             };
+            BindNullDate((DateTimePicker)orderFormControl.Controls["shipDateDateTimePicker"]);
             orderFormControl.Dock = DockStyle.Fill;
             Controls.Add(orderFormControl);
             Controls.SetChildIndex(orderFormControl, 0);
             ordersNavigator.BindingSource = orderFormControl.DataLink;
+        }
+
+        /// <summary>
+        /// Mono's binding casts a NULL date to the picker's date and fails: a NULL shows as the
+        /// picker's box unchecked, and an unchecked box is written back as NULL.
+        /// </summary>
+        private static void BindNullDate(DateTimePicker picker)
+        {
+            Binding binding = picker.DataBindings["Value"];
+            binding.Format += delegate(object sender, ConvertEventArgs e)
+            {
+                picker.Checked = e.Value != DBNull.Value;
+                if (!picker.Checked)
+                    e.Value = picker.Value;
+            };
+            binding.Parse += delegate(object sender, ConvertEventArgs e)
+            {
+                if (!picker.Checked)
+                    e.Value = DBNull.Value;
+            };
         }
 
         private void LoadData()

@@ -191,6 +191,29 @@ namespace CrmDemo.Tests
 		}
 
 		[Fact]
+		public void ShowsAndSavesAMissingShipDateAsAnUncheckedBox()
+		{
+			using (var connection = TestConnections.OpenNew())
+			{
+				using (new MainForm(connection))
+				{
+				}
+				Scalar(connection, "UPDATE Orders SET ShipDate = NULL WHERE OrderID = 2");
+				using (var form = new MainForm(connection))
+				{
+					form.Show();
+					var shipDate = Find<DateTimePicker>(form, "shipDateDateTimePicker");
+					var navigator = Find<BindingNavigator>(form, "ordersNavigator");
+					Assert.True(shipDate.Checked);
+					navigator.MoveNextItem.PerformClick();
+					Assert.False(shipDate.Checked);
+					navigator.Items["saveButton"].PerformClick();
+					Assert.Equal(DBNull.Value, Scalar(connection, "SELECT ShipDate FROM Orders WHERE OrderID = 2"));
+				}
+			}
+		}
+
+		[Fact]
 		public void ShowsTheLicenceRefusalAndStaysEmpty()
 		{
 			string path = TestConnections.NewDatabase();
