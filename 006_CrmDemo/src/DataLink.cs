@@ -53,6 +53,16 @@ namespace JallaRel.Data
             base.OnListChanged(e);
         }
 
+        /// <summary>
+        /// Moves to the new item, as .NET's binding source does; Mono's stays where it was.
+        /// </summary>
+        public override object AddNew()
+        {
+            object item = base.AddNew();
+            Position = IndexOf(item);
+            return item;
+        }
+
         private void Link()
         {
             DataTable table = dataSource as DataTable;

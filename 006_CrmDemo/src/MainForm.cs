@@ -61,7 +61,11 @@ namespace CrmDemo
                 if (e.RowIndex == lines.NewRowIndex)
                     lines.BindingContext[lines.DataSource, lines.DataMember].EndCurrentEdit();
             };
+            BindNullDate((DateTimePicker)orderFormControl.Controls["orderDateDateTimePicker"]);
             BindNullDate((DateTimePicker)orderFormControl.Controls["shipDateDateTimePicker"]);
+            foreach (Control control in orderFormControl.Controls)
+                if (control is TextBox)
+                    control.DataBindings[0].Parse += ParseEmptyAsNull;
             orderFormControl.Dock = DockStyle.Fill;
             Controls.Add(orderFormControl);
             Controls.SetChildIndex(orderFormControl, 0);
@@ -86,6 +90,18 @@ namespace CrmDemo
                 if (!picker.Checked)
                     e.Value = DBNull.Value;
             };
+        }
+
+        /// <summary>
+        /// Mono's binding parses no empty text, so the empty field of a NULL number would fail the
+        /// validation of every field as the window closes: it stays NULL.
+        /// </summary>
+        private static void ParseEmptyAsNull(object sender, ConvertEventArgs e)
+        {
+            Binding binding = (Binding)sender;
+            DataRowView row = (DataRowView)binding.BindingManagerBase.Current;
+            if ("".Equals(e.Value) && row[binding.BindingMemberInfo.BindingField] == DBNull.Value)
+                e.Value = DBNull.Value;
         }
 
         private void LoadData()
@@ -142,7 +158,6 @@ namespace CrmDemo
                     {
                         binding.ReadValue();
                     }
-                    binding.BindingManagerBase.EndCurrentEdit();
                 }
                 DataGridView grid = control as DataGridView;
                 if (grid != null && grid.DataSource != null)
@@ -152,6 +167,11 @@ namespace CrmDemo
                 }
                 EndEdits(control);
             }
+            // Ended once all are written: ending a new row's edit reads its values back into the
+            // controls bound to it.
+            foreach (Control control in parent.Controls)
+                foreach (Binding binding in control.DataBindings)
+                    binding.BindingManagerBase.EndCurrentEdit();
         }
 
         private void saveButton_Click(object sender, EventArgs e)
@@ -277,6 +297,8 @@ namespace CrmDemo
             DataTable orders = AddTable("Orders", "OrderID", typeof(long), "CompanyID", typeof(long), "ContactID", typeof(long),
                 "OrderDate", typeof(DateTime), "Freight", typeof(double), "ShipDate", typeof(DateTime),
                 "ShipCompanyID", typeof(long), "Discount", typeof(double));
+            // A new order takes the id after the highest one filled.
+            orders.Columns["OrderID"].AutoIncrement = true;
             DataTable orderDetails = AddTable("OrderDetails", "OrderID", typeof(long), "ProductID", typeof(long),
                 "Price", typeof(double), "Quantity", typeof(long));
             this.crmDemoDataSet.Relations.Add("OrderDetails_Order", orders.Columns["OrderID"], orderDetails.Columns["OrderID"]);

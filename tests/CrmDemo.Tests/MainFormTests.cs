@@ -214,6 +214,36 @@ namespace CrmDemo.Tests
 		}
 
 		[Fact]
+		public void DeletesAndAddsOrdersWithTheNavigator()
+		{
+			using (var connection = TestConnections.OpenNew())
+			using (var form = new MainForm(connection))
+			{
+				form.Show();
+				var navigator = Find<BindingNavigator>(form, "ordersNavigator");
+				navigator.DeleteItem.PerformClick();
+				navigator.AddNewItem.PerformClick();
+				Assert.Equal("3", Find<TextBox>(form, "orderIDTextBox").Text);
+				Find<ComboBox>(form, "companyNameComboBox").SelectedIndex = 2;
+				Find<ComboBox>(form, "firstNameComboBox").SelectedIndex = 1;
+				var orderDate = Find<DateTimePicker>(form, "orderDateDateTimePicker");
+				orderDate.Checked = true;
+				orderDate.Value = new DateTime(2024, 4, 1);
+				var freight = Find<TextBox>(form, "freightTextBox");
+				freight.Focus();
+				freight.Text = "3.5";
+				navigator.Items["saveButton"].PerformClick();
+				Assert.Equal("2,3", Scalar(connection, "SELECT group_concat(OrderID) FROM Orders"));
+				Assert.Equal("3,2,2024-04-01 00:00:00.000,3.5", Scalar(connection,
+					"SELECT CompanyID || ',' || ContactID || ',' || OrderDate || ',' || Freight FROM Orders WHERE OrderID = 3"));
+				Assert.Equal(1L, Scalar(connection, "SELECT count(*) FROM OrderDetails"));
+				// The new order's empty discount lets the window close.
+				form.Close();
+				Assert.True(form.IsDisposed);
+			}
+		}
+
+		[Fact]
 		public void ShowsTheLicenceRefusalAndStaysEmpty()
 		{
 			string path = TestConnections.NewDatabase();
