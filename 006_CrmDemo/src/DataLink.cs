@@ -41,6 +41,28 @@ namespace JallaRel.Data
             }
         }
 
+        /// <summary>
+        /// A new child list comes with a metadata change first, which Mono's currency manager passes on
+        /// while it still holds its position in the old list; a grid then moves to a position past the
+        /// new list and fails. Refresh first puts the position inside the new list.
+        /// </summary>
+        protected override void OnListChanged(ListChangedEventArgs e)
+        {
+            if (e.ListChangedType == ListChangedType.PropertyDescriptorChanged && base.DataSource is DataLink && Position >= Count)
+                CurrencyManager.Refresh();
+            base.OnListChanged(e);
+        }
+
+        /// <summary>
+        /// Moves to the new item, as .NET's binding source does; Mono's stays where it was.
+        /// </summary>
+        public override object AddNew()
+        {
+            object item = base.AddNew();
+            Position = IndexOf(item);
+            return item;
+        }
+
         private void Link()
         {
             DataTable table = dataSource as DataTable;

@@ -1,4 +1,6 @@
 using System;
+using System.Collections;
+using System.ComponentModel;
 using System.Data;
 using System.IO;
 using System.Windows.Forms;
@@ -52,10 +54,54 @@ namespace CrmDemo
             productCell.ValueMember = products.ValueMember;
             productCell.DisplayStyleForCurrentCellOnly = products.DisplayStyleForCurrentCellOnly;
             products.CellTemplate = productCell;
+            // Mono's grid keeps a new line uncommitted when an edit in it ends, and fails as it
+            // moves on from it: the line, with the picked product's id and price, is committed then.
+            lines.CellEndEdit += delegate(object sender, DataGridViewCellEventArgs e)
+            {
+                if (e.RowIndex == lines.NewRowIndex)
+                    lines.BindingContext[lines.DataSource, lines.DataMember].EndCurrentEdit();
+            };
+            BindNullDate((DateTimePicker)orderFormControl.Controls["orderDateDateTimePicker"]);
+            BindNullDate((DateTimePicker)orderFormControl.Controls["shipDateDateTimePicker"]);
+            foreach (Control control in orderFormControl.Controls)
+                if (control is TextBox)
+                    control.DataBindings[0].Parse += ParseEmptyAsNull;
             orderFormControl.Dock = DockStyle.Fill;
             Controls.Add(orderFormControl);
             Controls.SetChildIndex(orderFormControl, 0);
             ordersNavigator.BindingSource = orderFormControl.DataLink;
+        }
+
+        /// <summary>
+        /// Mono's binding casts a NULL date to the picker's date and fails: a NULL shows as the
+        /// picker's box unchecked, and an unchecked box is written back as NULL.
+        /// </summary>
+        private static void BindNullDate(DateTimePicker picker)
+        {
+            Binding binding = picker.DataBindings["Value"];
+            binding.Format += delegate(object sender, ConvertEventArgs e)
+            {
+                picker.Checked = e.Value != DBNull.Value;
+                if (!picker.Checked)
+                    e.Value = picker.Value;
+            };
+            binding.Parse += delegate(object sender, ConvertEventArgs e)
+            {
+                if (!picker.Checked)
+                    e.Value = DBNull.Value;
+            };
+        }
+
+        /// <summary>
+        /// Mono's binding parses no empty text, so the empty field of a NULL number would fail the
+        /// validation of every field as the window closes: it stays NULL.
+        /// </summary>
+        private static void ParseEmptyAsNull(object sender, ConvertEventArgs e)
+        {
+            Binding binding = (Binding)sender;
+            DataRowView row = (DataRowView)binding.BindingManagerBase.Current;
+            if ("".Equals(e.Value) && row[binding.BindingMemberInfo.BindingField] == DBNull.Value)
+                e.Value = DBNull.Value;
         }
 
         private void LoadData()
@@ -102,9 +148,16 @@ namespace CrmDemo
             {
                 foreach (Binding binding in control.DataBindings)
                 {
-                    // The value being typed: Mono's Validate does not write it.
-                    binding.WriteValue();
-                    binding.BindingManagerBase.EndCurrentEdit();
+                    // The value being typed: Mono's Validate does not write it. One that does not
+                    // parse gets the field's value back, as .NET's binding does; Mono's throws.
+                    try
+                    {
+                        binding.WriteValue();
+                    }
+                    catch (ArgumentException)
+                    {
+                        binding.ReadValue();
+                    }
                 }
                 DataGridView grid = control as DataGridView;
                 if (grid != null && grid.DataSource != null)
@@ -114,6 +167,11 @@ namespace CrmDemo
                 }
                 EndEdits(control);
             }
+            // Ended once all are written: ending a new row's edit reads its values back into the
+            // controls bound to it.
+            foreach (Control control in parent.Controls)
+                foreach (Binding binding in control.DataBindings)
+                    binding.BindingManagerBase.EndCurrentEdit();
         }
 
         private void saveButton_Click(object sender, EventArgs e)
@@ -148,6 +206,39 @@ namespace CrmDemo
             {
                 get { return typeof(ProductEditingControl); }
             }
+
+            // Mono's combo cell maps no ValueMember to DisplayMember: the cell shows the product's
+            // name, its editor starts on it, and a picked name is written back as its id.
+            public override void InitializeEditingControl(int rowIndex, object initialFormattedValue, DataGridViewCellStyle dataGridViewCellStyle)
+            {
+                base.InitializeEditingControl(rowIndex, initialFormattedValue, dataGridViewCellStyle);
+                ComboBox products = (ComboBox)DataGridView.EditingControl;
+                products.SelectedIndex = products.FindStringExact((string)initialFormattedValue);
+            }
+
+            protected override object GetFormattedValue(object value, int rowIndex, ref DataGridViewCellStyle cellStyle,
+                TypeConverter valueTypeConverter, TypeConverter formattedValueTypeConverter, DataGridViewDataErrorContexts context)
+            {
+                DataRowView product = Find(ValueMember, value);
+                return base.GetFormattedValue(product == null ? value : product[DisplayMember], rowIndex, ref cellStyle,
+                    valueTypeConverter, formattedValueTypeConverter, context);
+            }
+
+            public override object ParseFormattedValue(object formattedValue, DataGridViewCellStyle cellStyle,
+                TypeConverter formattedValueTypeConverter, TypeConverter valueTypeConverter)
+            {
+                DataRowView product = Find(DisplayMember, formattedValue);
+                return product == null ? base.ParseFormattedValue(formattedValue, cellStyle, formattedValueTypeConverter, valueTypeConverter)
+                    : product[ValueMember];
+            }
+
+            private DataRowView Find(string member, object value)
+            {
+                foreach (DataRowView product in (IList)DataSource)
+                    if (Equals(product[member], value))
+                        return product;
+                return null;
+            }
         }
 
         private class ProductEditingControl : DataGridViewComboBoxEditingControl
@@ -161,6 +252,15 @@ namespace CrmDemo
             {
                 base.OnSelectedIndexChanged(e);
                 OnTextChanged(e);
+            }
+
+            // Mono leaves a closed editor on the products link, where it would take the next
+            // editor's picks into its own line.
+            protected override void Dispose(bool disposing)
+            {
+                if (disposing)
+                    DataSource = null;
+                base.Dispose(disposing);
             }
         }
 
@@ -197,6 +297,8 @@ namespace CrmDemo
             DataTable orders = AddTable("Orders", "OrderID", typeof(long), "CompanyID", typeof(long), "ContactID", typeof(long),
                 "OrderDate", typeof(DateTime), "Freight", typeof(double), "ShipDate", typeof(DateTime),
                 "ShipCompanyID", typeof(long), "Discount", typeof(double));
+            // A new order takes the id after the highest one filled.
+            orders.Columns["OrderID"].AutoIncrement = true;
             DataTable orderDetails = AddTable("OrderDetails", "OrderID", typeof(long), "ProductID", typeof(long),
                 "Price", typeof(double), "Quantity", typeof(long));
             this.crmDemoDataSet.Relations.Add("OrderDetails_Order", orders.Columns["OrderID"], orderDetails.Columns["OrderID"]);

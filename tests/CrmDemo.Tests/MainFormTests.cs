@@ -98,6 +98,152 @@ namespace CrmDemo.Tests
 		}
 
 		[Fact]
+		public void MovesFromASelectedLineToOrdersWithFewerLinesOrNone()
+		{
+			using (var connection = TestConnections.OpenNew())
+			{
+				using (new MainForm(connection))
+				{
+				}
+				Scalar(connection, "INSERT INTO Orders SELECT 3, CompanyID, ContactID, OrderDate, Freight, ShipDate, ShipCompanyID, Discount FROM Orders WHERE OrderID = 2");
+				using (var form = new MainForm(connection))
+				{
+					form.Show();
+					var grid = Find<DataGridView>(form, "ordersDataGridView");
+					var navigator = Find<BindingNavigator>(form, "ordersNavigator");
+					grid.Focus();
+					grid.CurrentCell = grid[2, 1];
+					navigator.MoveNextItem.PerformClick();
+					Application.DoEvents();
+					Assert.Equal("2", Find<TextBox>(form, "orderIDTextBox").Text);
+					Assert.Equal(new object[] { 6L }, Quantities(grid));
+					navigator.MoveNextItem.PerformClick();
+					Assert.Empty(Quantities(grid));
+					navigator.MoveFirstItem.PerformClick();
+					Assert.Equal(new object[] { 4L, 10L }, Quantities(grid));
+				}
+			}
+		}
+
+		[Fact]
+		public void ShowsAndPicksTheProductsOfLinesByName()
+		{
+			using (var connection = TestConnections.OpenNew())
+			using (var form = new MainForm(connection))
+			{
+				form.Show();
+				var grid = Find<DataGridView>(form, "ordersDataGridView");
+				Assert.Equal(new object[] { "Coffee", "Sugar" }, new[] { grid[0, 0].FormattedValue, grid[0, 1].FormattedValue });
+				grid.Focus();
+				grid.CurrentCell = grid[0, 1];
+				grid.BeginEdit(true);
+				Assert.Equal("Sugar", grid.EditingControl.Text);
+				((ComboBox)grid.EditingControl).SelectedIndex = 1;
+				grid.CurrentCell = grid[2, 1];
+				Assert.Same(grid[2, 1], grid.CurrentCell);
+				Assert.Equal("Tea", grid[0, 1].FormattedValue);
+				// The next editor starts on its own line's product and leaves the picked line as it is.
+				grid.CurrentCell = grid[0, 0];
+				grid.BeginEdit(true);
+				Assert.Equal("Coffee", grid.EditingControl.Text);
+				grid.CurrentCell = grid[2, 0];
+				Assert.Equal(new object[] { 1L, 2L }, new[] { grid[0, 0].Value, grid[0, 1].Value });
+			}
+		}
+
+		[Fact]
+		public void SaveGivesAFieldThatDoesNotParseItsValueBack()
+		{
+			using (var connection = TestConnections.OpenNew())
+			using (var form = new MainForm(connection))
+			{
+				form.Show();
+				var freight = Find<TextBox>(form, "freightTextBox");
+				freight.Focus();
+				freight.Text = "fifty";
+				var discount = Find<TextBox>(form, "discountTextBox");
+				discount.Focus();
+				discount.Text = "0.2";
+				Find<BindingNavigator>(form, "ordersNavigator").Items["saveButton"].PerformClick();
+				Assert.Equal("10", freight.Text);
+				Assert.Equal("10.0,0.2", Scalar(connection, "SELECT Freight || ',' || Discount FROM Orders WHERE OrderID = 1"));
+			}
+		}
+
+		[Fact]
+		public void SavesANewLineWithThePickedProduct()
+		{
+			using (var connection = TestConnections.OpenNew())
+			using (var form = new MainForm(connection))
+			{
+				form.Show();
+				var grid = Find<DataGridView>(form, "ordersDataGridView");
+				grid.Focus();
+				grid.CurrentCell = grid[0, 2];
+				grid.BeginEdit(true);
+				((ComboBox)grid.EditingControl).SelectedIndex = 1;
+				grid.CurrentCell = grid[2, 2];
+				grid.BeginEdit(true);
+				grid.EditingControl.Text = "5";
+				Find<BindingNavigator>(form, "ordersNavigator").Items["saveButton"].PerformClick();
+				Assert.Equal("8.0,5", Scalar(connection, "SELECT Price || ',' || Quantity FROM OrderDetails WHERE OrderID = 1 AND ProductID = 2"));
+			}
+		}
+
+		[Fact]
+		public void ShowsAndSavesAMissingShipDateAsAnUncheckedBox()
+		{
+			using (var connection = TestConnections.OpenNew())
+			{
+				using (new MainForm(connection))
+				{
+				}
+				Scalar(connection, "UPDATE Orders SET ShipDate = NULL WHERE OrderID = 2");
+				using (var form = new MainForm(connection))
+				{
+					form.Show();
+					var shipDate = Find<DateTimePicker>(form, "shipDateDateTimePicker");
+					var navigator = Find<BindingNavigator>(form, "ordersNavigator");
+					Assert.True(shipDate.Checked);
+					navigator.MoveNextItem.PerformClick();
+					Assert.False(shipDate.Checked);
+					navigator.Items["saveButton"].PerformClick();
+					Assert.Equal(DBNull.Value, Scalar(connection, "SELECT ShipDate FROM Orders WHERE OrderID = 2"));
+				}
+			}
+		}
+
+		[Fact]
+		public void DeletesAndAddsOrdersWithTheNavigator()
+		{
+			using (var connection = TestConnections.OpenNew())
+			using (var form = new MainForm(connection))
+			{
+				form.Show();
+				var navigator = Find<BindingNavigator>(form, "ordersNavigator");
+				navigator.DeleteItem.PerformClick();
+				navigator.AddNewItem.PerformClick();
+				Assert.Equal("3", Find<TextBox>(form, "orderIDTextBox").Text);
+				Find<ComboBox>(form, "companyNameComboBox").SelectedIndex = 2;
+				Find<ComboBox>(form, "firstNameComboBox").SelectedIndex = 1;
+				var orderDate = Find<DateTimePicker>(form, "orderDateDateTimePicker");
+				orderDate.Checked = true;
+				orderDate.Value = new DateTime(2024, 4, 1);
+				var freight = Find<TextBox>(form, "freightTextBox");
+				freight.Focus();
+				freight.Text = "3.5";
+				navigator.Items["saveButton"].PerformClick();
+				Assert.Equal("2,3", Scalar(connection, "SELECT group_concat(OrderID) FROM Orders"));
+				Assert.Equal("3,2,2024-04-01 00:00:00.000,3.5", Scalar(connection,
+					"SELECT CompanyID || ',' || ContactID || ',' || OrderDate || ',' || Freight FROM Orders WHERE OrderID = 3"));
+				Assert.Equal(1L, Scalar(connection, "SELECT count(*) FROM OrderDetails"));
+				// The new order's empty discount lets the window close.
+				form.Close();
+				Assert.True(form.IsDisposed);
+			}
+		}
+
+		[Fact]
 		public void ShowsTheLicenceRefusalAndStaysEmpty()
 		{
 			string path = TestConnections.NewDatabase();
