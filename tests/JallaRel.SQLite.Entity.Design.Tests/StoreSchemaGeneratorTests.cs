@@ -19,6 +19,7 @@ namespace JallaRel.SQLite.Entity.Design.Tests
 			"CREATE INDEX customer_name ON customer (name)",
 			"CREATE TABLE line (orderno INT NOT NULL, pos INT NOT NULL, customer_id INTEGER REFERENCES customer (id), price REAL, PRIMARY KEY (orderno, pos))",
 			"CREATE VIEW names AS SELECT id, name FROM customer",
+			"CREATE VIEW labels AS SELECT id, name || ' (' || ifnull(note, '?') || ')' AS label FROM customer",
 			"CREATE TABLE log (text TEXT)",
 			"CREATE TABLE note (id INTEGER PRIMARY KEY, customer_id INTEGER NOT NULL REFERENCES customer)",
 			"CREATE TABLE author (author_no INTEGER PRIMARY KEY, full_name TEXT)",
@@ -84,14 +85,14 @@ namespace JallaRel.SQLite.Entity.Design.Tests
 		{
 			var generator = Generator(TestConnections.NewDatabase(), Shop);
 
-			var errors = generator.GenerateStoreMetadata(Allow("customer", "line", "names"));
+			var errors = generator.GenerateStoreMetadata(Allow("customer", "line", "names", "labels"));
 			var schema = Write(generator);
 
 			Assert.Empty(errors);
 			Assert.Equal("Shop.Store", (string)schema.Attribute("Namespace"));
 			Assert.Equal("JallaRel.SQLite", (string)schema.Attribute("Provider"));
 			var sets = schema.Element(Ssdl + "EntityContainer").Elements(Ssdl + "EntitySet").Select(e => (string)e.Attribute("Name"));
-			Assert.Equal(new[] { "customer", "line", "names" }, sets);
+			Assert.Equal(new[] { "customer", "line", "names", "labels" }, sets);
 
 			var customer = EntityType(schema, "customer");
 			Assert.Equal(new[] { "id" }, Keys(customer));
@@ -109,6 +110,9 @@ namespace JallaRel.SQLite.Entity.Design.Tests
 			Assert.Equal(new[] { "id" }, Keys(names));
 			Assert.Equal("INTEGER false", Property(names, "id"));
 			Assert.Equal("TEXT true", Property(names, "name"));
+			var labels = EntityType(schema, "labels");
+			Assert.Equal(new[] { "id" }, Keys(labels));
+			Assert.Equal("BLOB true", Property(labels, "label"));
 
 			var association = schema.Element(Ssdl + "Association");
 			Assert.Equal(new[] { "customer 0..1", "line *" }, association.Elements(Ssdl + "End").Select(e => e.Attribute("Role").Value + " " + e.Attribute("Multiplicity").Value));

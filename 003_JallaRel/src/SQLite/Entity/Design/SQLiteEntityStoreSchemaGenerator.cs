@@ -85,11 +85,15 @@ namespace JallaRel.SQLite.Entity.Design {
                             newRow[generator.g()] = true;
 
                             // Type and key come from the base table column named by TableName and
-                            // TableColumn on the view column.
+                            // TableColumn on the view column. A computed column has none: it gets
+                            // the type of no declared type and is no key member.
+                            if (SQLiteConvert.IsEmpty(viewColumn["TableColumn"] as string)) {
+                                newRow[generator.i()] = SQLiteTypeMapper.a(null);
+                                continue;
+                            }
                             System.Data.DataTable tableDetails = GetStoreConnection().GetSchema(SQLiteMetaDataCollectionNames.Columns, new[] { "main", viewColumn["TableName"] as string, viewColumn["TableColumn"] as string });
 
-                            // Rows[0] assumes that lookup found the column; an empty result throws
-                            // IndexOutOfRangeException.
+                            // Rows[0] is the base column that the lookup names.
                             newRow[generator.i()] = SQLiteTypeMapper.a(tableDetails.Rows[0]["TypeName"] as string);
                             if ((bool)tableDetails.Rows[0]["PrimaryKey"]) {
                                 // Stored one-based, so Position 0 becomes 1.
