@@ -58,6 +58,11 @@ namespace JallaRel.Data
         /// </summary>
         public override object AddNew()
         {
+            // Mono's grid asks again for the line that it is adding as it moves onto it, where
+            // BindingSource would end that line first: the item being added is given again.
+            DataRowView current = Current as DataRowView;
+            if (current != null && current.IsNew)
+                return current;
             object item = base.AddNew();
             Position = IndexOf(item);
             return item;

@@ -3,6 +3,7 @@ using System.Collections;
 using System.ComponentModel;
 using System.Data;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using JallaRel.Common;
 using JallaRel.SQLite;
@@ -55,11 +56,47 @@ namespace CrmDemo
             productCell.DisplayStyleForCurrentCellOnly = products.DisplayStyleForCurrentCellOnly;
             products.CellTemplate = productCell;
             // Mono's grid keeps a new line uncommitted when an edit in it ends, and fails as it
-            // moves on from it: the line, with the picked product's id and price, is committed then.
+            // moves on from it: a line with a product is committed then, with the picked product's
+            // id and price, and the grid ends its new row there; one without waits for its product
+            // with the new row off.
+            BindingSource details = (BindingSource)lines.DataSource;
             lines.CellEndEdit += delegate(object sender, DataGridViewCellEventArgs e)
             {
-                if (e.RowIndex == lines.NewRowIndex)
-                    lines.BindingContext[lines.DataSource, lines.DataMember].EndCurrentEdit();
+                DataRowView line = lines.Rows[e.RowIndex].DataBoundItem as DataRowView;
+                if (line == null || !line.IsNew)
+                    return;
+                if (line["ProductID"] == DBNull.Value)
+                    DisallowNew(details);
+                else
+                {
+                    // Quietly: the list's notice of the added line would give the grid a second row.
+                    details.RaiseListChangedEvents = false;
+                    details.EndEdit();
+                    details.RaiseListChangedEvents = true;
+                    EndNewRow(lines);
+                }
+            };
+            // Mono's grid also fails as it leaves a new line without a product for another line,
+            // or moves between the cells of an empty one, and as the grid is left: the line is
+            // taken away first.
+            lines.MouseDown += delegate(object sender, MouseEventArgs e)
+            {
+                // Ended first, as the grid does next, so that a line that gets its product is
+                // committed before it is looked at.
+                lines.EndEdit();
+                DataRowView line = details.Current as DataRowView;
+                if (line == null || !line.IsNew)
+                    return;
+                DataGridView.HitTestInfo target = lines.HitTest(e.X, e.Y);
+                bool empty = line["Quantity"] == DBNull.Value && line["Price"] == DBNull.Value;
+                if (target.RowIndex != lines.CurrentCell.RowIndex || empty && target.ColumnIndex != lines.CurrentCell.ColumnIndex)
+                    DropNewRow(lines);
+            };
+            lines.Leave += delegate
+            {
+                DataRowView line = details.Current as DataRowView;
+                if (line != null && line.IsNew)
+                    DropNewRow(lines);
             };
             BindNullDate((DateTimePicker)orderFormControl.Controls["orderDateDateTimePicker"]);
             BindNullDate((DateTimePicker)orderFormControl.Controls["shipDateDateTimePicker"]);
@@ -70,6 +107,21 @@ namespace CrmDemo
             Controls.Add(orderFormControl);
             Controls.SetChildIndex(orderFormControl, 0);
             ordersNavigator.BindingSource = orderFormControl.DataLink;
+            // Mono's navigator moves without first validating the focused control, as .NET's does,
+            // so an unfinished edit of a line would end in the next order's line: its buttons end
+            // the edits first, the navigator's own handler (taken off and set again) after them.
+            ToolStripItem[] moves = { ordersNavigator.MoveFirstItem, ordersNavigator.MovePreviousItem, ordersNavigator.MoveNextItem,
+                ordersNavigator.MoveLastItem, ordersNavigator.AddNewItem, ordersNavigator.DeleteItem };
+            ordersNavigator.MoveFirstItem = ordersNavigator.MovePreviousItem = ordersNavigator.MoveNextItem =
+                ordersNavigator.MoveLastItem = ordersNavigator.AddNewItem = ordersNavigator.DeleteItem = null;
+            foreach (ToolStripItem item in moves)
+                item.Click += delegate { EndEdits(this); };
+            ordersNavigator.MoveFirstItem = moves[0];
+            ordersNavigator.MovePreviousItem = moves[1];
+            ordersNavigator.MoveNextItem = moves[2];
+            ordersNavigator.MoveLastItem = moves[3];
+            ordersNavigator.AddNewItem = moves[4];
+            ordersNavigator.DeleteItem = moves[5];
         }
 
         /// <summary>
@@ -162,8 +214,16 @@ namespace CrmDemo
                 DataGridView grid = control as DataGridView;
                 if (grid != null && grid.DataSource != null)
                 {
-                    grid.EndEdit();
-                    grid.BindingContext[grid.DataSource, grid.DataMember].EndCurrentEdit();
+                    // A new row that cannot be added (a line without its product) is dropped.
+                    try
+                    {
+                        grid.EndEdit();
+                        grid.BindingContext[grid.DataSource, grid.DataMember].EndCurrentEdit();
+                    }
+                    catch (NoNullAllowedException)
+                    {
+                        DropNewRow(grid);
+                    }
                 }
                 EndEdits(control);
             }
@@ -172,6 +232,43 @@ namespace CrmDemo
             foreach (Control control in parent.Controls)
                 foreach (Binding binding in control.DataBindings)
                     binding.BindingManagerBase.EndCurrentEdit();
+        }
+
+        /// <summary>
+        /// The new row goes off without the list reset that BindingSource raises, which Mono's grid
+        /// cannot take in the middle of an edit.
+        /// </summary>
+        private static void DisallowNew(BindingSource rows)
+        {
+            rows.RaiseListChangedEvents = false;
+            rows.AllowNew = false;
+            rows.RaiseListChangedEvents = true;
+        }
+
+        /// <summary>
+        /// Takes away a new line that cannot be added (it has no product). With the new row off,
+        /// Mono's grid lets go of the line without starting another.
+        /// </summary>
+        private static void DropNewRow(DataGridView grid)
+        {
+            BindingSource rows = (BindingSource)grid.DataSource;
+            DisallowNew(rows);
+            ((ICancelAddNew)rows).CancelNew(rows.Position);
+            EndNewRow(grid);
+        }
+
+        /// <summary>
+        /// Mono's grid leaves its new-row state only as it moves into a new row again, where it
+        /// starts another line: the state is reset, and the grid gets its empty new row back.
+        /// </summary>
+        private static void EndNewRow(DataGridView grid)
+        {
+            FieldInfo newRowEditing = typeof(DataGridView).GetField("new_row_editing", BindingFlags.NonPublic | BindingFlags.Instance);
+            if (newRowEditing != null)
+                newRowEditing.SetValue(grid, false);
+            ((BindingSource)grid.DataSource).ResetAllowNew();
+            grid.AllowUserToAddRows = false;
+            grid.AllowUserToAddRows = true;
         }
 
         private void saveButton_Click(object sender, EventArgs e)
@@ -227,6 +324,9 @@ namespace CrmDemo
             public override object ParseFormattedValue(object formattedValue, DataGridViewCellStyle cellStyle,
                 TypeConverter formattedValueTypeConverter, TypeConverter valueTypeConverter)
             {
+                // No pick is no product.
+                if ("".Equals(formattedValue))
+                    return DBNull.Value;
                 DataRowView product = Find(DisplayMember, formattedValue);
                 return product == null ? base.ParseFormattedValue(formattedValue, cellStyle, formattedValueTypeConverter, valueTypeConverter)
                     : product[ValueMember];

@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using CrmDemo;
 using JallaRel.Common;
@@ -25,6 +26,27 @@ namespace CrmDemo.Tests
 		private static object Scalar(SQLiteConnection connection, string sql)
 		{
 			return new SQLiteCommand(sql, connection).ExecuteScalar();
+		}
+
+		/// <summary>
+		/// Types into a line's cell and leaves its editor open.
+		/// </summary>
+		private static void Type(DataGridView grid, int column, int row, string text)
+		{
+			grid.Focus();
+			grid.CurrentCell = grid[column, row];
+			grid.BeginEdit(true);
+			grid.EditingControl.Text = text;
+		}
+
+		/// <summary>
+		/// Presses the mouse on a cell, as the grid takes it from the window.
+		/// </summary>
+		private static void Click(DataGridView grid, int column, int row)
+		{
+			var cell = grid.GetCellDisplayRectangle(column, row, false);
+			typeof(Control).GetMethod("OnMouseDown", BindingFlags.NonPublic | BindingFlags.Instance)
+				.Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Left, 1, cell.X + 2, cell.Y + 2, 0) });
 		}
 
 		[Fact]
@@ -121,6 +143,71 @@ namespace CrmDemo.Tests
 					Assert.Empty(Quantities(grid));
 					navigator.MoveFirstItem.PerformClick();
 					Assert.Equal(new object[] { 4L, 10L }, Quantities(grid));
+				}
+			}
+		}
+
+		[Fact]
+		public void AnUnfinishedLineEditStaysInItsOrderAsTheNavigatorMoves()
+		{
+			using (var connection = TestConnections.OpenNew())
+			using (var form = new MainForm(connection))
+			{
+				form.Show();
+				var grid = Find<DataGridView>(form, "ordersDataGridView");
+				var navigator = Find<BindingNavigator>(form, "ordersNavigator");
+				Type(grid, 2, 0, "9");
+				navigator.MoveNextItem.PerformClick();
+				Assert.Equal(new object[] { 6L }, Quantities(grid));
+				navigator.MovePreviousItem.PerformClick();
+				Assert.Equal(new object[] { 9L, 10L }, Quantities(grid));
+				// Towards an order with fewer lines.
+				Type(grid, 2, 1, "7");
+				navigator.MoveNextItem.PerformClick();
+				Assert.Equal(new object[] { 6L }, Quantities(grid));
+				navigator.Items["saveButton"].PerformClick();
+				Assert.Equal("9,7,6", Scalar(connection, "SELECT group_concat(Quantity) FROM OrderDetails"));
+			}
+		}
+
+		[Fact]
+		public void ANewLineWaitsForItsProductAndIsDroppedWithoutOne()
+		{
+			using (var connection = TestConnections.OpenNew())
+			{
+				using (new MainForm(connection))
+				{
+				}
+				Scalar(connection, "INSERT INTO Orders (OrderID, CompanyID) VALUES (3, 1)");
+				using (var form = new MainForm(connection))
+				{
+					form.Show();
+					var grid = Find<DataGridView>(form, "ordersDataGridView");
+					var navigator = Find<BindingNavigator>(form, "ordersNavigator");
+					// Into the new line and out to another, and into it again as the order moves on.
+					Click(grid, 2, 2);
+					Click(grid, 2, 0);
+					Assert.Equal(new object[] { 4L, 10L }, Quantities(grid));
+					Click(grid, 2, 2);
+					navigator.MoveNextItem.PerformClick();
+					// The quantity first, then the product.
+					Type(grid, 2, 1, "2");
+					grid.CurrentCell = grid[0, 1];
+					grid.BeginEdit(true);
+					((ComboBox)grid.EditingControl).SelectedIndex = 0;
+					Click(grid, 1, 0);
+					Assert.Equal(new object[] { 6L, 2L }, Quantities(grid));
+					// The product editor left without a pick.
+					navigator.MoveNextItem.PerformClick();
+					grid.Focus();
+					grid.CurrentCell = grid[0, 0];
+					grid.BeginEdit(true);
+					Find<TextBox>(form, "freightTextBox").Focus();
+					Assert.False(grid.IsCurrentCellInEditMode);
+					Assert.Empty(Quantities(grid));
+					navigator.Items["saveButton"].PerformClick();
+					Assert.Equal("2,1,12.5,2", Scalar(connection, "SELECT group_concat(OrderID || ',' || ProductID || ',' || Price || ',' || Quantity) FROM OrderDetails WHERE ProductID = 1 AND OrderID > 1"));
+					Assert.Equal(0L, Scalar(connection, "SELECT count(*) FROM OrderDetails WHERE OrderID = 3"));
 				}
 			}
 		}
