@@ -55,6 +55,8 @@ namespace CrmDemo
             productCell.ValueMember = products.ValueMember;
             productCell.DisplayStyleForCurrentCellOnly = products.DisplayStyleForCurrentCellOnly;
             products.CellTemplate = productCell;
+            lines.Columns[1].CellTemplate = new NumberCell();
+            lines.Columns[2].CellTemplate = new NumberCell();
             // Mono's grid keeps a new line uncommitted when an edit in it ends, and fails as it
             // moves on from it: a line with a product is committed then, with the picked product's
             // id and price, and the grid ends its new row there; one without waits for its product
@@ -338,6 +340,20 @@ namespace CrmDemo
                     if (Equals(product[member], value))
                         return product;
                 return null;
+            }
+        }
+
+        /// <summary>
+        /// A price or quantity cell of a line, whose empty text is no value, as .NET's cells take
+        /// it; Mono's cell fails to parse it and ends the line's edit, which fails on a new line.
+        /// </summary>
+        private class NumberCell : DataGridViewTextBoxCell
+        {
+            public override object ParseFormattedValue(object formattedValue, DataGridViewCellStyle cellStyle,
+                TypeConverter formattedValueTypeConverter, TypeConverter valueTypeConverter)
+            {
+                return "".Equals(formattedValue) ? DBNull.Value
+                    : base.ParseFormattedValue(formattedValue, cellStyle, formattedValueTypeConverter, valueTypeConverter);
             }
         }
 

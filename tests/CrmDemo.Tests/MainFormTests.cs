@@ -40,6 +40,17 @@ namespace CrmDemo.Tests
 		}
 
 		/// <summary>
+		/// Opens the editor of a line's cell and leaves it for another field.
+		/// </summary>
+		private static void OpenAndLeave(Form form, DataGridView grid, int column, int row)
+		{
+			grid.Focus();
+			grid.CurrentCell = grid[column, row];
+			grid.BeginEdit(true);
+			Find<TextBox>(form, "freightTextBox").Focus();
+		}
+
+		/// <summary>
 		/// Presses the mouse on a cell, as the grid takes it from the window.
 		/// </summary>
 		private static void Click(DataGridView grid, int column, int row)
@@ -197,12 +208,11 @@ namespace CrmDemo.Tests
 					((ComboBox)grid.EditingControl).SelectedIndex = 0;
 					Click(grid, 1, 0);
 					Assert.Equal(new object[] { 6L, 2L }, Quantities(grid));
-					// The product editor left without a pick.
+					// The quantity editor of a new line left without a value, and the product editor.
+					OpenAndLeave(form, grid, 2, 2);
+					Assert.False(grid.IsCurrentCellInEditMode);
 					navigator.MoveNextItem.PerformClick();
-					grid.Focus();
-					grid.CurrentCell = grid[0, 0];
-					grid.BeginEdit(true);
-					Find<TextBox>(form, "freightTextBox").Focus();
+					OpenAndLeave(form, grid, 0, 0);
 					Assert.False(grid.IsCurrentCellInEditMode);
 					Assert.Empty(Quantities(grid));
 					navigator.Items["saveButton"].PerformClick();
