@@ -73,8 +73,22 @@ namespace CrmDemo
                 {
                     // Quietly: the list's notice of the added line would give the grid a second row.
                     details.RaiseListChangedEvents = false;
-                    details.EndEdit();
-                    details.RaiseListChangedEvents = true;
+                    try
+                    {
+                        details.EndEdit();
+                    }
+                    catch (ConstraintException)
+                    {
+                        // A product that the order has already: the pick is refused, and the line
+                        // waits for another.
+                        line["ProductID"] = DBNull.Value;
+                        DisallowNew(details);
+                        return;
+                    }
+                    finally
+                    {
+                        details.RaiseListChangedEvents = true;
+                    }
                     EndNewRow(lines);
                 }
             };
@@ -273,6 +287,35 @@ namespace CrmDemo
             grid.AllowUserToAddRows = true;
         }
 
+        /// <summary>
+        /// Mono's grid fails as Esc cancels a new line, since it starts another inside the cancel, and
+        /// keeps an empty new line that Tab or Enter leaves: as with the mouse, Esc takes a new line
+        /// away, its edit cancelled with the new row off, and Tab or Enter an empty one.
+        /// </summary>
+        protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+        {
+            DataGridView lines = (DataGridView)orderFormControl.Controls["ordersDataGridView"];
+            DataRowView line = ((BindingSource)lines.DataSource).Current as DataRowView;
+            if ((keyData == Keys.Escape || keyData == Keys.Tab || keyData == Keys.Enter) && lines.ContainsFocus && line != null && line.IsNew)
+            {
+                if (keyData == Keys.Escape)
+                {
+                    DisallowNew((BindingSource)lines.DataSource);
+                    lines.CancelEdit();
+                    // The editor went with the focus.
+                    lines.Focus();
+                }
+                else
+                    lines.EndEdit();
+                if (line.IsNew && (keyData == Keys.Escape || line["Quantity"] == DBNull.Value && line["Price"] == DBNull.Value))
+                {
+                    DropNewRow(lines);
+                    return true;
+                }
+            }
+            return base.ProcessCmdKey(ref msg, keyData);
+        }
+
         private void saveButton_Click(object sender, EventArgs e)
         {
             Save();
@@ -364,10 +407,40 @@ namespace CrmDemo
                 get { return Text; }
             }
 
+            /// <summary>
+            /// True while a refused pick is taken back.
+            /// </summary>
+            private bool refusing;
+
+            // Mono's grid writes the pick into a line at once, where .NET's holds it in the line's
+            // edit until the line is left: it is held here, and a product that the order has already
+            // is refused, the line and the list keeping their product, as the grid keeps its value
+            // for one that it cannot store.
             protected override void OnSelectedIndexChanged(EventArgs e)
             {
                 base.OnSelectedIndexChanged(e);
-                OnTextChanged(e);
+                if (refusing)
+                    return;
+                DataRowView line = EditingControlDataGridView == null ? null
+                    : EditingControlDataGridView.Rows[EditingControlRowIndex].DataBoundItem as DataRowView;
+                if (line == null || line.IsNew)
+                {
+                    OnTextChanged(e);
+                    return;
+                }
+                line.BeginEdit();
+                try
+                {
+                    OnTextChanged(e);
+                    line.EndEdit();
+                }
+                catch (ConstraintException)
+                {
+                    line.CancelEdit();
+                    refusing = true;
+                    SelectedValue = line["ProductID"];
+                    refusing = false;
+                }
             }
 
             // Mono leaves a closed editor on the products link, where it would take the next

@@ -60,6 +60,15 @@ namespace CrmDemo.Tests
 				.Invoke(grid, new object[] { new MouseEventArgs(MouseButtons.Left, 1, cell.X + 2, cell.Y + 2, 0) });
 		}
 
+		/// <summary>
+		/// Presses a key in the editor of the current cell, as the window's message loop hands it on.
+		/// </summary>
+		private static void Press(DataGridView grid, Keys key)
+		{
+			var message = Message.Create(grid.EditingControl.Handle, 0x100, (IntPtr)key, IntPtr.Zero);
+			grid.EditingControl.PreProcessControlMessage(ref message);
+		}
+
 		[Fact]
 		public void StartsOnANewDatabaseWithTheRowsOfItsScript()
 		{
@@ -219,6 +228,54 @@ namespace CrmDemo.Tests
 					Assert.Equal("2,1,12.5,2", Scalar(connection, "SELECT group_concat(OrderID || ',' || ProductID || ',' || Price || ',' || Quantity) FROM OrderDetails WHERE ProductID = 1 AND OrderID > 1"));
 					Assert.Equal(0L, Scalar(connection, "SELECT count(*) FROM OrderDetails WHERE OrderID = 3"));
 				}
+			}
+		}
+
+		[Fact]
+		public void EscapeTabOrEnterInTheProductEditorOfANewLineTakesItAway()
+		{
+			using (var connection = TestConnections.OpenNew())
+			using (var form = new MainForm(connection))
+			{
+				form.Show();
+				var grid = Find<DataGridView>(form, "ordersDataGridView");
+				// In a new order, which has no lines.
+				Find<BindingNavigator>(form, "ordersNavigator").AddNewItem.PerformClick();
+				foreach (var key in new[] { Keys.Escape, Keys.Tab, Keys.Enter })
+				{
+					grid.Focus();
+					grid.CurrentCell = grid[0, 0];
+					grid.BeginEdit(true);
+					Press(grid, key);
+					Assert.False(grid.IsCurrentCellInEditMode);
+					Assert.True(Assert.Single(grid.Rows.Cast<DataGridViewRow>()).IsNewRow);
+				}
+				form.Save();
+				Assert.Equal(3L, Scalar(connection, "SELECT count(*) FROM OrderDetails"));
+			}
+		}
+
+		[Fact]
+		public void APickOfAProductThatTheOrderHasAlreadyIsRefused()
+		{
+			using (var connection = TestConnections.OpenNew())
+			using (var form = new MainForm(connection))
+			{
+				form.Show();
+				var grid = Find<DataGridView>(form, "ordersDataGridView");
+				// A line's product, and a new line's, picked as Sugar that the second line has.
+				grid[1, 0].Value = 11.0;
+				grid.Focus();
+				grid.CurrentCell = grid[0, 0];
+				grid.BeginEdit(true);
+				((ComboBox)grid.EditingControl).SelectedIndex = 2;
+				Assert.Equal("Coffee", grid.EditingControl.Text);
+				grid.CurrentCell = grid[0, 2];
+				grid.BeginEdit(true);
+				((ComboBox)grid.EditingControl).SelectedIndex = 2;
+				form.Save();
+				Assert.Equal("1,11.0,4;3,3.25,10", Scalar(connection,
+					"SELECT group_concat(ProductID || ',' || Price || ',' || Quantity, ';') FROM OrderDetails WHERE OrderID = 1"));
 			}
 		}
 
