@@ -290,13 +290,21 @@ namespace CrmDemo
         /// <summary>
         /// Mono's grid fails as Esc cancels a new line, since it starts another inside the cancel, and
         /// keeps an empty new line that Tab or Enter leaves: as with the mouse, Esc takes a new line
-        /// away, its edit cancelled with the new row off, and Tab or Enter an empty one.
+        /// away, its edit cancelled with the new row off, and Tab or Enter an empty one. It also fails
+        /// as Up, Page Up or Ctrl+Home moves on from a new line without a product: the line is taken
+        /// away first, as the mouse takes it, once an open product editor has taken the key's pick.
         /// </summary>
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
         {
             DataGridView lines = (DataGridView)orderFormControl.Controls["ordersDataGridView"];
             DataRowView line = ((BindingSource)lines.DataSource).Current as DataRowView;
-            if ((keyData == Keys.Escape || keyData == Keys.Tab || keyData == Keys.Enter) && lines.ContainsFocus && line != null && line.IsNew)
+            Keys key = keyData & ~(Keys.Shift | Keys.Control);
+            IDataGridViewEditingControl editor = lines.EditingControl as IDataGridViewEditingControl;
+            // An editor with the focus keeps a key that it takes; Mono's grid with the focus hands the
+            // key to its open editor (a product pick) and then moves on, so the editor gets it first.
+            bool up = (key == Keys.Up || key == Keys.PageUp || key == Keys.Home && (keyData & Keys.Control) != 0)
+                && (editor == null || !editor.EditingControlWantsInputKey(keyData, false) || msg.HWnd == lines.Handle);
+            if ((keyData == Keys.Escape || keyData == Keys.Tab || keyData == Keys.Enter || up) && lines.ContainsFocus && line != null && line.IsNew)
             {
                 if (keyData == Keys.Escape)
                 {
@@ -306,11 +314,22 @@ namespace CrmDemo
                     lines.Focus();
                 }
                 else
+                {
+                    if (up && editor != null && msg.HWnd == lines.Handle)
+                    {
+                        Message pick = msg;
+                        pick.HWnd = lines.EditingControl.Handle;
+                        lines.EditingControl.WindowTarget.OnMessage(ref pick);
+                    }
                     lines.EndEdit();
-                if (line.IsNew && (keyData == Keys.Escape || line["Quantity"] == DBNull.Value && line["Price"] == DBNull.Value))
+                }
+                if (line.IsNew && (keyData == Keys.Escape || up || line["Quantity"] == DBNull.Value && line["Price"] == DBNull.Value))
                 {
                     DropNewRow(lines);
-                    return true;
+                    // The line above is current once the line is gone, where Up goes; the grid moves
+                    // on from there for the other keys.
+                    if (!up || key == Keys.Up && (keyData & Keys.Control) == 0)
+                        return true;
                 }
             }
             return base.ProcessCmdKey(ref msg, keyData);

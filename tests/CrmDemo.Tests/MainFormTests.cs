@@ -61,12 +61,13 @@ namespace CrmDemo.Tests
 		}
 
 		/// <summary>
-		/// Presses a key in the editor of the current cell, as the window's message loop hands it on.
+		/// Presses a key in a control with the focus, as the window's message loop hands it on.
 		/// </summary>
-		private static void Press(DataGridView grid, Keys key)
+		private static void Press(Control target, Keys key)
 		{
-			var message = Message.Create(grid.EditingControl.Handle, 0x100, (IntPtr)key, IntPtr.Zero);
-			grid.EditingControl.PreProcessControlMessage(ref message);
+			var message = Message.Create(target.Handle, 0x100, (IntPtr)key, IntPtr.Zero);
+			if (target.PreProcessControlMessage(ref message) != PreProcessControlState.MessageProcessed)
+				typeof(Control).GetMethod("WndProc", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, new object[] { message });
 		}
 
 		[Fact]
@@ -246,12 +247,38 @@ namespace CrmDemo.Tests
 					grid.Focus();
 					grid.CurrentCell = grid[0, 0];
 					grid.BeginEdit(true);
-					Press(grid, key);
+					Press(grid.EditingControl, key);
 					Assert.False(grid.IsCurrentCellInEditMode);
 					Assert.True(Assert.Single(grid.Rows.Cast<DataGridViewRow>()).IsNewRow);
 				}
 				form.Save();
 				Assert.Equal(3L, Scalar(connection, "SELECT count(*) FROM OrderDetails"));
+			}
+		}
+
+		[Fact]
+		public void UpFromANewLineWithAQuantityAndNoProductTakesItAway()
+		{
+			using (var connection = TestConnections.OpenNew())
+			using (var form = new MainForm(connection))
+			{
+				form.Show();
+				var grid = Find<DataGridView>(form, "ordersDataGridView");
+				// A quantity typed in the new line, its edit ended by Tab, then Up on the grid.
+				Type(grid, 2, 2, "2");
+				Press(grid.EditingControl, Keys.Tab);
+				Press(grid, Keys.Up);
+				Assert.Equal(1, grid.CurrentCell.RowIndex);
+				// In the open product editor, where Mono's grid keeps the focus: the key first changes
+				// the pick, from Tea to Coffee, which the order has.
+				Type(grid, 2, 2, "2");
+				grid.CurrentCell = grid[0, 2];
+				grid.BeginEdit(true);
+				((ComboBox)grid.EditingControl).SelectedIndex = 1;
+				Press(grid, Keys.Up);
+				Assert.Equal(1, grid.CurrentCell.RowIndex);
+				form.Save();
+				Assert.Equal(2L, Scalar(connection, "SELECT count(*) FROM OrderDetails WHERE OrderID = 1"));
 			}
 		}
 
