@@ -328,7 +328,7 @@ namespace CrmDemo
                     DropNewRow(lines);
                     // The line above is current once the line is gone, where Up goes; the grid moves
                     // on from there for the other keys.
-                    if (!up || key == Keys.Up && (keyData & Keys.Control) == 0)
+                    if (!up || (keyData & ~Keys.Shift) == Keys.Up)
                         return true;
                 }
             }
