@@ -291,8 +291,9 @@ namespace CrmDemo
         /// Mono's grid fails as Esc cancels a new line, since it starts another inside the cancel, and
         /// keeps an empty new line that Tab or Enter leaves: as with the mouse, Esc takes a new line
         /// away, its edit cancelled with the new row off, and Tab or Enter an empty one. It also fails
-        /// as Up, Page Up or Ctrl+Home moves on from a new line without a product: the line is taken
-        /// away first, as the mouse takes it, once an open product editor has taken the key's pick.
+        /// as Up, Page Up, Ctrl+Home or Shift+Tab from its first cell moves on from a new line without a
+        /// product: the line is taken away first, as the mouse takes it, once an open product editor has
+        /// taken the key's pick.
         /// </summary>
         protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
         {
@@ -304,7 +305,9 @@ namespace CrmDemo
             // key to its open editor (a product pick) and then moves on, so the editor gets it first.
             bool up = (key == Keys.Up || key == Keys.PageUp || key == Keys.Home && (keyData & Keys.Control) != 0)
                 && (editor == null || !editor.EditingControlWantsInputKey(keyData, false) || msg.HWnd == lines.Handle);
-            if ((keyData == Keys.Escape || keyData == Keys.Tab || keyData == Keys.Enter || up) && lines.ContainsFocus && line != null && line.IsNew)
+            // Shift+Tab leaves the line from its first cell, the product's.
+            bool back = keyData == (Keys.Shift | Keys.Tab) && lines.CurrentCell != null && lines.CurrentCell.ColumnIndex == 0;
+            if ((keyData == Keys.Escape || keyData == Keys.Tab || keyData == Keys.Enter || up || back) && lines.ContainsFocus && line != null && line.IsNew)
             {
                 if (keyData == Keys.Escape)
                 {
@@ -323,11 +326,13 @@ namespace CrmDemo
                     }
                     lines.EndEdit();
                 }
-                if (line.IsNew && (keyData == Keys.Escape || up || line["Quantity"] == DBNull.Value && line["Price"] == DBNull.Value))
+                if (line.IsNew && (keyData == Keys.Escape || up || back || line["Quantity"] == DBNull.Value && line["Price"] == DBNull.Value))
                 {
                     DropNewRow(lines);
-                    // The line above is current once the line is gone, where Up goes; the grid moves
-                    // on from there for the other keys.
+                    // The line above is current once the line is gone, where Up goes, and Shift+Tab to its
+                    // last cell; the grid moves on from there for the other keys.
+                    if (back && lines.CurrentCell != null)
+                        lines.CurrentCell = lines[lines.ColumnCount - 1, lines.CurrentCell.RowIndex];
                     if (!up || (keyData & ~Keys.Shift) == Keys.Up)
                         return true;
                 }

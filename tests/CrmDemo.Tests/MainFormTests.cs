@@ -257,7 +257,7 @@ namespace CrmDemo.Tests
 		}
 
 		[Fact]
-		public void UpFromANewLineWithAQuantityAndNoProductTakesItAway()
+		public void UpOrShiftTabFromANewLineWithAQuantityAndNoProductTakesItAway()
 		{
 			using (var connection = TestConnections.OpenNew())
 			using (var form = new MainForm(connection))
@@ -277,6 +277,11 @@ namespace CrmDemo.Tests
 				((ComboBox)grid.EditingControl).SelectedIndex = 1;
 				Press(grid, Keys.Up);
 				Assert.Equal(1, grid.CurrentCell.RowIndex);
+				// Shift+Tab from the line's first cell goes to the last cell of the line above.
+				Type(grid, 2, 2, "2");
+				grid.CurrentCell = grid[0, 2];
+				Press(grid, Keys.Shift | Keys.Tab);
+				Assert.Equal(new[] { 2, 1 }, new[] { grid.CurrentCell.ColumnIndex, grid.CurrentCell.RowIndex });
 				form.Save();
 				Assert.Equal(2L, Scalar(connection, "SELECT count(*) FROM OrderDetails WHERE OrderID = 1"));
 			}
