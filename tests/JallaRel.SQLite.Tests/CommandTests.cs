@@ -143,6 +143,17 @@ namespace JallaRel.SQLite.Tests
 					Assert.False(reader.Read());
 				}
 
+				// A reader whose command nothing holds any more still reaches the next statement.
+				Func<SQLiteDataReader> open = () => new SQLiteCommand("SELECT 1; SELECT 2", connection).ExecuteReader();
+				using (var reader = open())
+				{
+					GC.Collect();
+					GC.WaitForPendingFinalizers();
+					Assert.True(reader.NextResult());
+					Assert.True(reader.Read());
+					Assert.Equal(2L, reader.GetValue(0));
+				}
+
 				using (var reader = new SQLiteCommand("SELECT i FROM t WHERE i > 5", connection).ExecuteReader())
 				{
 					Assert.False(reader.HasRows);

@@ -23,7 +23,7 @@ namespace JallaRel.SQLite
         private ArrayList FResults;
         private string FCommandText;
         private CommandType FCommandType;
-        private WeakReference FCommandRef;
+        private SQLiteCommand FCommandRef;
         private int FRecordsAffected;
 
         /// <summary>
@@ -51,8 +51,8 @@ namespace JallaRel.SQLite
             Conn = cmd.Connection;
             FRuns = Conn.GetInnerConnection();
             this.FResults = new ArrayList();
-            // The command is held weakly, so the reader does not keep its command alive.
-            this.FCommandRef = new WeakReference(cmd);
+            // The reader holds its command while it is open, for the command's next statement.
+            this.FCommandRef = cmd;
             this.FLoadState = -1;
         }
 
@@ -156,6 +156,7 @@ namespace JallaRel.SQLite
             if (!closed)
             {
                 closed = true;
+                FCommandRef = null;
 
                 // The statement is disposed and cleared before the connection is touched. After
                 // this, any column access throws IndexOutOfRangeException or the closed-reader
@@ -269,8 +270,7 @@ namespace JallaRel.SQLite
         public override bool NextResult()
         {
             AssertReaderIsOpen("NextResult");
-            SQLiteCommand command = FCommandRef == null ? null : FCommandRef.Target as SQLiteCommand;
-            SQLiteStatement next = command == null ? null : command.GetNextStatement();
+            SQLiteStatement next = FCommandRef == null ? null : FCommandRef.GetNextStatement();
             if (next == null)
             {
                 this.FLoadState = 1;
