@@ -234,9 +234,9 @@ namespace JallaRel.Common.Web.Providers
                 null /* rolename isn't specified */
                 );
 
-            // An array length is never below zero, so this block never runs and an unknown user
-            // gets an empty array.
-            if (roleNames.Length < 0)
+            // Only an empty answer costs the extra query that tells an unknown user from one
+            // without roles.
+            if (roleNames.Length == 0)
             {
                 if (!UserExists(username))
                 {
@@ -258,9 +258,8 @@ namespace JallaRel.Common.Web.Providers
                 null
                 );
 
-            // The length test is never true, so an unknown role gives an empty array and
-            // RoleExists is never called.
-            if (usernames.Length < 0 && !RoleExists(roleName))
+            // RoleExists runs only on an empty answer, so an unknown role raises an error.
+            if (usernames.Length == 0 && !RoleExists(roleName))
             {
                 throw new ProviderException("Invalid role name");
             }
@@ -544,6 +543,7 @@ namespace JallaRel.Common.Web.Providers
                         "and LOWER(u.applicationname) = LOWER(r.applicationname) " +
                         "AND LOWER(u.username) = :username " +
                         "AND LOWER(r.rolename) = :rolename", conn);
+                    grabKeys.Transaction = tran;
 
                     DbParameter pApplicationName = CreateParameter("applicationname", DbType.String, 255,
                         ApplicationName.ToLower());
@@ -558,6 +558,7 @@ namespace JallaRel.Common.Web.Providers
 
                     IDbCommand associate = CreateCommand("INSERT INTO aspnet_usersinroles " +
                         "(userid, roleid) VALUES (:userid, :roleid)", conn);
+                    associate.Transaction = tran;
 
                     DbParameter pUserid = CreateParameter("userid", DbType.Guid, 255, null);
                     DbParameter pRoleid = CreateParameter("roleid", DbType.Guid, 255, null);
@@ -582,9 +583,8 @@ namespace JallaRel.Common.Web.Providers
                             pUserName.Value = username.ToLower();
                             pRoleName.Value = roleName.ToLower();
 
-                            // The reader must be closed before the insert on the same connection;
-                            // it is only closed on the found path, so on the not-found path it is
-                            // still open when the transaction rolls back.
+                            // The reader must be closed before the insert on the same connection,
+                            // and before the rollback when the pair is not found.
                             IDataReader rdrIds = grabKeys.ExecuteReader();
                             if (rdrIds.Read())
                             {
@@ -601,6 +601,7 @@ namespace JallaRel.Common.Web.Providers
                             }
                             else
                             {
+                                rdrIds.Close();
                                 throw new ProviderException(String.Format(
                                     "User {0} or role {1} was not found", username, roleName));
                             }
@@ -649,7 +650,7 @@ namespace JallaRel.Common.Web.Providers
             string[] usernames = RetrieveStringValues(
                 "username", "rolename", roleName.ToLower(), usernameToMatch.ToLower());
 
-            if (usernames.Length < 0 && !RoleExists(roleName))
+            if (usernames.Length == 0 && !RoleExists(roleName))
             {
                 throw new ProviderException("Invalid role name");
             }
@@ -672,6 +673,7 @@ namespace JallaRel.Common.Web.Providers
                     // Each pair deletes at most the matching link row; a pair that is not linked,
                     // or a missing user or role, deletes nothing and raises no error.
                     IDbCommand cmd = CreateCommand(SqlRemoveUsersFromRoles, conn);
+                    cmd.Transaction = tran;
 
                     // The application name is bound twice under two names because each sub-select
                     // has its own placeholder, and some drivers bind by position.
@@ -716,8 +718,8 @@ namespace JallaRel.Common.Web.Providers
                     }
                     else
                     {
-                        // Rethrowing with "throw e" resets the stack trace; the outer catch then
-                        // logs and wraps the same exception again, so it can be logged twice.
+                        // Rethrowing with "throw e" resets the stack trace; the outer catch
+                        // rethrows it as it is.
                         throw e;
                     }
                 }
@@ -726,7 +728,8 @@ namespace JallaRel.Common.Web.Providers
             }
             catch (Exception e)
             {
-                if (WriteExceptionsToEventLog)
+                // A ProviderException here was logged and wrapped by the inner catch already.
+                if (WriteExceptionsToEventLog && !(e is ProviderException))
                 {
                     WriteToEventLog(e, "RemoveUsersFromRoles");
                     throw new ProviderException(exceptionMessage, e);
