@@ -88,6 +88,38 @@ namespace JallaRel.SQLite.Design.Tests
 			}
 		}
 
+		class Project : IIdeProject
+		{
+			public string[] Paths = { typeof(DeptDataSet).Assembly.Location };
+			public string[] GetReferencedAssembliesPaths() { return Paths; }
+		}
+
+		[Fact]
+		public void TypedDataSetComboBoxKeepsItsChoiceWhileDisabledAndAfterAFailedScan()
+		{
+			Project project = new Project();
+			string name = typeof(DeptDataSet).FullName;
+			using (TypedDataSetComboBox box = new TypedDataSetComboBox(project, false, typeof(SQLiteDataSet)))
+			{
+				box.SetUntyped(true);
+				box.SetSelectedTypeName(name);
+				box.Enabled = false;
+				box.SetDefaultText("(none)");
+				Assert.Equal(name, box.GetSelectedTypeName());
+				box.Enabled = true;
+				Assert.Equal(new object[] { "(none)", name }, box.Items.Cast<object>());
+				Assert.Equal(name, box.Text);
+
+				box.SetShowReferences(true);
+				project.Paths = null;
+				Assert.Throws<NullReferenceException>(() => box.SelectedIndex = 2);
+				int changes = 0;
+				box.AddValueChangedHandler(delegate { changes++; });
+				box.SelectedIndex = 0;
+				Assert.Equal(1, changes);
+			}
+		}
+
 		[Fact]
 		public void ToolboxItemCreatesADataSetOnTheSurface()
 		{

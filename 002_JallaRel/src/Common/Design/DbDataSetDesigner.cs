@@ -61,9 +61,8 @@ namespace JallaRel.Common.Design
 					if (prop != null)
 						prop.SetValue(dataset.Connection, false);
 
-					// This Add runs before the container null check, so a connection without an
-					// INestedContainer service throws here.
-					container.Add(dataset.Connection, "Connection");
+					if (container != null)
+						container.Add(dataset.Connection, "Connection");
 				}
 
 				if (container != null)
@@ -98,6 +97,23 @@ namespace JallaRel.Common.Design
 			// initialized. Since the designer keeps the services alive for a
 			// while (performance reasons) we must remove the event handlers
 			// so that the OnSelectionChanged event doesn't reload the grid
+			if (disposing)
+			{
+				ISelectionService selService = (ISelectionService) GetService(typeof(ISelectionService));
+				if (selService != null)
+				{
+					selService.SelectionChanged -= new EventHandler(this.OnSelectionChanged);
+					selService.SelectionChanging -= new EventHandler(this.OnSelectionChanging);
+				}
+				IDesignerHost host = (IDesignerHost) GetService(typeof(IDesignerHost));
+				if (host != null)
+				{
+					host.Deactivated -= new EventHandler(this.OnDesignerDeactivated);
+					host.Activated -= new EventHandler(this.OnDesignerActivated);
+				}
+				if (Component is DbDataSet)
+					((DbDataSet) Component).Tables.CollectionChanged -= new CollectionChangeEventHandler(OnCollectionChanged);
+			}
 			EnableDesignerServices(false, false);
 
 			base.Dispose(disposing);
@@ -354,11 +370,11 @@ namespace JallaRel.Common.Design
 				 
 				string asmPath;
 				// The package key is chosen by IDE type: Identity maps to the 9.0 hive, any other
-				// supported type to 8.0. CreateSubKey opens the key, creating it if absent, so a
-				// missing package shows up as a null CodeBase rather than a null key.
-				using (Microsoft.Win32.RegistryKey vsKey = Microsoft.Win32.Registry.LocalMachine.CreateSubKey(String.Format("SOFTWARE\\Microsoft\\VisualStudio\\{0}\\Packages", DesignTimeHelper.GetIDEType() == ColumnKind.Identity ? "9.0" : "8.0") + "\\{074D6159-E0E8-46d6-8ACE-E7D3152BF733}"))
+				// supported type to 8.0. The key is only read; a missing package shows up as a null
+				// key or a null CodeBase.
+				using (Microsoft.Win32.RegistryKey vsKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(String.Format("SOFTWARE\\Microsoft\\VisualStudio\\{0}\\Packages", DesignTimeHelper.GetIDEType() == ColumnKind.Identity ? "9.0" : "8.0") + "\\{074D6159-E0E8-46d6-8ACE-E7D3152BF733}"))
 				{					
-					asmPath = (string) vsKey.GetValue("CodeBase", null);
+					asmPath = vsKey == null ? null : (string) vsKey.GetValue("CodeBase", null);
 				}
 
 				if (asmPath == null)

@@ -320,6 +320,7 @@ namespace JallaRel.Common.Design
             fm = CreateConfigurationForm((DbDataTable)Component, (IDesignerHost)GetService(typeof(IDesignerHost)));
             if (fm.ShowDialog() == DialogResult.OK)
                 ComponentChanged();
+            fm.Dispose();
         }
 
         void OnPreviewDataTable(object sender, EventArgs e)
@@ -333,6 +334,8 @@ namespace JallaRel.Common.Design
             frm = new DataPreviewForm(dt, this);
             if (frm.ShowDialog() == DialogResult.OK)
                 ComponentChanged();
+            frm.Dispose();
+            dt.Dispose();
         }
 
         /// <summary>

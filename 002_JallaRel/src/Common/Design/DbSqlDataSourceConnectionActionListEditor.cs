@@ -80,6 +80,7 @@ namespace JallaRel.Common.Design
                     DataSourceDesignerBase.RefreshDesignConnection(designConnection);
                     DataSourceDesignerBase.RefreshSchema(_dataSource);
                 }
+                form.Dispose();
             }
             else if (listItem is DesignConnection)
             {
@@ -131,7 +132,7 @@ namespace JallaRel.Common.Design
         public override object EditValue(ITypeDescriptorContext context, IServiceProvider provider, object value)
         {
             // Any failure, including a null context or a wrong instance type, is reported in a
-            // message box and yields null.
+            // message box and gives the value back unchanged.
             try
             {
                 if (context == null)
@@ -157,7 +158,7 @@ namespace JallaRel.Common.Design
             catch (Exception ex)
             {
                 MessageBox.Show(ex.ToString(), "JallaRel", MessageBoxButtons.OK, MessageBoxIcon.Error);
-                return null;
+                return value;
             }
         }
 

@@ -184,11 +184,11 @@ namespace JallaRel.Common.Design
 
       if (text == referencesText)
       {
-        loadingReferences = true;
         // The scan runs once; later picks of the entry only clear the selection, because the entry
         // is no longer listed.
         if (referencedDataSets == null)
         {
+          loadingReferences = true;
           Cursor.Current = Cursors.WaitCursor;
           try
           {
@@ -200,9 +200,9 @@ namespace JallaRel.Common.Design
           finally
           {
             Cursor.Current = Cursors.Default;
+            loadingReferences = false;
           }
         }
-        loadingReferences = false;
         // Clears the selection so the "References..." text is never kept as the chosen value.
         SelectedIndex = -1;
         return;
@@ -228,8 +228,8 @@ namespace JallaRel.Common.Design
       }
       else
       {
-        FillItems(false);
         savedText = Text;
+        FillItems(false);
         Text = "";
       }
       base.OnEnabledChanged(e);
@@ -389,9 +389,10 @@ namespace JallaRel.Common.Design
       {
         defaultText = value;
       }
-      if (untyped)
+      if (untyped && Enabled)
       {
-        // Keeps the index 0 entry in step with the new default.
+        // Keeps the index 0 entry in step with the new default; a disabled box has no items and
+        // gets it when FillItems refills it.
         Items[0] = defaultText;
       }
       if (lastValue == null)
