@@ -64,7 +64,9 @@ namespace CrmDemo
         /// </summary>
         private void ordersDataGridView_EditingControlShowing(object sender, DataGridViewEditingControlShowingEventArgs e)
         {
-            // To track changes in Products text box
+            // To track changes in Products text box; the grid shows the same editing control again,
+            // so a handler added before is taken off first
+            e.Control.TextChanged -= new EventHandler(Control_TextChanged);
             if (ordersDataGridView.CurrentCell.ColumnIndex == 0)
                 e.Control.TextChanged +=
                     new EventHandler(Control_TextChanged);
@@ -277,7 +279,7 @@ namespace CrmDemo
             // orderDetails_OrderLink
             // 
             this.orderDetails_OrderLink.DataMember = "OrderDetails_Order";
-            this.orderDetails_OrderLink.DataSource = JallaRel.Common.GlobalComponentsCache.GetObjectByName("MainForm.crmDemoDataSet.Orders");
+            this.orderDetails_OrderLink.DataSource = this.dataLink;
             // 
             // ordersDataGridView
             // 
