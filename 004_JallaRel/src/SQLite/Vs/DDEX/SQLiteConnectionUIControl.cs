@@ -23,25 +23,28 @@ namespace JallaRel.SQLite.Vs.DDEX
     {
       try
       {
-        OpenFileDialog ofdDialog = new OpenFileDialog();
-        ofdDialog.Filter = "db files (*.db)|*.db|All files (*.*)|*.*";
-        // FilterIndex is 1-based, so 2 preselects "All files".
-        ofdDialog.FilterIndex = 2;
-        ofdDialog.FileName = tbDataSource.Text;
-        // Both existence checks are off so the user can name a new database file as well as an
-        // existing one.
-        ofdDialog.CheckFileExists = false;
-        ofdDialog.CheckPathExists = false;
-        if (ofdDialog.ShowDialog() == DialogResult.OK)
+        using (OpenFileDialog ofdDialog = new OpenFileDialog())
         {
-          tbDataSource.Text = ofdDialog.FileName;
-          // Setting Text in code does not raise Leave, so the handler is called directly to store
-          // the chosen file and refresh the connection string.
-          tbDataSource_Leave(sender,e);
+          ofdDialog.Filter = "db files (*.db)|*.db|All files (*.*)|*.*";
+          // FilterIndex is 1-based, so 2 preselects "All files".
+          ofdDialog.FilterIndex = 2;
+          ofdDialog.FileName = tbDataSource.Text;
+          // Both existence checks are off so the user can name a new database file as well as an
+          // existing one.
+          ofdDialog.CheckFileExists = false;
+          ofdDialog.CheckPathExists = false;
+          if (ofdDialog.ShowDialog() == DialogResult.OK)
+          {
+            tbDataSource.Text = ofdDialog.FileName;
+            // Setting Text in code does not raise Leave, so the handler is called directly to store
+            // the chosen file and refresh the connection string.
+            tbDataSource_Leave(sender,e);
+          }
         }
       }
-      catch
+      catch (Exception ex)
       {
+        MessageBox.Show(this, ex.Message, ProductName, MessageBoxButtons.OK, MessageBoxIcon.Error);
       }
     }
 
