@@ -1,18 +1,14 @@
 using System.ComponentModel;
 using System.Data;
-using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 
 namespace JallaRel.Data
 {
     /// <summary>
-    /// A binding source. A DataMember that names a relation of the DataSource table makes the
-    /// link show the child rows of the current row of the table's main link (the link last given
-    /// that table with no DataMember) and follow that row as the main link moves.
+    /// A binding source that takes its DataSource and DataMember in either order.
     /// </summary>
     public class DataLink : BindingSource
     {
-        private static readonly ConditionalWeakTable<object, DataLink> mainLinks = new ConditionalWeakTable<object, DataLink>();
         private object dataSource;
         private string dataMember = "";
 
@@ -70,17 +66,8 @@ namespace JallaRel.Data
 
         private void Link()
         {
-            DataTable table = dataSource as DataTable;
-            DataLink mainLink = null;
-            if (table != null && dataMember.Length > 0 && table.ChildRelations.Contains(dataMember))
-                mainLinks.TryGetValue(table, out mainLink);
-            base.DataSource = mainLink != null ? mainLink : dataSource;
+            base.DataSource = dataSource;
             base.DataMember = dataMember;
-            if (dataSource != null && dataMember.Length == 0)
-            {
-                mainLinks.Remove(dataSource);
-                mainLinks.Add(dataSource, this);
-            }
         }
     }
 }
