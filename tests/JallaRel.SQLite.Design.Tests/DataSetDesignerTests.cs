@@ -97,6 +97,7 @@ namespace JallaRel.SQLite.Design.Tests
 				SQLiteDataSet dataSet = Assert.IsType<SQLiteDataSet>(Assert.Single(created));
 				Assert.Same(surface.Host, dataSet.Site.Container);
 				Assert.IsType<SQLiteDataSetDesigner>(surface.Host.GetDesigner(dataSet));
+				Assert.Equal(typeof(SQLiteDataSet).FullName, new SQLiteDataSetToolboxItem(typeof(SQLiteDataSet), null).TypeName);
 			}
 		}
 	}

@@ -26,7 +26,7 @@ namespace JallaRel.SQLite.Tests
 					insert.Parameters.AddWithValue(":r", 2.5);
 					insert.Parameters.Add(new SQLiteParameter("$s", "it's"));
 					insert.Parameters.AddWithValue("b", new byte[] { 1, 2, 3 });
-					insert.Parameters.AddWithValue("d", moment);
+					insert.Parameters.AddWithValue("d", moment).DbType = DbType.DateTime2;
 					insert.Parameters.AddWithValue("g", guid);
 					insert.Parameters.AddWithValue("n", DBNull.Value);
 					Assert.Equal(1, insert.ExecuteNonQuery());
@@ -63,6 +63,12 @@ namespace JallaRel.SQLite.Tests
 				var unbound = new SQLiteCommand("SELECT :absent", connection);
 				Assert.Throws<SQLiteException>(() => unbound.ExecuteScalar());
 				Assert.Throws<InvalidOperationException>(() => new SQLiteCommand("SELECT 1").ExecuteScalar());
+
+				// A reader made straight from the inner handle has no connection to report to.
+				var reader = new SQLiteStatement(connection.GetInnerConnection(), "SELECT abs(x) FROM (SELECT 1 AS x UNION ALL SELECT -9223372036854775807 - 1)").ExecuteReader();
+				Assert.True(reader.Read());
+				Assert.Contains("integer overflow", Assert.Throws<SQLiteException>(() => reader.Read()).Message);
+				reader.Close();
 			}
 		}
 
@@ -89,12 +95,15 @@ namespace JallaRel.SQLite.Tests
 			var blob = new SQLiteBlob();
 			blob.Write(new byte[] { 7, 8, 9 }, 0, 3);
 			Assert.Equal(new byte[] { 7, 8, 9 }, blob.Value);
+			Assert.Equal(new byte[] { 7, 8, 9 }, blob.GetBytes());
 			using (var connection = TestConnections.OpenNew(Table))
 			{
 				var insert = new SQLiteCommand("INSERT INTO t (b) VALUES (:b)", connection);
 				insert.Parameters.Add("b", SQLiteType.Blob).Value = blob;
 				insert.ExecuteNonQuery();
-				Assert.Equal(3L, new SQLiteCommand("SELECT length(b) FROM t", connection).ExecuteScalar());
+				insert.Parameters[0].Value = new SQLiteText("Grüße");
+				insert.ExecuteNonQuery();
+				Assert.Equal("3,7", new SQLiteCommand("SELECT group_concat(length(b)) FROM t", connection).ExecuteScalar());
 			}
 		}
 

@@ -102,7 +102,7 @@ namespace JallaRel.SQLite.Tests
 					adapter.UpdateBatchSize = batchSize;
 					string events = "";
 					adapter.RowUpdating += (sender, e) => events += e.Command.CommandText.Substring(0, 1);
-					adapter.RowUpdated += (sender, e) => events += e.StatementType == StatementType.Batch ? "b" + e.RowCount : e.Command.Connection == connection ? "+" : "?";
+					adapter.RowUpdated += (sender, e) => events += e.StatementType == StatementType.Batch ? "b" + e.RowCount + e.RecordsAffected : e.Command.Connection == connection ? "+" : "?";
 					var table = new DataTable();
 					adapter.Fill(table);
 					table.Rows[0]["name"] = "Anne";
@@ -111,7 +111,7 @@ namespace JallaRel.SQLite.Tests
 
 					Assert.Equal(3, adapter.Update(table));
 					Assert.Equal("1Anne1.5,3Cy,4Dee4.5", Names(connection));
-					Assert.Equal(batchSize == 1 ? "U+D+I+" : "UDb2Ib1", events);
+					Assert.Equal(batchSize == 1 ? "U+D+I+" : "UDb22Ib11", events);
 				}
 		}
 

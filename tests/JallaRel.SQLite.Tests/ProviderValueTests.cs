@@ -65,6 +65,7 @@ namespace JallaRel.SQLite.Tests
 			Assert.Equal(DbType.Object, SQLiteConvert.ParseDbTypeName(""));
 			Assert.Equal(typeof(long), SQLiteConvert.DbTypeToClrType(DbType.Int64));
 			Assert.Equal(SQLiteType.Blob, SQLiteConvert.DbTypeToSqliteType(DbType.Guid));
+			Assert.Equal(SQLiteType.DateTime, SQLiteConvert.DbTypeToSqliteType(DbType.DateTimeOffset));
 			Assert.Equal(SQLiteType.Int32, SQLiteConvert.TypeToSqliteType(typeof(int)));
 
 			Assert.Equal(DbType.Binary, SQLiteTypeConverter.ToDbType(typeof(SQLiteBlob)));
@@ -73,6 +74,16 @@ namespace JallaRel.SQLite.Tests
 			Assert.Equal(4, SQLiteTypeConverter.GetDbTypeSize(DbType.Int32));
 			Assert.Equal("'O''Neil'", SQLiteTypeConverter.FormatSqlLiteral(SQLiteType.Text, "O'Neil"));
 			Assert.Equal("NULL", SQLiteTypeConverter.FormatSqlLiteral(SQLiteType.Int32, DBNull.Value));
+			var culture = CultureInfo.CurrentCulture;
+			try
+			{
+				CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+				Assert.Equal("1.5", SQLiteTypeConverter.FormatSqlLiteral(SQLiteType.Double, 1.5));
+			}
+			finally
+			{
+				CultureInfo.CurrentCulture = culture;
+			}
 
 			Assert.Equal(new DateTime(1, 1, 1, 10, 30, 0), ((SQLiteDateTime)SQLiteTypeConverter.ConvertToSQLiteValue(new TimeSpan(10, 30, 0), SQLiteType.DateTime)).Value);
 			Assert.Equal(42L, SQLiteTypeConverter.ConvertToSQLiteValue("42", SQLiteType.Int64));

@@ -206,10 +206,10 @@ namespace JallaRel.Common
 				}
 				Clear();
 				returnProviderSpecificTypesInternal = returnProviderSpecificTypes;
-				reader = currenSelectCommand.ExecuteReader(behavior);
 				int count = 0;
 				try
 				{
+					reader = currenSelectCommand.ExecuteReader(behavior);
 					ConfigureSchema(true);
 					BeginLoadData();
 					try
@@ -231,7 +231,11 @@ namespace JallaRel.Common
 				}
 				finally
 				{
-					reader.Close();
+					// When no reader opens, the connection opened above is closed here.
+					if (reader != null)
+						reader.Close();
+					else if (behavior == CommandBehavior.CloseConnection)
+						currenSelectCommand.Connection.Close();
 					reader = null;
 				}
 				AcceptChanges();

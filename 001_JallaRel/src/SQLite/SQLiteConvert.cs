@@ -16,8 +16,8 @@ namespace JallaRel.SQLite
 
 		/// <summary>
 		/// Indexed by the numeric DbType value, so entries must stay in that enum's order. Date
-		/// (5), DateTime (6) and Time (17) all map to DateTime, and the Currency (4) and Decimal
-		/// (7) slots both hold Decimal.
+		/// (5), DateTime (6), Time (17), DateTime2 (26) and DateTimeOffset (27) all map to DateTime,
+		/// and the Currency (4) and Decimal (7) slots both hold Decimal.
 		/// </summary>
 		private static Type[] m_TypeList = { typeof( String ), typeof( Byte[] ), typeof( Byte ),
 			typeof( Boolean ), typeof( Decimal ), typeof( DateTime ), typeof( DateTime ),
@@ -25,7 +25,7 @@ namespace JallaRel.SQLite
 			typeof( Int32), typeof( Int64 ), typeof( Object ), typeof( SByte ),
 			typeof( Single ), typeof( string ), typeof( DateTime ), typeof( UInt16 ),
 			typeof( UInt32 ), typeof( UInt64 ), typeof( Double ), typeof( String ), 
-			typeof( String ), typeof( String ), typeof( String ) };
+			typeof( String ), typeof( String ), typeof( String ), typeof( DateTime ), typeof( DateTime ) };
 
 		/// <summary>
 		/// Indexed by the numeric TypeCode value, so the order must follow that enum: 0 Empty, 1

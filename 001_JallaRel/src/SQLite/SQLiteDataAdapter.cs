@@ -455,7 +455,7 @@ namespace JallaRel.SQLite
             {
                 try
                 {
-                    result = command.ExecuteNonQuery();
+                    result += command.ExecuteNonQuery();
                 }
                 catch (Exception exception)
                 {

@@ -96,14 +96,14 @@ namespace JallaRel.SQLite
             {
                 // Errors are logged and reported to the connection's inner handle before the
                 // exception is rethrown unchanged. Only SQLiteException instances are also passed
-                // to the connection's OnError.
-                SQLiteInnerConnection rs = this.Connection.GetInnerConnection();
+                // to the connection's OnError, when the reader has a connection.
+                SQLiteInnerConnection rs = this.FRuns;
                 SQLiteMonitor.TraceException(exp, rs);
 
                 SQLiteException we = exp as SQLiteException;
                 rs.AbortError(exp);
 
-                if (we != null)
+                if (we != null && this.Conn != null)
                 {
                     this.Conn.OnError(this, we);
                 }
@@ -117,7 +117,8 @@ namespace JallaRel.SQLite
 
         ~SQLiteDataReader()
         {
-            Dispose(true);
+            // The finalizer thread leaves the statement and the connection's reader list alone.
+            Dispose(false);
         }
 
         #endregion
@@ -247,14 +248,14 @@ namespace JallaRel.SQLite
             }
             catch (Exception exp)
             {
-                SQLiteInnerConnection rs = this.Connection.GetInnerConnection();
+                SQLiteInnerConnection rs = this.FRuns;
                 SQLiteMonitor.TraceException(exp, rs);
 
                 SQLiteException we = exp as SQLiteException;
 
                 rs.AbortError(exp);
 
-                if (we != null)
+                if (we != null && this.Conn != null)
                 {
                     this.Conn.OnError(this, we);
                 }

@@ -50,9 +50,9 @@ namespace JallaRel.SQLite
 		/// </summary>
 		/// <param name="type">The type of the component.</param>
 		/// <param name="bitmap">The toolbox bitmap.</param>
-		public SQLiteDataSetToolboxItem(Type type, Bitmap bitmap) : base(typeof(DataSet))
+		public SQLiteDataSetToolboxItem(Type type, Bitmap bitmap) : base(type)
 		{
-			// The display name is fixed, and the type argument is not used.
+			// The display name is fixed; the item is for the given type.
 			DisplayName = "SQLiteDataSet";
 			Bitmap = bitmap;
 		}

@@ -90,12 +90,12 @@ namespace JallaRel.SQLite
 
 		/// <summary>
 		/// Any non-default mapping part is written out. An empty DataSetTable with no column
-		/// mappings and a null SourceTable is skipped.
+		/// mappings and an empty SourceTable is skipped.
 		/// </summary>
 		private bool ShouldSerializeTableMapping()
 		{
 			return TableMapping != null && (TableMapping.ColumnMappings.Count != 0 ||
-				TableMapping.DataSetTable != "" || TableMapping.SourceTable != null);
+				TableMapping.DataSetTable != "" || TableMapping.SourceTable != "");
 		}
 		#endregion Serialize methods
 
@@ -378,7 +378,9 @@ namespace JallaRel.SQLite
             else
                 value = SQLiteReader.GetValue(readerIndex);
 
-            row[rowIndex] = value;
+            // A reader column with no table column (-1) is skipped.
+            if (rowIndex >= 0)
+                row[rowIndex] = value;
 		}
 
 		/// <summary>
@@ -471,14 +473,19 @@ namespace JallaRel.SQLite
 			}
 			// startRecord and pageSize are passed to the command so that only one page of rows is
 			// read.
-			SQLiteDataReader reader = ((SQLiteCommand)command).ExecutePageReader(behavior, startRecord, pageSize);
+			// When no reader opens, the connection opened above is closed here.
+			SQLiteDataReader reader = null;
 			try
 			{
+				reader = ((SQLiteCommand)command).ExecutePageReader(behavior, startRecord, pageSize);
 				return ((SQLiteDataAdapter)DataAdapter).FillTable(this, reader);
 			}
 			finally
 			{
-				reader.Close();
+				if (reader != null)
+					reader.Close();
+				else if (behavior == CommandBehavior.CloseConnection)
+					command.Connection.Close();
 			}
 		}
 
@@ -506,8 +513,8 @@ namespace JallaRel.SQLite
 
 		private void ResetTableMapping()
 		{
-			// Source and data set names become empty strings rather than null, so
-			// ShouldSerializeTableMapping still sees a non-null SourceTable.
+			// Source and data set names become empty strings, the mapping's defaults, so
+			// ShouldSerializeTableMapping skips the reset mapping.
 			TableMapping.DataSetTable = "";
 			TableMapping.SourceTable = "";
 			TableMapping.ColumnMappings.Clear();

@@ -1033,7 +1033,8 @@ namespace JallaRel.SQLite
                                     row["Name"] = pkColumn;
                                 }
                                 row["Position"] = 0;
-                                if (SQLiteConvert.IsEmpty(idx) || (string.Compare(idx, (string)row["Index"], true, CultureInfo.InvariantCulture) == 0))
+                                if ((SQLiteConvert.IsEmpty(idx) || (string.Compare(idx, (string)row["Index"], true, CultureInfo.InvariantCulture) == 0))
+                                    && (SQLiteConvert.IsEmpty(col) || (string.Compare(col, (string)row["Name"], true, CultureInfo.InvariantCulture) == 0)))
                                 {
                                     ret.Rows.Add(row);
                                 }

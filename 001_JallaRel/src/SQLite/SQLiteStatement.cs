@@ -121,6 +121,9 @@ namespace JallaRel.SQLite
 		/// </summary>
 		public void Prepare()
 		{
+			// A handle compiled before is finalized first, so it does not leak.
+			if ( m_pStmt != IntPtr.Zero )
+				SQLite3.sqlite3_finalize( m_pStmt );
 			m_pStmt = m_connection.SQLiteBase_.sqlite3_prepare( m_Query, null, out Tail );
 		}
 
@@ -168,6 +171,7 @@ namespace JallaRel.SQLite
 				case DbType.Date:
 				case DbType.DateTime:
 				case DbType.Time:
+				case DbType.DateTime2:
 					// SQLiteDateTime values are bound as text in the form of DateFormats[3]. Other
 					// values are converted to DateTime with the current culture, so string input
 					// follows that culture.
@@ -203,9 +207,10 @@ namespace JallaRel.SQLite
 					m_connection.SQLiteBase_.Bind_Double( this, index, Convert.ToDouble( parameter, CultureInfo.CurrentCulture ) );
 					return;
 				case DbType.Binary:
-					if ( parameter is SQLiteBlob )
-						m_connection.SQLiteBase_.Bind_Blob( this, index, ( (SQLiteBlob)parameter ).Value );
-					else if ( parameter is SQLiteText )
+					// A SQLiteText is also a SQLiteBlob, so it is tested first; it binds its encoded text.
+					if ( parameter is SQLiteText )
+						m_connection.SQLiteBase_.Bind_Blob( this, index, ( (SQLiteText)parameter ).GetMemoryStream().ToArray() );
+					else if ( parameter is SQLiteBlob )
 						m_connection.SQLiteBase_.Bind_Blob( this, index, ( (SQLiteBlob)parameter ).Value );
 					else
 						m_connection.SQLiteBase_.Bind_Blob( this, index, (byte[])parameter );

@@ -273,9 +273,8 @@ namespace JallaRel.SQLite
 				case SQLiteType.Int16:
 				case SQLiteType.Int32:
 				case SQLiteType.Int64:
-					// Numbers use ToString in the current culture, so a double may be written with
-					// a comma in some locales.
-					return inValue.ToString();
+					// Numbers are written in the invariant culture, so a double keeps its decimal point.
+					return Convert.ToString(inValue, CultureInfo.InvariantCulture);
 			}
 
 			return "NULL";
