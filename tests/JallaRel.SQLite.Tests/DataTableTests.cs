@@ -25,6 +25,19 @@ namespace JallaRel.SQLite.Tests
 			}
 		}
 
+		/// <summary>
+		/// Opens behind the licence check, as the table's own Open call would.
+		/// </summary>
+		private class TestConnection : SQLiteConnection
+		{
+			public TestConnection(string connectionString) : base(connectionString) { }
+
+			public override void Open()
+			{
+				TestConnections.Open(this);
+			}
+		}
+
 		[Fact]
 		public void ActiveTableFillsItselfWithSchemaRulesAndWritesBack()
 		{
@@ -82,6 +95,12 @@ namespace JallaRel.SQLite.Tests
 				Assert.Equal("Bob,Cy", table.Rows[0]["name"] + "," + table.Rows[1]["name"]);
 				Assert.Equal(1, table.Page(3, 0));
 				Assert.Equal("Dee", table.Rows[2]["name"]);
+
+				var closed = new TestConnection("Data Source=" + TestConnections.NewDatabase() + ";Pooling=False");
+				Assert.ThrowsAny<SQLiteException>(() => new PagedTable("SELECT * FROM missing", closed).Page(0, 1));
+				Assert.Equal(ConnectionState.Closed, closed.State);
+				Assert.ThrowsAny<SQLiteException>(() => new SQLiteDataTable("SELECT * FROM missing", closed).Fill());
+				Assert.Equal(ConnectionState.Closed, closed.State);
 			}
 		}
 
