@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using JallaRel.Common;
 using JallaRel.SQLite;
 using Xunit;
@@ -29,25 +30,29 @@ namespace JallaRel.SQLite.Tests
 			Assert.Equal(10, s.Limit.Count);
 			Assert.Equal(5, s.Limit.Offset);
 			Assert.Equal(text, s.ToString());
+			var span = new ArrayList();
+			SelectColumnCollection.AppendPositionedNode(s.Columns, span, 3);
+			Assert.Equal("count(*) n, ", text.Substring(((SelectStatementNode)span[0]).StartIndex, 12));
+			Assert.Equal(3000000000L, SQLiteSelectStatement.Parse("SELECT a FROM t LIMIT 3000000000;", ParserBehavior.All).Limit.Count);
 		}
 
 		[Fact]
 		public void PagingAndSortingEditsLandInPlace()
 		{
 			// What SQLiteDataSource does for server-side paging and sorting, then more edits.
-			SQLiteSelectStatement s = SQLiteSelectStatement.Parse("SELECT id, name FROM people WHERE age > 20 ORDER BY name", ParserBehavior.All);
+			SQLiteSelectStatement s = SQLiteSelectStatement.Parse("SELECT id, name FROM people WHERE age > 20 ORDER BY name;", ParserBehavior.All);
 			s.OrderBy.Clear();
 			s.OrderBy.Add("age DESC", false);
 			s.Limit = new SQLiteSelectLimit(20, 10);
-			Assert.Equal("SELECT id, name FROM people WHERE age > 20 ORDER BY age DESC LIMIT 10 OFFSET 20", s.ToString());
+			Assert.Equal("SELECT id, name FROM people WHERE age > 20 ORDER BY age DESC LIMIT 10 OFFSET 20;", s.ToString());
 
 			s.Where = "age > 30";
 			s.Columns.RemoveAt(0);
 			s.Tables.Add("pets");
 			s.Limit.Count = 5;
-			Assert.Equal("SELECT name FROM people, pets WHERE age > 30 ORDER BY age DESC LIMIT 5 OFFSET 20", s.ToString());
+			Assert.Equal("SELECT name FROM people, pets WHERE age > 30 ORDER BY age DESC LIMIT 5 OFFSET 20;", s.ToString());
 			s.Where = null;
-			Assert.Equal("SELECT name FROM people, pets ORDER BY age DESC LIMIT 5 OFFSET 20", s.ToString());
+			Assert.Equal("SELECT name FROM people, pets ORDER BY age DESC LIMIT 5 OFFSET 20;", s.ToString());
 		}
 
 		[Fact]
@@ -63,12 +68,16 @@ namespace JallaRel.SQLite.Tests
 		}
 
 		[Fact]
-		public void ReplacingEveryColumnKeepsDistinctAndHaving()
+		public void ReplacingEveryColumnKeepsDistinctHavingAndLimitUntilClear()
 		{
-			SQLiteSelectStatement s = SQLiteSelectStatement.Parse("SELECT DISTINCT a FROM t GROUP BY a HAVING count(*) > 1", ParserBehavior.All);
+			SQLiteSelectStatement s = SQLiteSelectStatement.Parse("SELECT DISTINCT a FROM t GROUP BY a HAVING count(*) > 1 LIMIT 5", ParserBehavior.All);
 			s.Columns.Clear();
 			s.Columns.Add("b");
-			Assert.Equal("SELECT DISTINCT b FROM t GROUP BY a HAVING count(*) > 1", s.ToString());
+			Assert.Equal("SELECT DISTINCT b FROM t GROUP BY a HAVING count(*) > 1 LIMIT 5", s.ToString());
+			s.Clear();
+			s.Columns.Add("", "t", "b", null, true);
+			s.Tables.Add("", "", "t", "", true);
+			Assert.Equal("SELECT \"t\".\"b\" FROM \"t\"", s.ToString());
 		}
 
 		[Fact]
@@ -82,6 +91,10 @@ namespace JallaRel.SQLite.Tests
 			s = SQLiteSelectStatement.Parse("SELECT ALL a FROM t", ParserBehavior.All);
 			s.Distinct = true;
 			Assert.Equal("SELECT distinct a FROM t", s.ToString().Replace("  ", " "));
+			s = SQLiteSelectStatement.Parse("SELECT ALL DISTINCT a FROM t", ParserBehavior.All);
+			Assert.Equal("SELECT  DISTINCT a FROM t", s.ToString());
+			s.Distinct = false;
+			Assert.Equal("SELECT   a FROM t", s.ToString());
 		}
 
 		[Theory]

@@ -47,7 +47,7 @@ namespace JallaRel.Common
         public SelectColumn Add(string name, bool quote)
         {
             // QuoteString wraps the text in the statement's QuoteStart and QuoteEnd. With "[" and
-            // "]", a name of "x" becomes "[x]".
+            // "]", a name of "x" becomes "[x]"; an empty or null part stays as it is.
             SelectColumn c = new SelectColumn(quote ? QuoteString(name) : name);
             Add(c);
             return c;
@@ -112,26 +112,26 @@ namespace JallaRel.Common
 
         /// <summary>
         /// Works out a text span for the entry at index and appends it to node. next is the index
-        /// of the last bound entry, or Count when none is bound. If index + 1 is below next, the
-        /// span runs from this entry's start to the following entry's start. Otherwise, if index
+        /// of the first bound entry after index, or Count when there is none. If next is below
+        /// Count, the span runs from this entry's start to that entry's start. Otherwise, if index
         /// &gt; 0, it runs from the previous entry's end to this entry's end. The first entry keeps
-        /// its own span. Example: entries spanning 7..9 and 11..13 with next = 2 give index 0 the
+        /// its own span. Example: entries spanning 7..9 and 11..13 give index 0 (next = 1) the
         /// span 7..11.
         /// </summary>
         internal static void AppendPositionedNode(IList list, IList node, int index)
         {
             SelectStatementNode n = new SelectStatementNode();
             int next = list.Count;
-            for (int i = list.Count - 1; i > -1; i--)
+            for (int i = index + 1; i < list.Count; i++)
                 if (((SelectStatementNode)list[i]).Binded)
                 {
                     next = i;
                     break;
                 }
-            if (index + 1 < next)
+            if (next < list.Count)
             {
                 n.StartIndex = ((SelectStatementNode)list[index]).StartIndex;
-                n.EndIndex = ((SelectStatementNode)list[index + 1]).StartIndex;
+                n.EndIndex = ((SelectStatementNode)list[next]).StartIndex;
             }
             else if (index > 0)
             {
@@ -187,7 +187,7 @@ namespace JallaRel.Common
 
         private string QuoteString(string str)
         {
-            return m_Select.QuoteStart + str + m_Select.QuoteEnd;
+            return Utils.IsEmpty(str) ? str : m_Select.QuoteStart + str + m_Select.QuoteEnd;
         }
 
         internal SelectStatementCollection CollectionNode

@@ -143,11 +143,12 @@ namespace JallaRel.Common
         }
 
         /// <summary>
-        /// Wraps the text in the owning statement's quote characters.
+        /// Wraps the text in the owning statement's quote characters; an empty or null part (an
+        /// unused schema, database or alias) stays as it is.
         /// </summary>
         private string QuoteString(string str)
         {
-            return m_Select.QuoteStart + str + m_Select.QuoteEnd;
+            return Utils.IsEmpty(str) ? str : m_Select.QuoteStart + str + m_Select.QuoteEnd;
         }
 
         internal SelectStatementCollection CollectionNode

@@ -208,8 +208,8 @@ namespace JallaRel.SQLite
 								if ( !Char.IsLetterOrDigit( ch1 ) && ch1 != '_' && ch1 != '$' )
 									return true;
 							}
-							// A name made of digits only is quoted
-							if ( hasnondigits )
+							// A name made of digits only, or starting with one, is quoted
+							if ( hasnondigits || Char.IsDigit( s[ 0 ] ) )
 								return true;
 						}
 					}
@@ -245,7 +245,7 @@ namespace JallaRel.SQLite
 		public static string QuoteWhenRequired( string name )
 		{
 			if ( NeedsQuoting( name ) )
-				return ( "\"" + name + "\"" );
+				return ( "\"" + name.Replace( "\"", "\"\"" ) + "\"" );
 			return name;
 		}
 

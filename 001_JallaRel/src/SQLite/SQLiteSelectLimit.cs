@@ -194,8 +194,9 @@ namespace JallaRel.SQLite
 			offsetCount._end = -1;
 			if (token.Type == TokenType.Int)
 			{
-				// int.Parse throws on a literal that does not fit in Int32.
-				offsetCount.SetValue(int.Parse(token.Value.ToString()));
+				// A literal that does not fit in Int32 is kept as a long, as SQLite takes it.
+				int value;
+				offsetCount.SetValue(int.TryParse(token.Value.ToString(), out value) ? (object)value : long.Parse(token.Value.ToString()));
 			}
 			else
 			{
@@ -258,8 +259,8 @@ namespace JallaRel.SQLite
 					else
 						return null;
 				}
-				else if (token.Type == TokenType.EOS)
-					tokenEnd = token.EndPosition - 1;
+				else if (token.Type == TokenType.EOS || token.Type == TokenType.Separator && token.Value.ToString() == ";")
+					tokenEnd = lexer.PeekPreviousToken().EndPosition - 1;
 				else
 					return null;
 			}
@@ -271,7 +272,7 @@ namespace JallaRel.SQLite
 		}
 
 		/// <summary>
-		/// Holds one operand (an int or parameter text) together with its own text span, so it can
+		/// Holds one operand (a number or parameter text) together with its own text span, so it can
 		/// be shifted along with the clause.
 		/// </summary>
 		private sealed class LimitValue : SelectStatementNode

@@ -361,7 +361,9 @@ namespace JallaRel.SQLite
 					SelectOption option = tokenPos.Flag;
 					if ((_sqliteselectOptions & option) != 0)
 					{
+						// A word that stays moves back by the words removed before it.
 						options &= ~tokenPos.Flag;
+						tokenPos.Shift(delta);
 					}
 					else
 					{
@@ -512,7 +514,7 @@ namespace JallaRel.SQLite
 				if (_limit != value)
 				{
 					// Replaces the old clause's inclusive span if there is one; otherwise the new
-					// clause is appended at the end of the text.
+					// clause is appended at the end of the text, before a closing semicolon.
 					if (_statementText == null)
 						_statementText = string.Empty;
 
@@ -523,7 +525,7 @@ namespace JallaRel.SQLite
 						_statementText = _statementText.Remove(_limit._begin, _limit._end - _limit._begin + 1);
 					}
 					else if (_statementText != String.Empty)
-						limitPos = _statementText.Length;
+						limitPos = _statementText.TrimEnd().TrimEnd(';').Length;
 					else
 						limitPos = 0;
 
@@ -553,6 +555,9 @@ namespace JallaRel.SQLite
 		public override void Clear()
 		{
 			base.Clear();
+			_limit = null;
+			_using = null;
+			SelectOptions = SelectOption.None;
 		}
 
 		/// <summary>
