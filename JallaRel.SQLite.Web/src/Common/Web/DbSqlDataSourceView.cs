@@ -69,9 +69,9 @@ namespace JallaRel.Common.Web
             }
         }
 
-        protected void SetRecordCountCommand(DbCommand commmand)
+        protected void SetRecordCountCommand(DbCommand command)
         {
-            recordsCountCommand = commmand;
+            recordsCountCommand = command;
         }
 
         public override bool CanRetrieveTotalRowCount
