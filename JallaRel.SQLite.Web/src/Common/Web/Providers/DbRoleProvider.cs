@@ -752,7 +752,7 @@ namespace JallaRel.Common.Web.Providers
         private String[] RetrieveStringValues(string SqlColumnName, string SqlMatchColumn,
             string Value, string ValueToMatch)
         {
-            ArrayList tmpRoleNames = new ArrayList();
+            ArrayList tmpValues = new ArrayList();
             DbConnection conn = _provider.CreateConnection();
             conn.ConnectionString = _connectionString;
 
@@ -792,7 +792,7 @@ namespace JallaRel.Common.Web.Providers
                 {
                     while (rdr.Read())
                     {
-                        tmpRoleNames.Add(rdr.GetString(0));
+                        tmpValues.Add(rdr.GetString(0));
                     }
                 }
             }
@@ -809,14 +809,14 @@ namespace JallaRel.Common.Web.Providers
                 conn.Close();
             }
 
-            return (String[])tmpRoleNames.ToArray(typeof(String));
+            return (String[])tmpValues.ToArray(typeof(String));
         }
 
         /// <summary>
-        /// With Value false, the column is compared through LOWER; useLikeComparison picks LIKE
+        /// With caseSensitive false, the column is compared through LOWER; useLikeComparison picks LIKE
         /// instead of "=".
         /// </summary>
-        private bool RoleHasUsers(string columnName, string columnValue, bool useLikeComparison, bool Value)
+        private bool RoleHasUsers(string columnName, string columnValue, bool useLikeComparison, bool caseSensitive)
         {
             DbConnection conn = _provider.CreateConnection();
             conn.ConnectionString = _connectionString;
@@ -828,7 +828,7 @@ namespace JallaRel.Common.Web.Providers
                 "AND u.userid = ur.userid " +
                 "AND r.roleid = ur.roleid AND ";
 
-            if (Value)
+            if (caseSensitive)
             {
                 if (!useLikeComparison)
                 {
