@@ -51,7 +51,7 @@ namespace JallaRel.SQLite.Vs.Tests
 
 			AddinService helper = AddinHelper(package);
 			Assert.IsType<SqliteAddinHelper>(helper);
-			Assert.Same(dte, helper.g());
+			Assert.Same(dte, helper.GetLiveDte());
 			Assert.Same(helper, AddinHelper(package));
 
 			dte.Quit();
@@ -60,7 +60,7 @@ namespace JallaRel.SQLite.Vs.Tests
 			((IServiceContainer)package).AddService(typeof(EnvDTE.DTE), next);
 			AddinService renewed = AddinHelper(package);
 			Assert.NotSame(helper, renewed);
-			Assert.Same(next, renewed.g());
+			Assert.Same(next, renewed.GetLiveDte());
 
 			string name, details, id;
 			var product = (IVsInstalledProduct)package;

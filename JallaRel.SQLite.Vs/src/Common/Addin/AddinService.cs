@@ -18,7 +18,7 @@ namespace JallaRel.Common.Addin
         /// The live DTE, or null when there is none or it is stale: a DTE whose IDE has gone
         /// throws on every call.
         /// </summary>
-        public EnvDTE.DTE g()
+        public EnvDTE.DTE GetLiveDte()
         {
             if (dte == null)
                 return null;

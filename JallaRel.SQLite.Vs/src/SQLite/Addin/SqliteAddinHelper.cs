@@ -13,7 +13,7 @@ namespace JallaRel.SQLite.Addin
         {
             using (SQLiteLicenseInformationDialog dialog = new SQLiteLicenseInformationDialog())
             {
-                dialog.Show((EnvDTE._DTE)g());
+                dialog.Show((EnvDTE._DTE)GetLiveDte());
             }
         }
     }

@@ -63,9 +63,9 @@ namespace JallaRel.SQLite.Vs
         {
             get
             {
-                // When cl.g() returns null, the DTE is fetched again and a new helper replaces cl
+                // When cl.GetLiveDte() returns null, the DTE is fetched again and a new helper replaces cl
                 // before it is returned.
-                if (cl.g() == null)
+                if (cl.GetLiveDte() == null)
                 {
                     ck = (EnvDTE.DTE)base.GetService(typeof(EnvDTE.DTE));
                     cl = new JallaRel.SQLite.Addin.SqliteAddinHelper(ck);
