@@ -8,14 +8,14 @@ using JallaRel.Common.Addin;
 namespace JallaRel.Common.Vs
 {
     /// <summary>
-    /// The base of a provider's package: it holds the DTE (ck) and the add-in helper (cl), shows
+    /// The base of a provider's package: it holds the DTE and the add-in helper, shows
     /// the provider in Visual Studio's About box through IVsInstalledProduct, and adds the add-in's
     /// command that shows the licence information dialog.
     /// </summary>
     internal abstract class PackageBase : Package, IVsInstalledProduct
     {
-        protected EnvDTE.DTE ck;
-        protected AddinService cl;
+        protected EnvDTE.DTE dte;
+        protected AddinService addinHelper;
 
         protected override void Initialize()
         {

@@ -44,8 +44,8 @@ namespace JallaRel.SQLite.Vs
 
             // The DTE and the helper are set before base.Initialize runs, so both already exist
             // while the base initializes.
-            ck = (EnvDTE.DTE)base.GetService(typeof(EnvDTE.DTE));
-            cl = new JallaRel.SQLite.Addin.SqliteAddinHelper(ck);
+            dte = (EnvDTE.DTE)base.GetService(typeof(EnvDTE.DTE));
+            addinHelper = new JallaRel.SQLite.Addin.SqliteAddinHelper(dte);
             base.Initialize();
         }
 
@@ -63,14 +63,14 @@ namespace JallaRel.SQLite.Vs
         {
             get
             {
-                // When cl.GetLiveDte() returns null, the DTE is fetched again and a new helper replaces cl
-                // before it is returned.
-                if (cl.GetLiveDte() == null)
+                // When addinHelper.GetLiveDte() returns null, the DTE is fetched again and a new helper
+                // replaces addinHelper before it is returned.
+                if (addinHelper.GetLiveDte() == null)
                 {
-                    ck = (EnvDTE.DTE)base.GetService(typeof(EnvDTE.DTE));
-                    cl = new JallaRel.SQLite.Addin.SqliteAddinHelper(ck);
+                    dte = (EnvDTE.DTE)base.GetService(typeof(EnvDTE.DTE));
+                    addinHelper = new JallaRel.SQLite.Addin.SqliteAddinHelper(dte);
                 }
-                return cl;
+                return addinHelper;
             }
         }
 
