@@ -13,7 +13,7 @@ using Xunit;
 namespace JallaRel.SQLite.Vs.Tests
 {
 	/// <summary>
-	/// The DDEX jobs, each started from the object factory as Visual Studio starts it.
+	/// The DDEX services, each started from the object factory as Visual Studio starts it.
 	/// </summary>
 	public class DdexTests
 	{
