@@ -19,13 +19,13 @@ namespace JallaRel.Common
 	/// Describes one typed builder property; the value is read and written through the builder's
 	/// keyword of the property's display name.
 	/// </summary>
-	internal sealed class j : PropertyDescriptor
+	internal sealed class DbConnectionStringBuilderDescriptor : PropertyDescriptor
 	{
 		private readonly Type componentType;
 		private readonly Type propertyType;
 		private bool refreshOnChange;
 
-		internal j(string name, Type componentType, Type propertyType, bool refreshOnChange, Attribute[] attributes)
+		internal DbConnectionStringBuilderDescriptor(string name, Type componentType, Type propertyType, bool refreshOnChange, Attribute[] attributes)
 			: base(name, attributes)
 		{
 			this.componentType = componentType;
@@ -36,7 +36,7 @@ namespace JallaRel.Common
 		/// <summary>
 		/// Sets whether a change of the value refreshes the builder's property descriptors.
 		/// </summary>
-		internal void a(bool value)
+		internal void SetRefreshOnChange(bool value)
 		{
 			refreshOnChange = value;
 		}

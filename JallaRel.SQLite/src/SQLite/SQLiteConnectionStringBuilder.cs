@@ -368,11 +368,11 @@ namespace JallaRel.SQLite
                 refreshOnChange = false;
                 Attribute[] attributesFromCollection = GetAttributesFromCollection(originalDescriptor.Attributes);
 
-                j descriptor = new j(
+                DbConnectionStringBuilderDescriptor descriptor = new DbConnectionStringBuilderDescriptor(
                         originalDescriptor.Name, originalDescriptor.ComponentType,
                         originalDescriptor.PropertyType, refreshOnChange, attributesFromCollection);
                 // Every descriptor built here is passed false.
-                descriptor.a(browsable);
+                descriptor.SetRefreshOnChange(browsable);
 
                 propertyDescriptors[displayName] = descriptor;
             }
