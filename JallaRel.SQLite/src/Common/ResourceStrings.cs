@@ -23,11 +23,6 @@ namespace JallaRel.Common
 				return text;
 			return String.Format(CultureInfo.CurrentCulture, text, args);
 		}
-
-		internal static string a(string key, params object[] args)
-		{
-			return GetString(key, args);
-		}
 	}
 
 	/// <summary>

@@ -325,7 +325,7 @@ namespace JallaRel.SQLite
                 default:
                     // Every declared ConnectionKeyword has a case above, so this branch is reached
                     // only for an enum value outside the declared members.
-                    throw new NotSupportedException(ResourceStrings.a("KeywordNotSupported", validKeywords[(int)index]));
+                    throw new NotSupportedException(ResourceStrings.GetString("KeywordNotSupported", validKeywords[(int)index]));
             }
         }
 
@@ -349,7 +349,7 @@ namespace JallaRel.SQLite
             if (Utils.TryGetValue(keywordCache, keyword, ref index))
                 return (ConnectionKeyword)index;
 
-            throw new NotSupportedException(ResourceStrings.a("KeywordNotSupported", keyword));
+            throw new NotSupportedException(ResourceStrings.GetString("KeywordNotSupported", keyword));
         }
 
         /// <summary>
@@ -495,7 +495,7 @@ namespace JallaRel.SQLite
                     this.attachString = String.Empty;
                     break;
                 default:
-                    throw new NotSupportedException(ResourceStrings.a("KeywordNotSupported", validKeywords[(int)index]));
+                    throw new NotSupportedException(ResourceStrings.GetString("KeywordNotSupported", validKeywords[(int)index]));
             }
         }
 
@@ -686,7 +686,7 @@ namespace JallaRel.SQLite
                             Attach = SQLiteInnerConnection.a(value);
                             break;
                         default:
-                            throw new NotSupportedException(ResourceStrings.a("KeywordNotSupported", keyword));
+                            throw new NotSupportedException(ResourceStrings.GetString("KeywordNotSupported", keyword));
                     }
                 }
                 else
@@ -1110,7 +1110,7 @@ namespace JallaRel.SQLite
                 case "ticks":
                     return SQLiteDateFormats.Ticks;
                 default:
-                    throw new ArgumentException(ResourceStrings.a("InvalidDateTimeFormat"));
+                    throw new ArgumentException(ResourceStrings.GetString("InvalidDateTimeFormat"));
             }
         }
 
@@ -1135,7 +1135,7 @@ namespace JallaRel.SQLite
                 case "memory":
                     return TempStoreMode.Memory;
                 default:
-                    throw new ArgumentException(ResourceStrings.a("InvalidTempStore"));
+                    throw new ArgumentException(ResourceStrings.GetString("InvalidTempStore"));
             }
         }
 
@@ -1159,7 +1159,7 @@ namespace JallaRel.SQLite
                 case "off":
                     return SynchronizationMode.Off;
                 default:
-                    throw new ArgumentException(ResourceStrings.a("InvalidSynchronous"));
+                    throw new ArgumentException(ResourceStrings.GetString("InvalidSynchronous"));
             }
         }
 
@@ -1179,7 +1179,7 @@ namespace JallaRel.SQLite
                 case "exclusive":
                     return LockingMode.Exclusive;
                 default:
-                    throw new ArgumentException(ResourceStrings.a("InvalidLocking"));
+                    throw new ArgumentException(ResourceStrings.GetString("InvalidLocking"));
             }
         }
 
@@ -1203,7 +1203,7 @@ namespace JallaRel.SQLite
                 case "incremental":
                     return AutoVacuumMode.Incremental;
                 default:
-                    throw new ArgumentException(ResourceStrings.a("InvalidAutoVacuum"));
+                    throw new ArgumentException(ResourceStrings.GetString("InvalidAutoVacuum"));
             }
         }
 
@@ -1222,7 +1222,7 @@ namespace JallaRel.SQLite
                 // An enum value without a name here, such as one cast from an unlisted integer,
                 // throws instead of producing text.
                 default:
-                    throw new ArgumentException(ResourceStrings.a("InvalidDateTimeFormat"));
+                    throw new ArgumentException(ResourceStrings.GetString("InvalidDateTimeFormat"));
             }
         }
 
@@ -1237,7 +1237,7 @@ namespace JallaRel.SQLite
                 case TempStoreMode.Memory:
                     return "Memory";
                 default:
-                    throw new ArgumentException(ResourceStrings.a("InvalidTempStore"));
+                    throw new ArgumentException(ResourceStrings.GetString("InvalidTempStore"));
             }
         }
 
@@ -1252,7 +1252,7 @@ namespace JallaRel.SQLite
                 case SynchronizationMode.Off:
                     return "Off";
                 default:
-                    throw new ArgumentException(ResourceStrings.a("InvalidSynchronous"));
+                    throw new ArgumentException(ResourceStrings.GetString("InvalidSynchronous"));
             }
         }
 
@@ -1265,7 +1265,7 @@ namespace JallaRel.SQLite
                 case LockingMode.Normal:
                     return "Normal";
                 default:
-                    throw new ArgumentException(ResourceStrings.a("InvalidLocking"));
+                    throw new ArgumentException(ResourceStrings.GetString("InvalidLocking"));
             }
         }
 
@@ -1280,7 +1280,7 @@ namespace JallaRel.SQLite
                 case AutoVacuumMode.Full:
                     return "Full";
                 default:
-                    throw new ArgumentException(ResourceStrings.a("InvalidAutoVacuum"));
+                    throw new ArgumentException(ResourceStrings.GetString("InvalidAutoVacuum"));
             }
         }
 
