@@ -28,7 +28,7 @@ namespace JallaRel.Common
         public const int As = 2007;
         public const int All = 2008;
         public const int Distinct = 2009;
-        public const int LicenseKeyProvider = 2010;
+        public const int Unique = 2010;
         public const int On = 2011;
         public const int Inner = 2012;
         public const int Left = 2013;
@@ -102,7 +102,7 @@ namespace JallaRel.Common
             KeywordCodes.Add("AS", As);
             KeywordCodes.Add("ALL", All);
             KeywordCodes.Add("DISTINCT", Distinct);
-            KeywordCodes.Add("UNIQUE", LicenseKeyProvider);
+            KeywordCodes.Add("UNIQUE", Unique);
             KeywordCodes.Add("INNER", Inner);
             KeywordCodes.Add("FULL", Full);
             KeywordCodes.Add("LEFT", Left);
