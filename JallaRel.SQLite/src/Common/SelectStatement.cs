@@ -275,14 +275,14 @@ namespace JallaRel.Common
 			SelectStatementNode node = collection.Node;
 			node.StartIndex = first.StartPosition;
 			node.EndIndex = lexer.PeekPreviousToken().EndPosition;
-			node.MakeUnbind();
+			node.Bind();
 			if (!fill)
 				return true;
 			var nodes = new ArrayList();
 			foreach (ArrayList tokens in items)
 			{
 				SelectStatementNode n = tables ? (SelectStatementNode)CreateTable(tokens) : CreateColumn(tokens, collection == _columns.CollectionNode);
-				n.MakeUnbind();
+				n.Bind();
 				nodes.Add(n);
 			}
 			if (tables)
@@ -412,8 +412,8 @@ namespace JallaRel.Common
 			clause.StartIndex = keyword.StartPosition;
 			condition.StartIndex = first.StartPosition;
 			clause.EndIndex = condition.EndIndex = last.EndPosition;
-			clause.MakeUnbind();
-			condition.MakeUnbind();
+			clause.Bind();
+			condition.Bind();
 			if (fill)
 				text = _statementText.Substring(first.StartPosition, last.EndPosition - first.StartPosition);
 			return true;
@@ -517,13 +517,13 @@ namespace JallaRel.Common
 					item.StartIndex = pos + clause.Length;
 					clause.Append(parts[i]);
 					item.EndIndex = pos + clause.Length - 1;
-					item.MakeUnbind();
+					item.Bind();
 				}
 				text.Insert(pos, clause.ToString());
 				delta += clause.Length;
 				node.StartIndex = pos + lead.Length;
 				node.EndIndex = pos + clause.Length;
-				node.MakeUnbind();
+				node.Bind();
 				collection.Removed.Clear();
 			}
 			if (node.EndIndex > node.StartIndex)
@@ -573,7 +573,7 @@ namespace JallaRel.Common
 				condition.StartIndex = condition.EndIndex - value.Length;
 				delta += s.Length;
 			}
-			clause.MakeUnbind();
+			clause.Bind();
 			if (clause.EndIndex > clause.StartIndex)
 				endPos = clause.EndIndex;
 		}

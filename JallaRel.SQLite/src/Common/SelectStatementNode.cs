@@ -37,7 +37,7 @@ namespace JallaRel.Common
 		/// <summary>
 		/// Marks the part as standing in the text as it is, so a rewrite keeps its text.
 		/// </summary>
-		internal void MakeUnbind()
+		internal void Bind()
 		{
 			_binded = true;
 		}

@@ -65,9 +65,9 @@ namespace JallaRel.SQLite
 			_end = end;
 			_offset = offset;
 			_count = count;
-			_offset.MakeUnbind();
-			_count.MakeUnbind();
-			MakeUnbind();
+			_offset.Bind();
+			_count.Bind();
+			Bind();
 		}
 
 		/// <summary>
@@ -133,7 +133,7 @@ namespace JallaRel.SQLite
 			text.Remove(_begin, _end - _begin + 1);
 			text.Insert(_begin, ToString());
 			_end = _begin + ToString().Length - 1;
-			MakeUnbind();
+			Bind();
 		}
 
 		/// <summary>
