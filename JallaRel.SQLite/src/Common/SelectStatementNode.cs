@@ -2,8 +2,8 @@ namespace JallaRel.Common
 {
 	/// <summary>
 	/// A part of a SELECT statement together with its place in the statement text. StartIndex and
-	/// EndIndex are -1 for a part that has no text yet. Binded (Current) is true while the text
-	/// stands as written for the part; Update (Invalidate) clears it, so the next rewrite renders
+	/// EndIndex are -1 for a part that has no text yet. Binded is true while the text
+	/// stands as written for the part; Update clears it, so the next rewrite renders
 	/// the part again.
 	/// </summary>
 	public class SelectStatementNode
@@ -29,11 +29,6 @@ namespace JallaRel.Common
 			get { return _binded; }
 		}
 
-		internal bool Current
-		{
-			get { return _binded; }
-		}
-
 		/// <summary>
 		/// Marks the part as standing in the text as it is, so a rewrite keeps its text.
 		/// </summary>
@@ -48,11 +43,6 @@ namespace JallaRel.Common
 		public void Update()
 		{
 			_binded = false;
-		}
-
-		internal void Invalidate()
-		{
-			Update();
 		}
 
 		/// <summary>

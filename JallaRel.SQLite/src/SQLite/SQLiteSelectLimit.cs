@@ -84,7 +84,7 @@ namespace JallaRel.SQLite
 					_offset.SetValue(value);
 					// Marks the clause as changed, so the next WriteTo rewrites its text instead
 					// of only shifting positions.
-					Invalidate();
+					Update();
 				}
 			}
 			get
@@ -103,7 +103,7 @@ namespace JallaRel.SQLite
 				if (_count.GetValue() != value)
 				{
 					_count.SetValue(value);
-					Invalidate();
+					Update();
 				}
 			}
 			get
@@ -120,7 +120,7 @@ namespace JallaRel.SQLite
 		/// </summary>
 		internal void WriteTo(StringBuilder text, ref int delta)
 		{
-			if (Current)
+			if (Binded)
 			{
 				Shift(delta);
 				_count.Shift(delta);
@@ -291,7 +291,7 @@ namespace JallaRel.SQLite
 				if (_value == null && value != null || _value != null && !_value.Equals(value))
 				{
 					_value = value;
-					Invalidate();
+					Update();
 				}
 			}
 
