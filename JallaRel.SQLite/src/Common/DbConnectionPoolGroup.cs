@@ -296,9 +296,9 @@ namespace JallaRel.Common
 			return _connectionFactory.CheckVersion((DbConnectionInternal)connection);
 		}
 
-		internal object CreateConnection(DbConnectionPool owningObject)
+		internal object CreateConnection(DbConnectionPool pool)
 		{
-			return _connectionFactory.CreateConnection(owningObject, owningObject.ConnectionOptions);
+			return _connectionFactory.CreateConnection(pool, pool.ConnectionOptions);
 		}
 
 		internal void DisposeConnection(object obj)
