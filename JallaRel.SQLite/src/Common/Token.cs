@@ -6,10 +6,9 @@ namespace JallaRel.Common
 	internal enum TokenType
 	{
 		/// <summary>
-		/// The end of the text; the script calls it EndOfStream.
+		/// The end of the text.
 		/// </summary>
 		EOS = 0,
-		EndOfStream = EOS,
 		/// <summary>
 		/// A name, plain or quoted with "", [] or ``.
 		/// </summary>

@@ -87,7 +87,7 @@ namespace JallaRel.SQLite
 
 				// A statement ends at end of input, or at a semicolon outside a body: CASE ... END,
 				// or BEGIN ... END in a statement that starts with CREATE (a trigger).
-				if (token.Type == TokenType.EndOfStream ||
+				if (token.Type == TokenType.EOS ||
 					token.Id == (int)Tokens.SCOLON && body == 0)
 				{
 					if (firstToken.StartPosition < token.StartPosition)
@@ -119,7 +119,7 @@ namespace JallaRel.SQLite
 						body--;
 				}
 			}
-			while (token.Type != TokenType.EndOfStream);
+			while (token.Type != TokenType.EOS);
 
 			sqlStatement = null;
 
