@@ -54,7 +54,7 @@ namespace JallaRel.SQLite
 
 		/// <summary>
 		/// Used by ParseLimit for a clause read from existing text: begin and end are inclusive
-		/// character positions in the statement, and every node is marked unbound so WriteTo leaves
+		/// character positions in the statement, and every node is marked bound so WriteTo leaves
 		/// the original text in place until a value changes.
 		/// </summary>
 		private SQLiteSelectLimit(int begin, int end,
