@@ -54,7 +54,7 @@ namespace JallaRel.SQLite
 
 		/// <summary>
 		/// Used by ParseLimit for a clause read from existing text: begin and end are inclusive
-		/// character positions in the statement, and every node is marked unbound so WriteTo leaves
+		/// character positions in the statement, and every node is marked bound so WriteTo leaves
 		/// the original text in place until a value changes.
 		/// </summary>
 		private SQLiteSelectLimit(int begin, int end,
@@ -65,9 +65,9 @@ namespace JallaRel.SQLite
 			_end = end;
 			_offset = offset;
 			_count = count;
-			_offset.MakeUnbind();
-			_count.MakeUnbind();
-			MakeUnbind();
+			_offset.Bind();
+			_count.Bind();
+			Bind();
 		}
 
 		/// <summary>
@@ -84,7 +84,7 @@ namespace JallaRel.SQLite
 					_offset.SetValue(value);
 					// Marks the clause as changed, so the next WriteTo rewrites its text instead
 					// of only shifting positions.
-					Invalidate();
+					Update();
 				}
 			}
 			get
@@ -103,7 +103,7 @@ namespace JallaRel.SQLite
 				if (_count.GetValue() != value)
 				{
 					_count.SetValue(value);
-					Invalidate();
+					Update();
 				}
 			}
 			get
@@ -120,7 +120,7 @@ namespace JallaRel.SQLite
 		/// </summary>
 		internal void WriteTo(StringBuilder text, ref int delta)
 		{
-			if (Current)
+			if (Binded)
 			{
 				Shift(delta);
 				_count.Shift(delta);
@@ -133,7 +133,7 @@ namespace JallaRel.SQLite
 			text.Remove(_begin, _end - _begin + 1);
 			text.Insert(_begin, ToString());
 			_end = _begin + ToString().Length - 1;
-			MakeUnbind();
+			Bind();
 		}
 
 		/// <summary>
@@ -291,7 +291,7 @@ namespace JallaRel.SQLite
 				if (_value == null && value != null || _value != null && !_value.Equals(value))
 				{
 					_value = value;
-					Invalidate();
+					Update();
 				}
 			}
 
