@@ -154,8 +154,7 @@ namespace JallaRel.Common.Design
     
     protected string GetCommandText()
     {
-      System.Data.StatementType activeStatementType = this.ActiveStatementType;
-      switch (activeStatementType)
+      switch (this.ActiveStatementType)
       {
         case System.Data.StatementType.Select:
           return dataSource.SelectCommand;
@@ -166,11 +165,7 @@ namespace JallaRel.Common.Design
         case System.Data.StatementType.Delete:
           return dataSource.DeleteCommand;
       }
-      CultureInfo invariantCulture = CultureInfo.InvariantCulture;
-      string format = "Statement type {0} not supported.";
-      object[] args = new object[1];
-      args[0] = this.ActiveStatementType;
-      throw new NotSupportedException(string.Format(invariantCulture, format, args));
+      throw new NotSupportedException(string.Format(CultureInfo.InvariantCulture, StatementTypeNotSupported, this.ActiveStatementType));
     }
 
     protected void SetCommandText(string value)
@@ -193,18 +188,13 @@ namespace JallaRel.Common.Design
           dataSource.DeleteCommand = value;
           return;
         default:
-          CultureInfo invariantCulture = CultureInfo.InvariantCulture;
-          string format = "Statement type {0} not supported.";
-          object[] args = new object[1];
-          args[0] = this.ActiveStatementType;
-          throw new NotSupportedException(string.Format(invariantCulture, format, args));
+          throw new NotSupportedException(string.Format(CultureInfo.InvariantCulture, StatementTypeNotSupported, this.ActiveStatementType));
       }
     }
 
     protected SqlDataSourceCommandType GetCommandType()
     {
-      System.Data.StatementType activeStatementType = this.ActiveStatementType;
-      switch (activeStatementType)
+      switch (this.ActiveStatementType)
       {
         case System.Data.StatementType.Select:
           return dataSource.SelectCommandType;
@@ -215,18 +205,13 @@ namespace JallaRel.Common.Design
         case System.Data.StatementType.Delete:
           return dataSource.DeleteCommandType;
         default:
-          CultureInfo invariantCulture = CultureInfo.InvariantCulture;
-          string format = "Statement type {0} not supported.";
-          object[] args = new object[1];
-          args[0] = this.ActiveStatementType;
-          throw new NotSupportedException(string.Format(invariantCulture, format, args));
+          throw new NotSupportedException(string.Format(CultureInfo.InvariantCulture, StatementTypeNotSupported, this.ActiveStatementType));
       }
     }
 
     protected void SetCommandType(SqlDataSourceCommandType value)
     {
-      System.Data.StatementType activeStatementType = this.ActiveStatementType;
-      switch (activeStatementType)
+      switch (this.ActiveStatementType)
       {
         case System.Data.StatementType.Select:
           dataSource.SelectCommandType = value;
@@ -241,18 +226,13 @@ namespace JallaRel.Common.Design
           dataSource.DeleteCommandType = value;
           return;
         default:
-          CultureInfo invariantCulture = CultureInfo.InvariantCulture;
-          string format = "Statement type {0} not supported.";
-          object[] args = new object[1];
-          args[0] = this.ActiveStatementType;
-          throw new NotSupportedException(string.Format(invariantCulture, format, args));
+          throw new NotSupportedException(string.Format(CultureInfo.InvariantCulture, StatementTypeNotSupported, this.ActiveStatementType));
       }
     }
 
     protected ParameterCollection GetParameters()
     {
-      System.Data.StatementType activeStatementType = this.ActiveStatementType;
-      switch (activeStatementType)
+      switch (this.ActiveStatementType)
       {
         case System.Data.StatementType.Select:
           return dataSource.SelectParameters;
@@ -263,11 +243,7 @@ namespace JallaRel.Common.Design
         case System.Data.StatementType.Delete:
           return dataSource.DeleteParameters;
         default:
-          CultureInfo invariantCulture = CultureInfo.InvariantCulture;
-          string format = "Statement type {0} not supported.";
-          object[] args = new object[1];
-          args[0] = this.ActiveStatementType;
-          throw new NotSupportedException(string.Format(invariantCulture, format, args));
+          throw new NotSupportedException(string.Format(CultureInfo.InvariantCulture, StatementTypeNotSupported, this.ActiveStatementType));
       }
     }
   }
