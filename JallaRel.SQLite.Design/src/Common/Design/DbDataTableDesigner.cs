@@ -190,24 +190,24 @@ namespace JallaRel.Common.Design
             // recorded; without such a link there is nothing to wait for.
             if (requireResolve && (tb.Connection == null))
                 requireResolve = ComponentReferences.SingletonInstance.GetLink(
-                    tb, ((Type)tb.GetType()).GetProperty("Connection", 
+                    tb, tb.GetType().GetProperty("Connection", 
                     BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)) != null;
             if (requireSelect && (tb.SelectCommand == null))
                 requireSelect = ComponentReferences.SingletonInstance.GetLink(
-                    tb, ((Type)tb.GetType()).GetProperty("SelectCommand", 
+                    tb, tb.GetType().GetProperty("SelectCommand", 
                     BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)) != null;
 
             // The reflected property is looked up on the table's type but the link is keyed by the
             // select command, so the command's link must be stored under that same property info.
             if (requireResolve && (tb.SelectCommand != null) && (tb.SelectCommand.Connection == null))
                 requireResolve = ComponentReferences.SingletonInstance.GetLink(
-                    tb.SelectCommand, ((Type)tb.GetType()).GetProperty("Connection", 
+                    tb.SelectCommand, tb.GetType().GetProperty("Connection", 
                     BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)) != null;
 
             if (requireResolve && (tb.DataSet is DbDataSet) &&
                 ((tb.DataSet as DbDataSet).Connection == null))
                 requireResolve = ComponentReferences.SingletonInstance.GetLink(
-                    tb.DataSet, ((Type)tb.GetType()).GetProperty("Connection", 
+                    tb.DataSet, tb.GetType().GetProperty("Connection", 
                     BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)) != null;
 
             // The handler is attached only while some reference is still waiting, which keeps the
@@ -228,13 +228,13 @@ namespace JallaRel.Common.Design
             string parentKey;
             bool resolved;
 
-            tb = (DbDataTable)(object)this.Component;
+            tb = (DbDataTable)this.Component;
             parentKey = GlobalComponentsCache.GetKeyString(sender);
             resolved = false;
             Link l;
 
             l = ComponentReferences.SingletonInstance.GetLink(
-                tb, ((Type)tb.GetType()).GetProperty("Connection", 
+                tb, tb.GetType().GetProperty("Connection", 
                 BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly));
             if ((l != null) && (l.ParentKey == parentKey))
             {
@@ -244,7 +244,7 @@ namespace JallaRel.Common.Design
 
             if (!resolved) {
                 l = ComponentReferences.SingletonInstance.GetLink(
-                    tb, ((Type)tb.GetType()).GetProperty("SelectCommand", 
+                    tb, tb.GetType().GetProperty("SelectCommand", 
                     BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly));
                 if ((l != null) && (l.ParentKey == parentKey))
                 {
@@ -257,7 +257,7 @@ namespace JallaRel.Common.Design
                 if (tb.SelectCommand != null)
                 {
                     l = ComponentReferences.SingletonInstance.GetLink(
-                        tb.SelectCommand, ((Type)tb.GetType()).GetProperty("Connection", 
+                        tb.SelectCommand, tb.GetType().GetProperty("Connection", 
                         BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly));
                     if ((l != null) && (l.ParentKey == parentKey))
                     {
@@ -271,7 +271,7 @@ namespace JallaRel.Common.Design
                 if (tb.DataSet is DbDataSet)
                 {
                     l = ComponentReferences.SingletonInstance.GetLink(
-                        tb.DataSet, ((Type)tb.GetType()).GetProperty("Connection", 
+                        tb.DataSet, tb.GetType().GetProperty("Connection", 
                         BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly));
                     if ((l != null) && (l.ParentKey == parentKey))
                     {
@@ -286,10 +286,10 @@ namespace JallaRel.Common.Design
             if (resolved)
             {
                 tb.Active = false;
-                ((DataTable)tb).BeginInit();
+                tb.BeginInit();
                 tb.Active = true;
                 try {
-                    ((DataTable)tb).EndInit();
+                    tb.EndInit();
                     // The handler is detached only after EndInit succeeds; if EndInit throws, it
                     // stays attached and a later added component can retry.
                     GlobalComponentsCache.ComponentAdded -= _componentAdded;
@@ -592,7 +592,7 @@ namespace JallaRel.Common.Design
 
             // CreateColumns is a non-public instance method found through reflection. If the type
             // has no such method, the column set is left as it is.
-            MethodInfo method = ((Type)tb.GetType()).GetMethod("CreateColumns", BindingFlags.NonPublic | BindingFlags.Instance);
+            MethodInfo method = tb.GetType().GetMethod("CreateColumns", BindingFlags.NonPublic | BindingFlags.Instance);
             if (method != null)
             {
                 method.Invoke(tb, null);
