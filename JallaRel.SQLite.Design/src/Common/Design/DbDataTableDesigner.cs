@@ -231,22 +231,22 @@ namespace JallaRel.Common.Design
             tb = (DbDataTable)this.Component;
             parentKey = GlobalComponentsCache.GetKeyString(sender);
             resolved = false;
-            Link l;
+            Link link;
 
-            l = ComponentReferences.SingletonInstance.GetLink(
+            link = ComponentReferences.SingletonInstance.GetLink(
                 tb, tb.GetType().GetProperty("Connection", 
                 BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly));
-            if ((l != null) && (l.ParentKey == parentKey))
+            if ((link != null) && (link.ParentKey == parentKey))
             {
                 tb.Connection = sender as DbConnection;
                 resolved = true;
             }
 
             if (!resolved) {
-                l = ComponentReferences.SingletonInstance.GetLink(
+                link = ComponentReferences.SingletonInstance.GetLink(
                     tb, tb.GetType().GetProperty("SelectCommand", 
                     BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly));
-                if ((l != null) && (l.ParentKey == parentKey))
+                if ((link != null) && (link.ParentKey == parentKey))
                 {
                     tb.SelectCommand = sender as DbCommand;
                     resolved = true;
@@ -256,10 +256,10 @@ namespace JallaRel.Common.Design
             if (!resolved) {
                 if (tb.SelectCommand != null)
                 {
-                    l = ComponentReferences.SingletonInstance.GetLink(
+                    link = ComponentReferences.SingletonInstance.GetLink(
                         tb.SelectCommand, tb.GetType().GetProperty("Connection", 
                         BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly));
-                    if ((l != null) && (l.ParentKey == parentKey))
+                    if ((link != null) && (link.ParentKey == parentKey))
                     {
                         tb.SelectCommand.Connection = sender as DbConnection;
                         resolved = true;
@@ -270,10 +270,10 @@ namespace JallaRel.Common.Design
             if (!resolved) {
                 if (tb.DataSet is DbDataSet)
                 {
-                    l = ComponentReferences.SingletonInstance.GetLink(
+                    link = ComponentReferences.SingletonInstance.GetLink(
                         tb.DataSet, tb.GetType().GetProperty("Connection", 
                         BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly));
-                    if ((l != null) && (l.ParentKey == parentKey))
+                    if ((link != null) && (link.ParentKey == parentKey))
                     {
                         (tb.DataSet as DbDataSet).Connection = sender as DbConnection;
                         resolved = true;
@@ -531,7 +531,7 @@ namespace JallaRel.Common.Design
         /// </summary>
         /// <param name="tb"></param>
         /// <returns></returns>
-        static bool HandleNumericalColumns(DbDataTable tb)
+        static bool UpdateTableMapping(DbDataTable tb)
         {
             DataColumnMappingCollection colsMaps;
             int colsMapsCount;
@@ -610,7 +610,7 @@ namespace JallaRel.Common.Design
                 }
             }
 
-            HandleNumericalColumns(tb);
+            UpdateTableMapping(tb);
 
             if (immediateFill)
                 tb.Active = true;
