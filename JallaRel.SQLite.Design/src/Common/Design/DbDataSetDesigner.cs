@@ -181,12 +181,12 @@ namespace JallaRel.Common.Design
 				if (ds != null)
 				{
 					ArrayList components = new ArrayList();
-					IContainer cindex = ds.Container;
+					IContainer container = ds.Container;
 					foreach (DataTable dt in ds.Tables)
 					{
 						// Only tables actually sited in the dataset's container are reported; if
 						// none are, the base list is returned instead of an empty one.
-						if (DesignTimeHelper.ContainsReference(cindex.Components, dt))
+						if (DesignTimeHelper.ContainsReference(container.Components, dt))
 						{
 							components.Add(dt);
 							DbDataTableDesigner.CollectAssociatedComponents(components, dt);
@@ -306,7 +306,7 @@ namespace JallaRel.Common.Design
             EnableDesignerServices(false, false);
         }
 
-		private void EnableDesignerServices(bool enable, bool selectAllColmuns)
+		private void EnableDesignerServices(bool enable, bool selectAllColumns)
 		{
 			try
 			{
@@ -333,7 +333,7 @@ namespace JallaRel.Common.Design
 						new EventHandler(this.OnEditTable),
 						new EventHandler(this.OnEditTableQuery),
 						new EventHandler(this.OnRegisterTable),
-						selectAllColmuns});
+						selectAllColumns});
 				}
 				else
 				{
