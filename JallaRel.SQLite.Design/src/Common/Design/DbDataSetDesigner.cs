@@ -135,7 +135,7 @@ namespace JallaRel.Common.Design
 			{
 				// The preview gets a clone so editing in the dialog cannot change design-time
 				// data.
-				PreviewForm dlg = new PreviewForm((IListSource)((DataSet)(DbDataSet) Component).Clone());
+				PreviewForm dlg = new PreviewForm(((DbDataSet) Component).Clone());
 				dlg.ShowDialog();
 			}
 			catch(Exception ex)
