@@ -66,15 +66,10 @@ namespace JallaRel.Common.Design
 		/// <summary>
 		/// The data source's designer, through its site's host.
 		/// </summary>
-		public static DataSourceDesignerBase GetActionList(IComponent component)
+		public static DataSourceDesignerBase FromComponent(IComponent component)
 		{
 			IDesignerHost host = component.Site == null ? null : (IDesignerHost)component.Site.GetService(typeof(IDesignerHost));
 			return host == null ? null : host.GetDesigner(component) as DataSourceDesignerBase;
-		}
-
-		public static DataSourceDesignerBase FromComponent(DbSqlDataSource dataSource)
-		{
-			return GetActionList(dataSource);
 		}
 
 		/// <summary>

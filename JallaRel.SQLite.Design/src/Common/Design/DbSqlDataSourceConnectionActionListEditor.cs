@@ -23,7 +23,7 @@ namespace JallaRel.Common.Design
         {
             _dataSource = (DbSqlDataSource)instance;
 
-            DataSourceDesignerBase list = DataSourceDesignerBase.GetActionList(_dataSource);
+            DataSourceDesignerBase list = DataSourceDesignerBase.FromComponent(_dataSource);
 
             ArrayList list2 = base.GetValues(instance);
 
@@ -42,7 +42,7 @@ namespace JallaRel.Common.Design
             // the connection type set in EditValue.
             parentComponentType = typeof(DbSqlDataSource);
 
-            DataSourceDesignerBase actionList = DataSourceDesignerBase.GetActionList(_dataSource);
+            DataSourceDesignerBase actionList = DataSourceDesignerBase.FromComponent(_dataSource);
             DesignConnection designConnection = actionList.DesignConnection;
 
             // "(none)" clears the data source's string and every connection field. The refreshes
@@ -119,7 +119,7 @@ namespace JallaRel.Common.Design
         // Displayed text for connection component reference.
         protected override string GetDisplayText(object value)
         {
-            DataSourceDesignerBase actionList = DataSourceDesignerBase.GetActionList(_dataSource);
+            DataSourceDesignerBase actionList = DataSourceDesignerBase.FromComponent(_dataSource);
 
             // Reference comparison: only the shared design connection entry uses its own text.
             if (value == actionList.DesignConnection)
@@ -143,7 +143,7 @@ namespace JallaRel.Common.Design
                 _dataSource = (DbSqlDataSource)((DbSqlDataSourceActionList)context.Instance).Component;
                 this.parentComponentType = this.ConnectionHelperService.CreateConnection().GetType();
 
-                DesignConnection designConnection = DataSourceDesignerBase.GetActionList(
+                DesignConnection designConnection = DataSourceDesignerBase.FromComponent(
                     ((DbSqlDataSourceActionList)context.Instance).Component).DesignConnection;
 
                 // A DesignConnection result is unwrapped to its component. Any other result passes
@@ -170,7 +170,7 @@ namespace JallaRel.Common.Design
                 if (_dataSource == null)
                     return null;
 
-                return DataSourceDesignerBase.GetActionList(this._dataSource).ConnectionHelperService;
+                return DataSourceDesignerBase.FromComponent(this._dataSource).ConnectionHelperService;
             }
         }
     }

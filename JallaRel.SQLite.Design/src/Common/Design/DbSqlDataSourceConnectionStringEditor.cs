@@ -21,7 +21,7 @@ namespace JallaRel.Common.Design
 			_dataSource = (DbSqlDataSource)instance;
 
             IDesignerHost host = (IDesignerHost)_dataSource.Site.GetService(typeof(IDesignerHost));
-            DataSourceDesignerBase list = DataSourceDesignerBase.GetActionList(_dataSource);
+            DataSourceDesignerBase list = DataSourceDesignerBase.FromComponent(_dataSource);
             ConnectionEditorForm form = list.ConnectionHelperService.CreateConnectionEditorForm(host);
             form.DesignConnection = list.DesignConnection;
 
@@ -32,7 +32,7 @@ namespace JallaRel.Common.Design
 		{
 			DbSqlDataSource dataSource = _dataSource;
 			ConnectionEditorForm form = (ConnectionEditorForm)this.form;
-			DataSourceDesignerBase list = DataSourceDesignerBase.GetActionList(_dataSource);
+			DataSourceDesignerBase list = DataSourceDesignerBase.FromComponent(_dataSource);
 
 			// The design connection is updated and refreshed before the connection string is
 			// copied. The schema refresh runs last, so it sees the final connection string.
