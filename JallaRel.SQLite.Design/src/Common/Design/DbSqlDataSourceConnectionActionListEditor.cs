@@ -23,17 +23,17 @@ namespace JallaRel.Common.Design
         {
             _dataSource = (DbSqlDataSource)instance;
 
-            DataSourceDesignerBase list = DataSourceDesignerBase.FromComponent(_dataSource);
+            DataSourceDesignerBase designer = DataSourceDesignerBase.FromComponent(_dataSource);
 
-            ArrayList list2 = base.GetValues(instance);
+            ArrayList values = base.GetValues(instance);
 
             // The current design connection is added as an extra entry only when it holds an
             // inline, non-empty connection string.
-            if (list.DesignConnection.PropertyReference == null && 
-                !string.IsNullOrEmpty(list.DesignConnection.ConnectionString))
-                list2.Add(list.DesignConnection);
+            if (designer.DesignConnection.PropertyReference == null && 
+                !string.IsNullOrEmpty(designer.DesignConnection.ConnectionString))
+                values.Add(designer.DesignConnection);
 
-            return list2;
+            return values;
         }
 
         protected override void SetValue(ITypeDescriptorContext context, object listItem, ref object value)
@@ -42,8 +42,8 @@ namespace JallaRel.Common.Design
             // the connection type set in EditValue.
             parentComponentType = typeof(DbSqlDataSource);
 
-            DataSourceDesignerBase actionList = DataSourceDesignerBase.FromComponent(_dataSource);
-            DesignConnection designConnection = actionList.DesignConnection;
+            DataSourceDesignerBase designer = DataSourceDesignerBase.FromComponent(_dataSource);
+            DesignConnection designConnection = designer.DesignConnection;
 
             // "(none)" clears the data source's string and every connection field. The refreshes
             // then run with no stored name, so the schema is rebuilt without a connection.
@@ -54,13 +54,13 @@ namespace JallaRel.Common.Design
 
                 // Runs before the fields are cleared, so the refreshes below see the cleared
                 // values.
-                actionList.UpdateDesignConnection();
+                designer.UpdateDesignConnection();
                 designConnection.ConnectionString = "";
                 designConnection.PropertyReference = null;
                 designConnection.Name = "";
                 designConnection.StoredConnectionStringName = null;
                 DataSourceDesignerBase.RefreshDesignConnection(designConnection);
-                DataSourceDesignerBase.RefreshPropertyValues((DbSqlDataSource)actionList.Component, null);
+                DataSourceDesignerBase.RefreshPropertyValues((DbSqlDataSource)designer.Component, null);
                 DataSourceDesignerBase.RefreshSchema(_dataSource);
             }
             else if (listItem is string && (string)listItem == "New...")
@@ -76,7 +76,7 @@ namespace JallaRel.Common.Design
                     // Store connection string to data source.
                     _dataSource.ConnectionString = designConnection.ConnectionString;
 
-                    DataSourceDesignerBase.RefreshPropertyValues((DbSqlDataSource)actionList.Component, designConnection.StoredConnectionStringName);
+                    DataSourceDesignerBase.RefreshPropertyValues((DbSqlDataSource)designer.Component, designConnection.StoredConnectionStringName);
                     DataSourceDesignerBase.RefreshDesignConnection(designConnection);
                     DataSourceDesignerBase.RefreshSchema(_dataSource);
                 }
@@ -90,7 +90,7 @@ namespace JallaRel.Common.Design
                 // afterwards take precedence over anything it sets.
                 designConnection.ConnectionComponent = connection.ConnectionComponent;
 
-                actionList.UpdateDesignConnection();
+                designer.UpdateDesignConnection();
 
                 designConnection.ConnectionString = connection.ConnectionString;
                 designConnection.PropertyReference = connection.PropertyReference;
@@ -99,7 +99,7 @@ namespace JallaRel.Common.Design
                 designConnection.StoredConnectionStringName = connection.StoredConnectionStringName;
 
                 DataSourceDesignerBase.RefreshDesignConnection(designConnection);
-                DataSourceDesignerBase.RefreshPropertyValues((DbSqlDataSource)actionList.Component, designConnection.StoredConnectionStringName);
+                DataSourceDesignerBase.RefreshPropertyValues((DbSqlDataSource)designer.Component, designConnection.StoredConnectionStringName);
 
                 // Store connection string to data source.
                 if (designConnection.PropertyReference == null)
@@ -119,11 +119,11 @@ namespace JallaRel.Common.Design
         // Displayed text for connection component reference.
         protected override string GetDisplayText(object value)
         {
-            DataSourceDesignerBase actionList = DataSourceDesignerBase.FromComponent(_dataSource);
+            DataSourceDesignerBase designer = DataSourceDesignerBase.FromComponent(_dataSource);
 
             // Reference comparison: only the shared design connection entry uses its own text.
-            if (value == actionList.DesignConnection)
-                return actionList.DesignConnection.ToString();
+            if (value == designer.DesignConnection)
+                return designer.DesignConnection.ToString();
 
             return base.GetDisplayText(value);
         }

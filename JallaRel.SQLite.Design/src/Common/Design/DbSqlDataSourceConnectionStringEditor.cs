@@ -14,16 +14,16 @@ namespace JallaRel.Common.Design
 
         /// <summary>
         /// Expects a sited DbSqlDataSource. The cast and the Site lookup fail on anything else. The
-        /// form edits the action list's shared design connection.
+        /// form edits the designer's shared design connection.
         /// </summary>
         protected override Form CreateForm(object instance)
 		{
 			_dataSource = (DbSqlDataSource)instance;
 
             IDesignerHost host = (IDesignerHost)_dataSource.Site.GetService(typeof(IDesignerHost));
-            DataSourceDesignerBase list = DataSourceDesignerBase.FromComponent(_dataSource);
-            ConnectionEditorForm form = list.ConnectionHelperService.CreateConnectionEditorForm(host);
-            form.DesignConnection = list.DesignConnection;
+            DataSourceDesignerBase designer = DataSourceDesignerBase.FromComponent(_dataSource);
+            ConnectionEditorForm form = designer.ConnectionHelperService.CreateConnectionEditorForm(host);
+            form.DesignConnection = designer.DesignConnection;
 
             return form;
 		}
@@ -32,17 +32,17 @@ namespace JallaRel.Common.Design
 		{
 			DbSqlDataSource dataSource = _dataSource;
 			ConnectionEditorForm form = (ConnectionEditorForm)this.form;
-			DataSourceDesignerBase list = DataSourceDesignerBase.FromComponent(_dataSource);
+			DataSourceDesignerBase designer = DataSourceDesignerBase.FromComponent(_dataSource);
 
 			// The design connection is updated and refreshed before the connection string is
 			// copied. The schema refresh runs last, so it sees the final connection string.
-			list.UpdateDesignConnection();
-            DataSourceDesignerBase.RefreshDesignConnection(list.DesignConnection);
-            DataSourceDesignerBase.RefreshPropertyValues(_dataSource, list.DesignConnection.StoredConnectionStringName);
+			designer.UpdateDesignConnection();
+            DataSourceDesignerBase.RefreshDesignConnection(designer.DesignConnection);
+            DataSourceDesignerBase.RefreshPropertyValues(_dataSource, designer.DesignConnection.StoredConnectionStringName);
 			
 			// Store connection string to data source.
-			if (list.DesignConnection.PropertyReference == null)
-				dataSource.ConnectionString = list.DesignConnection.ConnectionString;
+			if (designer.DesignConnection.PropertyReference == null)
+				dataSource.ConnectionString = designer.DesignConnection.ConnectionString;
 
             DataSourceDesignerBase.RefreshSchema(_dataSource);
 
