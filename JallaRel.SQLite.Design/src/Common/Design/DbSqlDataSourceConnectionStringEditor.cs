@@ -30,8 +30,6 @@ namespace JallaRel.Common.Design
 
         protected override object GetValue()
 		{
-			DbSqlDataSource dataSource = _dataSource;
-			ConnectionEditorForm form = (ConnectionEditorForm)this.form;
 			DataSourceDesignerBase designer = DataSourceDesignerBase.FromComponent(_dataSource);
 
 			// The design connection is updated and refreshed before the connection string is
@@ -42,13 +40,13 @@ namespace JallaRel.Common.Design
 			
 			// Store connection string to data source.
 			if (designer.DesignConnection.PropertyReference == null)
-				dataSource.ConnectionString = designer.DesignConnection.ConnectionString;
+				_dataSource.ConnectionString = designer.DesignConnection.ConnectionString;
 
             DataSourceDesignerBase.RefreshSchema(_dataSource);
 
             // When the connection is a property reference, the data source keeps its previous
             // connection string.
-            return dataSource.ConnectionString;
+            return _dataSource.ConnectionString;
 		}
 	}
 }
