@@ -36,7 +36,7 @@ namespace JallaRel.Common.Design
 		/// <summary>
 		/// The IDE edition for which the data set designer offers its own Edit verb.
 		/// </summary>
-		public const string Expression = "Express";
+		public const string ExpressEdition = "Express";
 
 		protected IContainer components;
 		protected string _adapterName;

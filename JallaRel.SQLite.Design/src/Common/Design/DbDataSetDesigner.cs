@@ -123,7 +123,7 @@ namespace JallaRel.Common.Design
 		{
 			base.CreateVerbs(verbs);
 
-			if (DesignTimeHelper.GetIDEEdition() == DataAdapterEditorFormBase.Expression)
+			if (DesignTimeHelper.GetIDEEdition() == DataAdapterEditorFormBase.ExpressEdition)
 				verbs.Add(new DesignerVerb("Edit...", new EventHandler(this.OnEditData)));
 
 			verbs.Add(new DesignerVerb("Preview Data...", new EventHandler(this.OnPreviewData)));
