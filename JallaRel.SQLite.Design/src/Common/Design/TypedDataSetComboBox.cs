@@ -195,7 +195,7 @@ namespace JallaRel.Common.Design
             referencedDataSets = (string[])FindReferencedDataSets().ToArray(typeof(string));
             FillItems(false);
             // WM_KEYDOWN with F4 drops the list down again
-            SendMessage((int)Handle, 0x100, 0x73, 0);
+            SendMessage((int)Handle, 0x100, (uint)Keys.F4, 0);
           }
           finally
           {
