@@ -123,7 +123,7 @@ namespace JallaRel.Common.Design
 		{
 			base.CreateVerbs(verbs);
 
-			if (DesignTimeHelper.GetIDEEdition() == DataAdapterEditorFormBase.Expression)
+			if (DesignTimeHelper.GetIDEEdition() == DataAdapterEditorFormBase.ExpressEdition)
 				verbs.Add(new DesignerVerb("Edit...", new EventHandler(this.OnEditData)));
 
 			verbs.Add(new DesignerVerb("Preview Data...", new EventHandler(this.OnPreviewData)));
@@ -135,7 +135,7 @@ namespace JallaRel.Common.Design
 			{
 				// The preview gets a clone so editing in the dialog cannot change design-time
 				// data.
-				PreviewForm dlg = new PreviewForm((IListSource)((DataSet)(DbDataSet) Component).Clone());
+				PreviewForm dlg = new PreviewForm(((DbDataSet) Component).Clone());
 				dlg.ShowDialog();
 			}
 			catch(Exception ex)
@@ -181,12 +181,12 @@ namespace JallaRel.Common.Design
 				if (ds != null)
 				{
 					ArrayList components = new ArrayList();
-					IContainer cindex = ds.Container;
+					IContainer container = ds.Container;
 					foreach (DataTable dt in ds.Tables)
 					{
 						// Only tables actually sited in the dataset's container are reported; if
 						// none are, the base list is returned instead of an empty one.
-						if (DesignTimeHelper.ContainsReference(cindex.Components, dt))
+						if (DesignTimeHelper.ContainsReference(container.Components, dt))
 						{
 							components.Add(dt);
 							DbDataTableDesigner.CollectAssociatedComponents(components, dt);
@@ -306,7 +306,7 @@ namespace JallaRel.Common.Design
             EnableDesignerServices(false, false);
         }
 
-		private void EnableDesignerServices(bool enable, bool selectAllColmuns)
+		private void EnableDesignerServices(bool enable, bool selectAllColumns)
 		{
 			try
 			{
@@ -333,7 +333,7 @@ namespace JallaRel.Common.Design
 						new EventHandler(this.OnEditTable),
 						new EventHandler(this.OnEditTableQuery),
 						new EventHandler(this.OnRegisterTable),
-						selectAllColmuns});
+						selectAllColumns});
 				}
 				else
 				{
@@ -362,17 +362,17 @@ namespace JallaRel.Common.Design
 		{
 			get
 			{
-				// Versions below Computed are rejected with TypeLoadException, which
+				// Versions below VisualStudio2005 are rejected with TypeLoadException, which
 				// EnableDesignerServices swallows, so editor integration is silently skipped on
 				// such IDEs.
-				if (DesignTimeHelper.GetIDEType() < ColumnKind.Computed)
+				if (DesignTimeHelper.GetIDEType() < IdeType.VisualStudio2005)
 					throw new System.TypeLoadException("IDE not supported.");
 				 
 				string asmPath;
-				// The package key is chosen by IDE type: Identity maps to the 9.0 hive, any other
-				// supported type to 8.0. The key is only read; a missing package shows up as a null
-				// key or a null CodeBase.
-				using (Microsoft.Win32.RegistryKey vsKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(String.Format("SOFTWARE\\Microsoft\\VisualStudio\\{0}\\Packages", DesignTimeHelper.GetIDEType() == ColumnKind.Identity ? "9.0" : "8.0") + "\\{074D6159-E0E8-46d6-8ACE-E7D3152BF733}"))
+				// The package key is chosen by IDE type: VisualStudio2008 maps to the 9.0 hive, any
+				// other supported type to 8.0. The key is only read; a missing package shows up as a
+				// null key or a null CodeBase.
+				using (Microsoft.Win32.RegistryKey vsKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(String.Format("SOFTWARE\\Microsoft\\VisualStudio\\{0}\\Packages", DesignTimeHelper.GetIDEType() == IdeType.VisualStudio2008 ? "9.0" : "8.0") + "\\{074D6159-E0E8-46d6-8ACE-E7D3152BF733}"))
 				{					
 					asmPath = vsKey == null ? null : (string) vsKey.GetValue("CodeBase", null);
 				}
