@@ -362,17 +362,17 @@ namespace JallaRel.Common.Design
 		{
 			get
 			{
-				// Versions below VisualStudio2005 are rejected with TypeLoadException, which
+				// Versions below Computed are rejected with TypeLoadException, which
 				// EnableDesignerServices swallows, so editor integration is silently skipped on
 				// such IDEs.
-				if (DesignTimeHelper.GetIDEType() < IdeType.VisualStudio2005)
+				if (DesignTimeHelper.GetIDEType() < ColumnKind.Computed)
 					throw new System.TypeLoadException("IDE not supported.");
 				 
 				string asmPath;
-				// The package key is chosen by IDE type: VisualStudio2008 maps to the 9.0 hive, any
-				// other supported type to 8.0. The key is only read; a missing package shows up as a
-				// null key or a null CodeBase.
-				using (Microsoft.Win32.RegistryKey vsKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(String.Format("SOFTWARE\\Microsoft\\VisualStudio\\{0}\\Packages", DesignTimeHelper.GetIDEType() == IdeType.VisualStudio2008 ? "9.0" : "8.0") + "\\{074D6159-E0E8-46d6-8ACE-E7D3152BF733}"))
+				// The package key is chosen by IDE type: Identity maps to the 9.0 hive, any other
+				// supported type to 8.0. The key is only read; a missing package shows up as a null
+				// key or a null CodeBase.
+				using (Microsoft.Win32.RegistryKey vsKey = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(String.Format("SOFTWARE\\Microsoft\\VisualStudio\\{0}\\Packages", DesignTimeHelper.GetIDEType() == ColumnKind.Identity ? "9.0" : "8.0") + "\\{074D6159-E0E8-46d6-8ACE-E7D3152BF733}"))
 				{					
 					asmPath = vsKey == null ? null : (string) vsKey.GetValue("CodeBase", null);
 				}

@@ -9,14 +9,14 @@ using System.Windows.Forms.Design;
 namespace JallaRel.Common.Design
 {
 	/// <summary>
-	/// Visual Studio version codes of GetIDEType: Other for none or one before 2005,
-	/// VisualStudio2005 for 2005 (8.0), VisualStudio2008 for 2008 (9.0).
+	/// Visual Studio version codes of GetIDEType: Data for none or one before 2005, Computed for
+	/// 2005 (8.0), Identity for 2008 (9.0).
 	/// </summary>
-	public enum IdeType
+	public enum ColumnKind
 	{
-		Other,
-		VisualStudio2005,
-		VisualStudio2008
+		Data,
+		Computed,
+		Identity
 	}
 
 	/// <summary>
@@ -30,7 +30,7 @@ namespace JallaRel.Common.Design
 		/// </summary>
 		public static string GetIDEEdition()
 		{
-			string version = GetIDEType() == IdeType.VisualStudio2008 ? "9.0" : GetIDEType() == IdeType.VisualStudio2005 ? "8.0" : null;
+			string version = GetIDEType() == ColumnKind.Identity ? "9.0" : GetIDEType() == ColumnKind.Computed ? "8.0" : null;
 			if (version == null)
 				return null;
 			using (Microsoft.Win32.RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(
@@ -43,19 +43,19 @@ namespace JallaRel.Common.Design
 		/// <summary>
 		/// The Visual Studio version of this process, from its main module (devenv.exe).
 		/// </summary>
-		public static IdeType GetIDEType()
+		public static ColumnKind GetIDEType()
 		{
 			try
 			{
 				ProcessModule module = Process.GetCurrentProcess().MainModule;
 				if (module == null || !module.ModuleName.Equals("devenv.exe", StringComparison.OrdinalIgnoreCase))
-					return IdeType.Other;
+					return ColumnKind.Data;
 				int major = module.FileVersionInfo.FileMajorPart;
-				return major >= 9 ? IdeType.VisualStudio2008 : major == 8 ? IdeType.VisualStudio2005 : IdeType.Other;
+				return major >= 9 ? ColumnKind.Identity : major == 8 ? ColumnKind.Computed : ColumnKind.Data;
 			}
 			catch (Exception)
 			{
-				return IdeType.Other;
+				return ColumnKind.Data;
 			}
 		}
 
