@@ -602,31 +602,31 @@ namespace JallaRel.SQLite
                     switch (GetIndex(keyword))
                     {
                         case ConnectionKeyword.Pooling2:
-                            Pooling = SQLiteInnerConnection.c(value);
+                            Pooling = SQLiteInnerConnection.ToBoolean(value);
                             break;
                         case ConnectionKeyword.MinPoolSize2:
-                            MinPoolSize = SQLiteInnerConnection.b(value);
+                            MinPoolSize = SQLiteInnerConnection.ToInt32(value);
                             break;
                         case ConnectionKeyword.MaxPoolSize2:
-                            MaxPoolSize = SQLiteInnerConnection.b(value);
+                            MaxPoolSize = SQLiteInnerConnection.ToInt32(value);
                             break;
                         case ConnectionKeyword.ConnectionLifetime2:
-                            ConnectionLifetime = SQLiteInnerConnection.b(value);
+                            ConnectionLifetime = SQLiteInnerConnection.ToInt32(value);
                             break;
                         case ConnectionKeyword.ConnectionTimeout2:
-                            ConnectionTimeout = SQLiteInnerConnection.b(value);
+                            ConnectionTimeout = SQLiteInnerConnection.ToInt32(value);
                             break;
                         case ConnectionKeyword.Version2:
-                            Version = SQLiteInnerConnection.b(value);
+                            Version = SQLiteInnerConnection.ToInt32(value);
                             break;
                         case ConnectionKeyword.UTF162:
-                            UTF16 = SQLiteInnerConnection.c(value);
+                            UTF16 = SQLiteInnerConnection.ToBoolean(value);
                             break;
                         case ConnectionKeyword.BinaryGuid:
-                            BinaryGUID = SQLiteInnerConnection.c(value);
+                            BinaryGUID = SQLiteInnerConnection.ToBoolean(value);
                             break;
                         case ConnectionKeyword.DataSource2:
-                            DataSource = SQLiteInnerConnection.a(value);
+                            DataSource = SQLiteInnerConnection.ToText(value);
                             break;
                         case ConnectionKeyword.AutoVacuum2:
                             // Enum settings accept either the enum value itself or text. The text
@@ -635,37 +635,37 @@ namespace JallaRel.SQLite
                             AutoVacuum = ParseAutoVacuumMode(value);
                             break;
                         case ConnectionKeyword.CacheSize2:
-                            CacheSize = SQLiteInnerConnection.b(value);
+                            CacheSize = SQLiteInnerConnection.ToInt32(value);
                             break;
                         case ConnectionKeyword.CaseSensitiveLike2:
-                            CaseSensitiveLike = SQLiteInnerConnection.c(value);
+                            CaseSensitiveLike = SQLiteInnerConnection.ToBoolean(value);
                             break;
                         case ConnectionKeyword.CountChanges2:
-                            CountChanges = SQLiteInnerConnection.c(value);
+                            CountChanges = SQLiteInnerConnection.ToBoolean(value);
                             break;
                         case ConnectionKeyword.FullColumnNames2:
-                            FullColumnNames = SQLiteInnerConnection.c(value);
+                            FullColumnNames = SQLiteInnerConnection.ToBoolean(value);
                             break;
                         case ConnectionKeyword.FullFSync2:
-                            FullFSync = SQLiteInnerConnection.c(value);
+                            FullFSync = SQLiteInnerConnection.ToBoolean(value);
                             break;
                         case ConnectionKeyword.LegacyFileFormat2:
-                            LegacyFileFormat = SQLiteInnerConnection.c(value);
+                            LegacyFileFormat = SQLiteInnerConnection.ToBoolean(value);
                             break;
                         case ConnectionKeyword.Locking2:
                             Locking = ParseLockingMode(value);
                             break;
                         case ConnectionKeyword.PageSize2:
-                            PageSize = SQLiteInnerConnection.b(value);
+                            PageSize = SQLiteInnerConnection.ToInt32(value);
                             break;
                         case ConnectionKeyword.MaxPageCount2:
-                            MaxPageCount = SQLiteInnerConnection.b(value);
+                            MaxPageCount = SQLiteInnerConnection.ToInt32(value);
                             break;
                         case ConnectionKeyword.ReadUncommitted2:
-                            ReadUncommitted = SQLiteInnerConnection.c(value);
+                            ReadUncommitted = SQLiteInnerConnection.ToBoolean(value);
                             break;
                         case ConnectionKeyword.ShortColumnNames2:
-                            ShortColumnNames = SQLiteInnerConnection.c(value);
+                            ShortColumnNames = SQLiteInnerConnection.ToBoolean(value);
                             break;
                         case ConnectionKeyword.Synchronous2:
                             Synchronous = ParseSynchronizationMode(value);
@@ -674,16 +674,16 @@ namespace JallaRel.SQLite
                             TempStore = ParseTempStoreMode(value);
                             break;
                         case ConnectionKeyword.TempStoreDirectory2:
-                            TempStoreDirectory = SQLiteInnerConnection.a(value);
+                            TempStoreDirectory = SQLiteInnerConnection.ToText(value);
                             break;
                         case ConnectionKeyword.DateTimeFormat2:
                             DateTimeFormat = ParseDateFormat(value);
                             break;
                         case ConnectionKeyword.FailIfMissing2:
-                            FailIfMissing = SQLiteInnerConnection.c(value);
+                            FailIfMissing = SQLiteInnerConnection.ToBoolean(value);
                             break;
                         case ConnectionKeyword.Attach2:
-                            Attach = SQLiteInnerConnection.a(value);
+                            Attach = SQLiteInnerConnection.ToText(value);
                             break;
                         default:
                             throw new NotSupportedException(ResourceStrings.a("KeywordNotSupported", keyword));
@@ -1099,7 +1099,7 @@ namespace JallaRel.SQLite
 
             // An empty string selects ISO8601, so a keyword present with no value behaves like the
             // default. An unrecognized text throws ArgumentException.
-            switch (SQLiteInnerConnection.a(value).ToLower())
+            switch (SQLiteInnerConnection.ToText(value).ToLower())
             {
                 case "":
                 case "iso8601":
@@ -1122,7 +1122,7 @@ namespace JallaRel.SQLite
             // The digits accepted here must match the integer values written by the TempStore
             // setter. For example, "2" must map to Memory for a stored value to read back
             // unchanged.
-            switch (SQLiteInnerConnection.a(value).ToLower())
+            switch (SQLiteInnerConnection.ToText(value).ToLower())
             {
                 case "":
                 case "0":
@@ -1146,7 +1146,7 @@ namespace JallaRel.SQLite
 
             // The digits follow the enum values that the Synchronous setter writes: "0" and the
             // empty string map to Normal, "1" to Full and "2" to Off.
-            switch (SQLiteInnerConnection.a(value).ToLower())
+            switch (SQLiteInnerConnection.ToText(value).ToLower())
             {
                 case "":
                 case "0":
@@ -1169,7 +1169,7 @@ namespace JallaRel.SQLite
                 return (LockingMode)value;
 
             // Only two modes are accepted, so "2" or any other text throws ArgumentException.
-            switch (SQLiteInnerConnection.a(value).ToLower())
+            switch (SQLiteInnerConnection.ToText(value).ToLower())
             {
                 case "":
                 case "0":
@@ -1190,7 +1190,7 @@ namespace JallaRel.SQLite
 
             // The accepted digits 0, 1 and 2 must stay aligned with the integer text written by
             // the AutoVacuum setter.
-            switch (SQLiteInnerConnection.a(value).ToLower())
+            switch (SQLiteInnerConnection.ToText(value).ToLower())
             {
                 case "":
                 case "0":

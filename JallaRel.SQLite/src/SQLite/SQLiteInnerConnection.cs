@@ -162,7 +162,7 @@ namespace JallaRel.SQLite
 		/// <summary>
 		/// A connection string value as text.
 		/// </summary>
-		internal static string a(object value)
+		internal static string ToText(object value)
 		{
 			return Convert.ToString(value, CultureInfo.InvariantCulture);
 		}
@@ -170,7 +170,7 @@ namespace JallaRel.SQLite
 		/// <summary>
 		/// A connection string value as a number; a text that is no number throws FormatException.
 		/// </summary>
-		internal static int b(object value)
+		internal static int ToInt32(object value)
 		{
 			string text = value as string;
 			if (text != null)
@@ -181,7 +181,7 @@ namespace JallaRel.SQLite
 		/// <summary>
 		/// A connection string value as a flag: true and false in any case.
 		/// </summary>
-		internal static bool c(object value)
+		internal static bool ToBoolean(object value)
 		{
 			string text = value as string;
 			if (text != null)
