@@ -130,7 +130,7 @@ namespace JallaRel.SQLite
 		public override void Cancel()
 		{
 			if (connection != null && connection.State == ConnectionState.Open)
-				connection.GetInnerConnection().SQLiteBase_.Interrupt();
+				connection.GetInnerConnection().NativeDatabase.Interrupt();
 		}
 
 		/// <summary>
@@ -241,7 +241,7 @@ namespace JallaRel.SQLite
 		/// </summary>
 		internal long InsertID
 		{
-			get { return connection.GetInnerConnection().SQLiteBase_.LastInsertRowId; }
+			get { return connection.GetInnerConnection().NativeDatabase.LastInsertRowId; }
 		}
 
 		/// <summary>

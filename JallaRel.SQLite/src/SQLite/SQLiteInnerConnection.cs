@@ -28,7 +28,7 @@ namespace JallaRel.SQLite
 			sqlite.Open(dataSource, options.UTF16);
 		}
 
-		internal SQLite3 SQLiteBase_
+		internal SQLite3 NativeDatabase
 		{
 			get { return sqlite; }
 		}

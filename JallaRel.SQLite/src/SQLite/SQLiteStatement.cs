@@ -124,7 +124,7 @@ namespace JallaRel.SQLite
 			// A handle compiled before is finalized first, so it does not leak.
 			if ( m_pStmt != IntPtr.Zero )
 				SQLite3.sqlite3_finalize( m_pStmt );
-			m_pStmt = m_connection.SQLiteBase_.sqlite3_prepare( m_Query, null, out Tail );
+			m_pStmt = m_connection.NativeDatabase.sqlite3_prepare( m_Query, null, out Tail );
 		}
 
 		/// <summary>
@@ -158,7 +158,7 @@ namespace JallaRel.SQLite
 			if ( Convert.IsDBNull( parameter ) || parameter == null
 				|| ( parameter is INullable && ( (INullable)parameter ).IsNull ) )
 			{
-				m_connection.SQLiteBase_.Bind_Null( this, index );
+				m_connection.NativeDatabase.Bind_Null( this, index );
 				return;
 			}
 
@@ -176,16 +176,16 @@ namespace JallaRel.SQLite
 					// values are converted to DateTime with the current culture, so string input
 					// follows that culture.
 					if ( parameter is SQLiteDateTime )
-						m_connection.SQLiteBase_.Bind_Text( this, index,
+						m_connection.NativeDatabase.Bind_Text( this, index,
 							( (SQLiteDateTime)parameter ).ToString( DateFormats[ 3 ] ) );
 					else
-						m_connection.SQLiteBase_.Bind_DateTime( this, index,
+						m_connection.NativeDatabase.Bind_DateTime( this, index,
 							Convert.ToDateTime( parameter, CultureInfo.CurrentCulture ) );
 					return;
 				case DbType.Int64:
 				// UInt64 values above Int64.MaxValue make Convert.ToInt64 throw OverflowException.
 				case DbType.UInt64:
-					m_connection.SQLiteBase_.Bind_Int64( this, index, Convert.ToInt64( parameter, CultureInfo.CurrentCulture ) );
+					m_connection.NativeDatabase.Bind_Int64( this, index, Convert.ToInt64( parameter, CultureInfo.CurrentCulture ) );
 					return;
 				case DbType.Byte:
 				// Booleans bind as 0 or 1; UInt32 values above Int32.MaxValue, such as 3000000000,
@@ -196,7 +196,7 @@ namespace JallaRel.SQLite
 				case DbType.SByte:
 				case DbType.UInt16:
 				case DbType.UInt32:
-					m_connection.SQLiteBase_.Bind_Int32( this, index, Convert.ToInt32( parameter, CultureInfo.CurrentCulture ) );
+					m_connection.NativeDatabase.Bind_Int32( this, index, Convert.ToInt32( parameter, CultureInfo.CurrentCulture ) );
 					return;
 				// Currency and Decimal are narrowed to double and can lose digits beyond about 15
 				// significant digits.
@@ -204,27 +204,27 @@ namespace JallaRel.SQLite
 				case DbType.Decimal:
 				case DbType.Double:
 				case DbType.Single:
-					m_connection.SQLiteBase_.Bind_Double( this, index, Convert.ToDouble( parameter, CultureInfo.CurrentCulture ) );
+					m_connection.NativeDatabase.Bind_Double( this, index, Convert.ToDouble( parameter, CultureInfo.CurrentCulture ) );
 					return;
 				case DbType.Binary:
 					// A SQLiteText is also a SQLiteBlob, so it is tested first; it binds its encoded text.
 					if ( parameter is SQLiteText )
-						m_connection.SQLiteBase_.Bind_Blob( this, index, ( (SQLiteText)parameter ).GetMemoryStream().ToArray() );
+						m_connection.NativeDatabase.Bind_Blob( this, index, ( (SQLiteText)parameter ).GetMemoryStream().ToArray() );
 					else if ( parameter is SQLiteBlob )
-						m_connection.SQLiteBase_.Bind_Blob( this, index, ( (SQLiteBlob)parameter ).Value );
+						m_connection.NativeDatabase.Bind_Blob( this, index, ( (SQLiteBlob)parameter ).Value );
 					else
-						m_connection.SQLiteBase_.Bind_Blob( this, index, (byte[])parameter );
+						m_connection.NativeDatabase.Bind_Blob( this, index, (byte[])parameter );
 					break;
 				case DbType.Guid:
 					// BinaryGUID decides the storage: 16 bytes from ToByteArray, otherwise the
 					// hyphenated text from ToString.
 					if ( m_connection.BinaryGUID )
-						m_connection.SQLiteBase_.Bind_Blob( this, index, ( (Guid)parameter ).ToByteArray() );
+						m_connection.NativeDatabase.Bind_Blob( this, index, ( (Guid)parameter ).ToByteArray() );
 					else
-						m_connection.SQLiteBase_.Bind_Text( this, index, parameter.ToString() );
+						m_connection.NativeDatabase.Bind_Text( this, index, parameter.ToString() );
 					break;
 				default:
-					m_connection.SQLiteBase_.Bind_Text( this, index, parameter.ToString() );
+					m_connection.NativeDatabase.Bind_Text( this, index, parameter.ToString() );
 					break;
 			}
 		}
@@ -233,15 +233,15 @@ namespace JallaRel.SQLite
 		{
 			// Unlike Step, this records the step result and refreshes the change count after every
 			// step.
-			bool b = m_connection.SQLiteBase_.Step( this );
-			m_nStepReturn = m_connection.SQLiteBase_.StepReturn();
+			bool b = m_connection.NativeDatabase.Step( this );
+			m_nStepReturn = m_connection.NativeDatabase.StepReturn();
 			UpdateChangeCount();
 			return b;
 		}
 
 		public bool Step()
 		{
-			return m_connection.SQLiteBase_.Step( this );
+			return m_connection.NativeDatabase.Step( this );
 		}
 
 		/// <summary>
@@ -249,7 +249,7 @@ namespace JallaRel.SQLite
 		/// </summary>
 		internal string GetReturnTypeName( int index )
 		{
-			return m_connection.SQLiteBase_.Step_ColumnType( this, index );
+			return m_connection.NativeDatabase.Step_ColumnType( this, index );
 		}
 
 		/// <summary>
@@ -293,47 +293,47 @@ namespace JallaRel.SQLite
 
 		internal string GetStringAndType( int index, out SQLiteType nSQLType )
 		{
-			return m_connection.SQLiteBase_.Step_ColumnName( this, index, out nSQLType );
+			return m_connection.NativeDatabase.Step_ColumnName( this, index, out nSQLType );
 		}
 
 		internal int GetColumnCount()
 		{
-			return m_connection.SQLiteBase_.Column_Count( this );
+			return m_connection.NativeDatabase.Column_Count( this );
 		}
 
 		internal SQLiteType GetColumnType( int index )
 		{
-			return m_connection.SQLiteBase_.Column_Type( this, index );
+			return m_connection.NativeDatabase.Column_Type( this, index );
 		}
 
 		internal object GetObjectValue( int index, SQLiteType sqlitetype )
 		{
-			return m_connection.SQLiteBase_.Column_Value( this, index, sqlitetype );
+			return m_connection.NativeDatabase.Column_Value( this, index, sqlitetype );
 		}
 
 		internal string GetColumnName( int index )
 		{
-			return m_connection.SQLiteBase_.Column_Name( this, index );
+			return m_connection.NativeDatabase.Column_Name( this, index );
 		}
 
 		internal void GetColumnMetaData( int index, out string dataTypeName, out string collateSequenceName, out string originName )
 		{
-			m_connection.SQLiteBase_.Column_MetaData( this, index, out dataTypeName, out collateSequenceName, out originName );
+			m_connection.NativeDatabase.Column_MetaData( this, index, out dataTypeName, out collateSequenceName, out originName );
 		}
 
 		internal int GetIntValue( int index )
 		{
-			return m_connection.SQLiteBase_.Column_Int32( this, index );
+			return m_connection.NativeDatabase.Column_Int32( this, index );
 		}
 
 		internal long GetInt64Value( int index )
 		{
-			return m_connection.SQLiteBase_.Column_Int64( this, index );
+			return m_connection.NativeDatabase.Column_Int64( this, index );
 		}
 
 		internal long GetBytes( int index, int nDataOffset, byte[] arValue, int nDataIndex, int nBytes )
 		{
-			return m_connection.SQLiteBase_.Column_Bytes( this, index, nDataOffset, arValue, nDataIndex, nBytes );
+			return m_connection.NativeDatabase.Column_Bytes( this, index, nDataOffset, arValue, nDataIndex, nBytes );
 		}
 
 		internal long GetChars( int index, int nDataOffset, char[] arValue, int nDataIndex, int nBytes )
@@ -341,7 +341,7 @@ namespace JallaRel.SQLite
 			int n;
 
 			int nCopied = nBytes;
-			string v = m_connection.SQLiteBase_.Column_Text( this, index );
+			string v = m_connection.NativeDatabase.Column_Text( this, index );
 			n = v.Length;
 			// A null buffer asks only for the text length.
 			if ( arValue == null )
@@ -363,32 +363,32 @@ namespace JallaRel.SQLite
 		}
 		internal DateTime GetDateTime( int index )
 		{
-			return m_connection.SQLiteBase_.Column_DateTime( this, index );
+			return m_connection.NativeDatabase.Column_DateTime( this, index );
 		}
 
 		internal TimeSpan GetTimeSpan( int index )
 		{
-			return m_connection.SQLiteBase_.Column_TimeSpan( this, index );
+			return m_connection.NativeDatabase.Column_TimeSpan( this, index );
 		}
 
 		internal double GetDouble( int index )
 		{
-			return m_connection.SQLiteBase_.Column_Double( this, index );
+			return m_connection.NativeDatabase.Column_Double( this, index );
 		}
 
 		internal string GetString( int index )
 		{
-			return m_connection.SQLiteBase_.Column_Text( this, index );
+			return m_connection.NativeDatabase.Column_Text( this, index );
 		}
 
 		internal int GetParameterIndex( string name )
 		{
-			return m_connection.SQLiteBase_.Step_ColumnIndex( this, name );
+			return m_connection.NativeDatabase.Step_ColumnIndex( this, name );
 		}
 
 		internal bool IsNull( int index )
 		{
-			return m_connection.SQLiteBase_.Column_IsNull( this, index );
+			return m_connection.NativeDatabase.Column_IsNull( this, index );
 		}
 		/// <summary>
 		/// Returns data from a particular column in the requested format.
@@ -410,7 +410,7 @@ namespace JallaRel.SQLite
 		internal SQLiteBlob GetBlob( int index )
 		{
 			// A NULL column gives SQLiteBlob.Null, not an empty array.
-			if ( m_connection.SQLiteBase_.Column_IsNull( this, index ) )
+			if ( m_connection.NativeDatabase.Column_IsNull( this, index ) )
 				return SQLiteBlob.Null;
 			// The first call, with a null buffer, sizes the array before the second call copies.
 			int n = (int)GetBytes( index, 0, null, 0, 0 );
@@ -421,14 +421,14 @@ namespace JallaRel.SQLite
 
 		internal SQLiteText GetText( int index )
 		{
-			if ( m_connection.SQLiteBase_.Column_IsNull( this, index ) )
+			if ( m_connection.NativeDatabase.Column_IsNull( this, index ) )
 				return SQLiteText.Null;
 			return new SQLiteText( GetString( index ) );
 		}
 
 		internal SQLiteDateTime GetDateTimeValue( int index )
 		{
-			if ( m_connection.SQLiteBase_.Column_IsNull( this, index ) )
+			if ( m_connection.NativeDatabase.Column_IsNull( this, index ) )
 				return SQLiteDateTime.Null;
 			return ParseDateTime( GetString( index ) );
 		}
@@ -437,7 +437,7 @@ namespace JallaRel.SQLite
 		{
 			// In Ticks mode the text is parsed with the invariant culture and divided by 10, so
 			// "1234567890" becomes 123456789 before the SQLiteDateTime is built.
-			if ( m_connection.SQLiteBase_.DateTimeFormat == SQLiteDateFormats.Ticks )
+			if ( m_connection.NativeDatabase.DateTimeFormat == SQLiteDateFormats.Ticks )
 				return new SQLiteDateTime( 1721426, Convert.ToInt64( str, CultureInfo.InvariantCulture ) / 10 );
 			return SQLiteDateTime.ParseExact( str, DateFormats );
 		}
@@ -492,7 +492,7 @@ namespace JallaRel.SQLite
 		{
 			get
 			{
-				return m_connection.SQLiteBase_;
+				return m_connection.NativeDatabase;
 			}
 		}
 
@@ -501,7 +501,7 @@ namespace JallaRel.SQLite
 		/// </summary>
 		public int UpdateChangeCount()
 		{
-			m_nAffectedRows = m_connection.SQLiteBase_.Rows_AffectCount( this );
+			m_nAffectedRows = m_connection.NativeDatabase.Rows_AffectCount( this );
 			return m_nAffectedRows;
 		}
 
