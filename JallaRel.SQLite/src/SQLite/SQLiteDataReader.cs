@@ -589,7 +589,7 @@ namespace JallaRel.SQLite
         {
             AssertReaderIsOpen("GetValues");
 
-            int ColumnIndex = Stmt.GetParameterIndex(name);
+            int ColumnIndex = Stmt.GetColumnIndex(name);
 
             return ColumnIndex;
         }

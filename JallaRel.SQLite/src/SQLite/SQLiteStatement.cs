@@ -45,7 +45,7 @@ namespace JallaRel.SQLite
 
 		private SQLiteInnerConnection m_connection;
 
-		private bool m_bIsPrepared;
+		private bool m_bKeepAlive;
 
 		private bool m_bOwnsHandle;
 
@@ -79,16 +79,16 @@ namespace JallaRel.SQLite
 		/// </summary>
 		public void Dispose()
 		{
-			Dispose2( true );
+			Dispose( true );
 		}
 
-		public void Dispose2( bool disposing )
+		public void Dispose( bool disposing )
 		{
 			// A statement marked by MarkKeepAlive survives one Dispose. That call only clears the
 			// mark, and the next Dispose finalizes the handle.
-			if ( m_bIsPrepared )
+			if ( m_bKeepAlive )
 			{
-				m_bIsPrepared = false;
+				m_bKeepAlive = false;
 				return;
 			}
 
@@ -102,7 +102,7 @@ namespace JallaRel.SQLite
 
 		public void MarkKeepAlive()
 		{
-			m_bIsPrepared = true;
+			m_bKeepAlive = true;
 		}
 
 		public SQLiteDataReader ExecuteReader()
@@ -381,7 +381,7 @@ namespace JallaRel.SQLite
 			return m_connection.NativeDatabase.Column_Text( this, index );
 		}
 
-		internal int GetParameterIndex( string name )
+		internal int GetColumnIndex( string name )
 		{
 			return m_connection.NativeDatabase.Step_ColumnIndex( this, name );
 		}
