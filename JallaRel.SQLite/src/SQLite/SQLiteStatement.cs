@@ -54,22 +54,22 @@ namespace JallaRel.SQLite
 		/// </summary>
 		internal string Tail;
 
-		public SQLiteStatement( SQLiteInnerConnection InternalConnection ) :
-			this( InternalConnection, null )
+		public SQLiteStatement( SQLiteInnerConnection internalConnection ) :
+			this( internalConnection, null )
 		{
 		}
 
-		public SQLiteStatement( SQLiteInnerConnection InternalConnection, string strQuery )
+		public SQLiteStatement( SQLiteInnerConnection internalConnection, string strQuery )
 		{
 			m_pStmt = IntPtr.Zero;
 			// -1 marks that StepAndCount has not run yet.
 			m_nStepReturn = -1;
 			m_bOwnsHandle = true;
 
-			if ( InternalConnection == null )
+			if ( internalConnection == null )
 				throw new ArgumentNullException( "internalConnection" );
 
-			m_connection = InternalConnection;
+			m_connection = internalConnection;
 
 			m_Query = strQuery;
 		}
@@ -316,9 +316,9 @@ namespace JallaRel.SQLite
 			return m_connection.NativeDatabase.Column_Name( this, index );
 		}
 
-		internal void GetColumnMetaData( int index, out string dataTypeName, out string collateSequenceName, out string originName )
+		internal void GetColumnMetaData( int index, out string databaseName, out string tableName, out string originName )
 		{
-			m_connection.NativeDatabase.Column_MetaData( this, index, out dataTypeName, out collateSequenceName, out originName );
+			m_connection.NativeDatabase.Column_MetaData( this, index, out databaseName, out tableName, out originName );
 		}
 
 		internal int GetIntValue( int index )
@@ -336,11 +336,11 @@ namespace JallaRel.SQLite
 			return m_connection.NativeDatabase.Column_Bytes( this, index, nDataOffset, arValue, nDataIndex, nBytes );
 		}
 
-		internal long GetChars( int index, int nDataOffset, char[] arValue, int nDataIndex, int nBytes )
+		internal long GetChars( int index, int nDataOffset, char[] arValue, int nDataIndex, int nChars )
 		{
 			int n;
 
-			int nCopied = nBytes;
+			int nCopied = nChars;
 			string v = m_connection.NativeDatabase.Column_Text( this, index );
 			n = v.Length;
 			// A null buffer asks only for the text length.
