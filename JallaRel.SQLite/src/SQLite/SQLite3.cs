@@ -189,7 +189,7 @@ namespace JallaRel.SQLite
 		/// The declared type of a result column (the statement's declared TYPES first) and the
 		/// storage type of its current value.
 		/// </summary>
-		internal string Step_ColumnName(SQLiteStatement statement, int index, out SQLiteType type)
+		internal string Step_ColumnDeclaredType(SQLiteStatement statement, int index, out SQLiteType type)
 		{
 			type = Column_Type(statement, index);
 			string[] declared = statement.DeclaredTypes;

@@ -293,7 +293,7 @@ namespace JallaRel.SQLite
 
 		internal string GetStringAndType( int index, out SQLiteType nSQLType )
 		{
-			return m_connection.NativeDatabase.Step_ColumnName( this, index, out nSQLType );
+			return m_connection.NativeDatabase.Step_ColumnDeclaredType( this, index, out nSQLType );
 		}
 
 		internal int GetColumnCount()
