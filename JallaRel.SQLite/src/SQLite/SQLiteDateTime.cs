@@ -16,7 +16,7 @@ namespace JallaRel.SQLite
 		/// <summary>
 		/// The julian day number of 0001-01-01.
 		/// </summary>
-		private const int JulianDayOfMinValue = 1721426;
+		internal const int JulianDayOfMinValue = 1721426;
 
 		private const string NowPattern = "now";
 		private const string JulianDayPattern = "DDDD.DDDD";

@@ -149,7 +149,7 @@ namespace JallaRel.SQLite
 		{
 			// A null slot in the list means a positional parameter has no value.
 			if ( param == null )
-				throw new SQLiteException( 1, "Insufficient parameters supplied to the command" );
+				throw new SQLiteException( (int)SQLiteErrorCode.Error, "Insufficient parameters supplied to the command" );
 
 			object parameter = param.Value;
 			DbType dbType = param.DbType;
@@ -438,7 +438,7 @@ namespace JallaRel.SQLite
 			// In Ticks mode the text is parsed with the invariant culture and divided by 10, so
 			// "1234567890" becomes 123456789 before the SQLiteDateTime is built.
 			if ( m_connection.NativeDatabase.DateTimeFormat == SQLiteDateFormats.Ticks )
-				return new SQLiteDateTime( 1721426, Convert.ToInt64( str, CultureInfo.InvariantCulture ) / 10 );
+				return new SQLiteDateTime( SQLiteDateTime.JulianDayOfMinValue, Convert.ToInt64( str, CultureInfo.InvariantCulture ) / 10 );
 			return SQLiteDateTime.ParseExact( str, DateFormats );
 		}
 
