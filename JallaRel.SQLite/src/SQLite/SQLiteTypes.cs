@@ -99,14 +99,13 @@ namespace JallaRel.SQLite
 		internal static object GetDbTypePrecision(DbType inType)
 		{
 			// The precision table has 25 entries, so DbType.Xml (25) is out of range here.
-			return _ToSqlType[(int)inType];
+			return _ToDbTypePrecision[(int)inType];
 		}
 
 		internal static object GetDbTypeScale( DbType inType )
 		{
-			// Despite its name, this table holds the scale. Like the precision table it stops
-			// before DbType.Xml.
-			return _ToDecltypeSqlType[ (int)inType ];
+			// Like the precision table, the scale table stops before DbType.Xml.
+			return _ToDbTypeScale[ (int)inType ];
 		}
 
 		internal static object ConvertToSQLiteValue(object inValue, SQLiteType inTargetAffinity)
@@ -346,7 +345,7 @@ namespace JallaRel.SQLite
 		/// <summary>
 		/// This array is indexed by DbType value.  It will return the precision of the type
 		/// </summary>
-		private static object[] _ToSqlType = new object[]
+		private static object[] _ToDbTypePrecision = new object[]
 		{
 			System.Convert.DBNull,	// AnsiString
 			System.Convert.DBNull,	// Binary			
@@ -378,7 +377,7 @@ namespace JallaRel.SQLite
 		/// <summary>
 		/// This array is indexed by DbType value.  It will return the scale of the type
 		/// </summary>
-		private static object[] _ToDecltypeSqlType = new object[]
+		private static object[] _ToDbTypeScale = new object[]
 		{
 			System.Convert.DBNull,	// AnsiString			
 			System.Convert.DBNull,	// Binary
