@@ -349,25 +349,25 @@ namespace JallaRel.SQLite
 		{
 			System.Convert.DBNull,	// AnsiString
 			System.Convert.DBNull,	// Binary			
-			(int) 3,	// Byte
+			3,	// Byte
 			System.Convert.DBNull,	// Boolean
-			(int) 19,	// Currency
+			19,	// Currency
 			System.Convert.DBNull, // Date
 			System.Convert.DBNull,	// DateTime
 			53, // Decimal
 			53, // Double
 			System.Convert.DBNull,	// Guid
-			(int) 5,	// Int16
-			(int) 10,	// Int32
-			(int)19,	// Int64
+			5,	// Int16
+			10,	// Int32
+			19,	// Int64
 			System.Convert.DBNull,	// Object
-			(int) 3,	// SByte
-			(int) 24,	// Single
+			3,	// SByte
+			24,	// Single
 			System.Convert.DBNull,	// String
 			System.Convert.DBNull,	// Time
-			(int) 5,	// UInt16 
-			(int) 10,	// UInt32
-			(int) 19,	// UInt64
+			5,	// UInt16 
+			10,	// UInt32
+			19,	// UInt64
 			53,	// VarNumeric
 			System.Convert.DBNull,	// AnsiStringFixedLength
 			System.Convert.DBNull,	// StringFixedLength
@@ -381,26 +381,26 @@ namespace JallaRel.SQLite
 		{
 			System.Convert.DBNull,	// AnsiString			
 			System.Convert.DBNull,	// Binary
-			(int) 0,		// Byte
+			0,		// Byte
 			System.Convert.DBNull,	// Boolean 
-			(int) 4,		// Currency
+			4,		// Currency
 			System.Convert.DBNull,	// Date
 			System.Convert.DBNull,  // DateTime
 			System.Convert.DBNull,	// Decimal
 			System.Convert.DBNull,	// Double
 			System.Convert.DBNull,	// Guid
-			(int) 0,		// Int16
-			(int) 0, 		// Int32
-			(int) 0,		// Int64
+			0,		// Int16
+			0, 		// Int32
+			0,		// Int64
 			System.Convert.DBNull,	// Object
-			(int) 0,		// SByte
+			0,		// SByte
 			System.Convert.DBNull,	// Single
 			System.Convert.DBNull,	// String
 			System.Convert.DBNull,	// Time
-			(int) 0,		// UInt16
-			(int) 0,		// UInt32
-			(int) 0,		// UInt64
-			(int) 0,		// VarNumeric
+			0,		// UInt16
+			0,		// UInt32
+			0,		// UInt64
+			0,		// VarNumeric
 			System.Convert.DBNull,	// AnsiStringFixedLength		
 			System.Convert.DBNull,	// StringFixedLength	
 			System.Convert.DBNull	// unused
