@@ -32,7 +32,7 @@ namespace JallaRel.SQLite
 		/// Object, 2 DBNull, 3 Boolean, 4 Char, and on to 16 DateTime, then an unused slot at 17
 		/// and String at 18. For example, Char (4) maps to Int64 and Decimal (15) maps to Double.
 		/// </summary>
-		private static SQLiteType[] m_DbTypeList = {
+		private static SQLiteType[] m_SQLiteTypeList = {
 			SQLiteType.Null, SQLiteType.Blob, SQLiteType.Null, SQLiteType.Int64, SQLiteType.Int64,
 			SQLiteType.Int64, SQLiteType.Int64, SQLiteType.Int16, SQLiteType.Int16, SQLiteType.Int32,
 			SQLiteType.Int32, SQLiteType.Int64, SQLiteType.Int64, SQLiteType.Double,
@@ -118,7 +118,7 @@ namespace JallaRel.SQLite
 			}
 
 			// Example: typeof(int) has TypeCode Int32 (9) and yields SQLiteType.Int32.
-			return m_DbTypeList[ (int)tc ];
+			return m_SQLiteTypeList[ (int)tc ];
 		}
 
 		static internal Type DbTypeToClrType( DbType type )
