@@ -198,18 +198,18 @@ namespace JallaRel.SQLite
 					{
 						if ( s[ 0 ] != '[' || s[ len - 1 ] != ']' )
 						{
-							bool hasnondigits = true; // Set while every character is a digit
+							bool allDigits = true; // Set while every character is a digit
 							for ( int x = 0; x < len; x++ )
 							{
 								ch1 = s[ x ];
-								if ( hasnondigits && !( Char.IsDigit( ch1 ) ) )
-									hasnondigits = false; // There is at least one non-digit
+								if ( allDigits && !( Char.IsDigit( ch1 ) ) )
+									allDigits = false; // There is at least one non-digit
 								// Aside from letter, digits and underlines all quoted
 								if ( !Char.IsLetterOrDigit( ch1 ) && ch1 != '_' && ch1 != '$' )
 									return true;
 							}
 							// A name made of digits only, or starting with one, is quoted
-							if ( hasnondigits || Char.IsDigit( s[ 0 ] ) )
+							if ( allDigits || Char.IsDigit( s[ 0 ] ) )
 								return true;
 						}
 					}
