@@ -260,15 +260,13 @@ namespace JallaRel.SQLite
 				throw new ArgumentNullException( "version" );
 
 			// The three dot-separated parts; a missing part reads as 0.
-			string Build = version;
-
 			int Start = 0;
 
-			int major = Utils.TryParseInt( Build, ref Start );
+			int major = Utils.TryParseInt( version, ref Start );
 			Start++;
-			int minor = Utils.TryParseInt( Build, ref Start );
+			int minor = Utils.TryParseInt( version, ref Start );
 			Start++;
-			int build = Utils.TryParseInt( Build, ref Start );
+			int build = Utils.TryParseInt( version, ref Start );
 			// Each part is padded to at least two digits, so 7 becomes "07".
 			return major.ToString( "00" ) + "." + minor.ToString( "00" ) + "." + build.ToString( "00" );
 		}
