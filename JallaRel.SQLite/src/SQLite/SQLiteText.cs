@@ -45,11 +45,11 @@ namespace JallaRel.SQLite
 		}
 		#endregion
 
-		internal SQLiteText(int nDummy) : base(nDummy)
+		internal SQLiteText(int size) : base(size)
 		{
 		}
 
-		internal SQLiteText(bool nDummy) : base(nDummy)
+		internal SQLiteText(bool isNull) : base(isNull)
 		{
 		}
 
@@ -82,15 +82,15 @@ namespace JallaRel.SQLite
 				{
 					if (NullFlag || MemoryBuffer == null)
 						return "";
-					Encoding text;
+					Encoding encoding;
 					if (unicode16Flag)
-						text = Encoding.Unicode;
+						encoding = Encoding.Unicode;
 					else
-						text = Encoding.UTF8;
+						encoding = Encoding.UTF8;
 					byte[] bytes = MemoryBuffer.GetBuffer();
 					// Only Length bytes are decoded, because the buffer returned by GetBuffer may
 					// be longer than the data.
-					return text.GetString(bytes, 0, (int)MemoryBuffer.Length);
+					return encoding.GetString(bytes, 0, (int)MemoryBuffer.Length);
 				}
 				return ValueText;
 			}
@@ -136,16 +136,16 @@ namespace JallaRel.SQLite
 			if (ValueText != null)
 			{
 				string temp = ValueText;
-				Encoding enconding;
+				Encoding encoding;
 				if (unicode16Flag)
-					enconding = Encoding.Unicode;
+					encoding = Encoding.Unicode;
 				else
-					enconding = Encoding.UTF8;
+					encoding = Encoding.UTF8;
 				// The buffer is grown to the worst-case size first, so GetBytes can write into it.
 				// It is then trimmed to the actual byte count. For example, 3 characters might
 				// reserve 12 bytes and end at 3.
-				MemoryBuffer.SetLength(enconding.GetMaxByteCount(temp.Length));
-				MemoryBuffer.SetLength(enconding.GetBytes(temp, 0, temp.Length, MemoryBuffer.GetBuffer(), 0));
+				MemoryBuffer.SetLength(encoding.GetMaxByteCount(temp.Length));
+				MemoryBuffer.SetLength(encoding.GetBytes(temp, 0, temp.Length, MemoryBuffer.GetBuffer(), 0));
 				MemoryBuffer.Position = 0;
 				ValueText = null;
 			}
