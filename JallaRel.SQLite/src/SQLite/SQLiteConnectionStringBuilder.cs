@@ -88,33 +88,33 @@ namespace JallaRel.SQLite
         //
         private enum ConnectionKeyword
         {
-            ConnectionTimeout2,
-            Pooling2,
-            MinPoolSize2,
-            MaxPoolSize2,
-            ConnectionLifetime2,
-            Version2,
-            UTF162,
+            ConnectionTimeout,
+            Pooling,
+            MinPoolSize,
+            MaxPoolSize,
+            ConnectionLifetime,
+            Version,
+            UTF16,
             BinaryGuid,
-            DataSource2,
-            AutoVacuum2,
-            CacheSize2,
-            CaseSensitiveLike2,
-            CountChanges2,
-            FullColumnNames2,
-            FullFSync2,
-            LegacyFileFormat2,
-            Locking2,
-            PageSize2,
-            MaxPageCount2,
-            ReadUncommitted2,
-            ShortColumnNames2,
-            Synchronous2,
-            TempStore2,
-            TempStoreDirectory2,
-            DateTimeFormat2,
-            FailIfMissing2,
-            Attach2,
+            DataSource,
+            AutoVacuum,
+            CacheSize,
+            CaseSensitiveLike,
+            CountChanges,
+            FullColumnNames,
+            FullFSync,
+            LegacyFileFormat,
+            Locking,
+            PageSize,
+            MaxPageCount,
+            ReadUncommitted,
+            ShortColumnNames,
+            Synchronous,
+            TempStore,
+            TempStoreDirectory,
+            DateTimeFormat,
+            FailIfMissing,
+            Attach,
         }
 
         /// <summary>
@@ -131,75 +131,75 @@ namespace JallaRel.SQLite
             // the canonical keyword for the enum value used as its index, so Clear, Keys and
             // Values can walk indexes 0 to 26 and cast each one back to the enum.
             string[] array = new string[27];
-            array[(int)ConnectionKeyword.ConnectionTimeout2] = CONNECTIONTIMEOUT_KEYWORD;
-            array[(int)ConnectionKeyword.Pooling2] = POOLING_KEYWORD;
-            array[(int)ConnectionKeyword.MinPoolSize2] = MINPOOLSIZE_KEYWORD;
-            array[(int)ConnectionKeyword.MaxPoolSize2] = MAXPOOLSIZE_KEYWORD;
-            array[(int)ConnectionKeyword.ConnectionLifetime2] = CONNECTIONLIFETIME_KEYWORD;
-            array[(int)ConnectionKeyword.Version2] = VERSION_KEYWORD;
-            array[(int)ConnectionKeyword.UTF162] = UTF16_KEYWORD;
+            array[(int)ConnectionKeyword.ConnectionTimeout] = CONNECTIONTIMEOUT_KEYWORD;
+            array[(int)ConnectionKeyword.Pooling] = POOLING_KEYWORD;
+            array[(int)ConnectionKeyword.MinPoolSize] = MINPOOLSIZE_KEYWORD;
+            array[(int)ConnectionKeyword.MaxPoolSize] = MAXPOOLSIZE_KEYWORD;
+            array[(int)ConnectionKeyword.ConnectionLifetime] = CONNECTIONLIFETIME_KEYWORD;
+            array[(int)ConnectionKeyword.Version] = VERSION_KEYWORD;
+            array[(int)ConnectionKeyword.UTF16] = UTF16_KEYWORD;
             array[(int)ConnectionKeyword.BinaryGuid] = BINARYGUID_KEYWORD;
-            array[(int)ConnectionKeyword.DataSource2] = DATASOURCE_KEYWORD;
-            array[(int)ConnectionKeyword.AutoVacuum2] = AUTOVACUUM_KEYWORD;
-            array[(int)ConnectionKeyword.CacheSize2] = CACHESIZE_KEYWORD;
-            array[(int)ConnectionKeyword.CaseSensitiveLike2] = CASESENSITIVELIKE_KEYWORD;
-            array[(int)ConnectionKeyword.CountChanges2] = COUNTCHANGES_KEYWORD;
-            array[(int)ConnectionKeyword.FullColumnNames2] = FULLCOLUMNNAMES_KEYWORD;
-            array[(int)ConnectionKeyword.FullFSync2] = FULLFSYNC_KEYWORD;
-            array[(int)ConnectionKeyword.LegacyFileFormat2] = LEGACYFILEFORMAT_KEYWORD;
-            array[(int)ConnectionKeyword.Locking2] = LOCKING_KEYWORD;
-            array[(int)ConnectionKeyword.PageSize2] = PAGESIZE_KEYWORD;
-            array[(int)ConnectionKeyword.MaxPageCount2] = MAXPAGECOUNT_KEYWORD;
-            array[(int)ConnectionKeyword.ReadUncommitted2] = READUNCOMMITTED_KEYWORD;
-            array[(int)ConnectionKeyword.ShortColumnNames2] = SHORTCOLUMNNAMES_KEYWORD;
-            array[(int)ConnectionKeyword.Synchronous2] = SYNCHRONOUS_KEYWORD;
-            array[(int)ConnectionKeyword.TempStore2] = TEMPSTORE_KEYWORD;
-            array[(int)ConnectionKeyword.TempStoreDirectory2] = TEMPSTOREDIR_KEYWORD;
-            array[(int)ConnectionKeyword.DateTimeFormat2] = DATETIMEFORMAT_KEYWORD;
-            array[(int)ConnectionKeyword.FailIfMissing2] = FAILIFMISSING_KEYWORD;
-            array[(int)ConnectionKeyword.Attach2] = ATTACH_KEYWORD;
+            array[(int)ConnectionKeyword.DataSource] = DATASOURCE_KEYWORD;
+            array[(int)ConnectionKeyword.AutoVacuum] = AUTOVACUUM_KEYWORD;
+            array[(int)ConnectionKeyword.CacheSize] = CACHESIZE_KEYWORD;
+            array[(int)ConnectionKeyword.CaseSensitiveLike] = CASESENSITIVELIKE_KEYWORD;
+            array[(int)ConnectionKeyword.CountChanges] = COUNTCHANGES_KEYWORD;
+            array[(int)ConnectionKeyword.FullColumnNames] = FULLCOLUMNNAMES_KEYWORD;
+            array[(int)ConnectionKeyword.FullFSync] = FULLFSYNC_KEYWORD;
+            array[(int)ConnectionKeyword.LegacyFileFormat] = LEGACYFILEFORMAT_KEYWORD;
+            array[(int)ConnectionKeyword.Locking] = LOCKING_KEYWORD;
+            array[(int)ConnectionKeyword.PageSize] = PAGESIZE_KEYWORD;
+            array[(int)ConnectionKeyword.MaxPageCount] = MAXPAGECOUNT_KEYWORD;
+            array[(int)ConnectionKeyword.ReadUncommitted] = READUNCOMMITTED_KEYWORD;
+            array[(int)ConnectionKeyword.ShortColumnNames] = SHORTCOLUMNNAMES_KEYWORD;
+            array[(int)ConnectionKeyword.Synchronous] = SYNCHRONOUS_KEYWORD;
+            array[(int)ConnectionKeyword.TempStore] = TEMPSTORE_KEYWORD;
+            array[(int)ConnectionKeyword.TempStoreDirectory] = TEMPSTOREDIR_KEYWORD;
+            array[(int)ConnectionKeyword.DateTimeFormat] = DATETIMEFORMAT_KEYWORD;
+            array[(int)ConnectionKeyword.FailIfMissing] = FAILIFMISSING_KEYWORD;
+            array[(int)ConnectionKeyword.Attach] = ATTACH_KEYWORD;
 
             validKeywords = array;
 
             // Lookups ignore case under the current culture, so "data source", "Data Source" and
-            // "DATA SOURCE" all resolve to DataSource2. Several aliases share one index, for
+            // "DATA SOURCE" all resolve to DataSource. Several aliases share one index, for
             // example "Sync Mode" and "Synchronous". Hashtable.Add throws on a duplicate key, and
             // this comparer treats keys that differ only in case as duplicates.
             Hashtable hashtable = new Hashtable(StringComparer.CurrentCultureIgnoreCase);
-            hashtable.Add(CONNECTIONTIMEOUT_KEYWORD, ConnectionKeyword.ConnectionTimeout2);
-            hashtable.Add(POOLING_KEYWORD, ConnectionKeyword.Pooling2);
-            hashtable.Add(MINPOOLSIZE_KEYWORD, ConnectionKeyword.MinPoolSize2);
-            hashtable.Add(MAXPOOLSIZE_KEYWORD, ConnectionKeyword.MaxPoolSize2);
-            hashtable.Add(CONNECTIONLIFETIME_KEYWORD, ConnectionKeyword.ConnectionLifetime2);
+            hashtable.Add(CONNECTIONTIMEOUT_KEYWORD, ConnectionKeyword.ConnectionTimeout);
+            hashtable.Add(POOLING_KEYWORD, ConnectionKeyword.Pooling);
+            hashtable.Add(MINPOOLSIZE_KEYWORD, ConnectionKeyword.MinPoolSize);
+            hashtable.Add(MAXPOOLSIZE_KEYWORD, ConnectionKeyword.MaxPoolSize);
+            hashtable.Add(CONNECTIONLIFETIME_KEYWORD, ConnectionKeyword.ConnectionLifetime);
             // Aliases appear only in this table and never in validKeywords, so they are accepted
             // on input but never written out.
-            hashtable.Add(DATASOURCE_PRETTY_KEYWORD, ConnectionKeyword.DataSource2);
-            hashtable.Add(DATASOURCE_PRETTY_KEYWORD_2, ConnectionKeyword.DataSource2);
-            hashtable.Add(CONNECTION_TIMEOUT_PRETTY_KEYWORD, ConnectionKeyword.ConnectionTimeout2);
-            hashtable.Add(VERSION_KEYWORD, ConnectionKeyword.Version2);
-            hashtable.Add(UTF16_KEYWORD, ConnectionKeyword.UTF162);
+            hashtable.Add(DATASOURCE_PRETTY_KEYWORD, ConnectionKeyword.DataSource);
+            hashtable.Add(DATASOURCE_PRETTY_KEYWORD_2, ConnectionKeyword.DataSource);
+            hashtable.Add(CONNECTION_TIMEOUT_PRETTY_KEYWORD, ConnectionKeyword.ConnectionTimeout);
+            hashtable.Add(VERSION_KEYWORD, ConnectionKeyword.Version);
+            hashtable.Add(UTF16_KEYWORD, ConnectionKeyword.UTF16);
             hashtable.Add(BINARYGUID_KEYWORD, ConnectionKeyword.BinaryGuid);
             hashtable.Add("BinaryGUID", ConnectionKeyword.BinaryGuid);
-            hashtable.Add(AUTOVACUUM_KEYWORD, ConnectionKeyword.AutoVacuum2);
-            hashtable.Add(CACHESIZE_KEYWORD, ConnectionKeyword.CacheSize2);
-            hashtable.Add(CASESENSITIVELIKE_KEYWORD, ConnectionKeyword.CaseSensitiveLike2);
-            hashtable.Add(COUNTCHANGES_KEYWORD, ConnectionKeyword.CountChanges2);
-            hashtable.Add(FULLCOLUMNNAMES_KEYWORD, ConnectionKeyword.FullColumnNames2);
-            hashtable.Add(FULLFSYNC_KEYWORD, ConnectionKeyword.FullFSync2);
-            hashtable.Add(LEGACYFILEFORMAT_KEYWORD, ConnectionKeyword.LegacyFileFormat2);
-            hashtable.Add(LOCKING_KEYWORD, ConnectionKeyword.Locking2);
-            hashtable.Add(PAGESIZE_KEYWORD, ConnectionKeyword.PageSize2);
-            hashtable.Add(MAXPAGECOUNT_KEYWORD, ConnectionKeyword.MaxPageCount2);
-            hashtable.Add(READUNCOMMITTED_KEYWORD, ConnectionKeyword.ReadUncommitted2);
-            hashtable.Add(SHORTCOLUMNNAMES_KEYWORD, ConnectionKeyword.ShortColumnNames2);
-            hashtable.Add(SYNCMODE_KEYWORD, ConnectionKeyword.Synchronous2);
-            hashtable.Add(SYNCHRONOUS_KEYWORD, ConnectionKeyword.Synchronous2);
-            hashtable.Add(TEMPSTORE_KEYWORD, ConnectionKeyword.TempStore2);
-            hashtable.Add(TEMPSTOREDIR_KEYWORD, ConnectionKeyword.TempStoreDirectory2);
-            hashtable.Add(DATETIME_PRETTY_KEYWORD, ConnectionKeyword.DateTimeFormat2);
-            hashtable.Add(DATETIMEFORMAT_KEYWORD, ConnectionKeyword.DateTimeFormat2);
-            hashtable.Add(FAILIFMISSING_KEYWORD, ConnectionKeyword.FailIfMissing2);
-            hashtable.Add(ATTACH_KEYWORD, ConnectionKeyword.Attach2);
+            hashtable.Add(AUTOVACUUM_KEYWORD, ConnectionKeyword.AutoVacuum);
+            hashtable.Add(CACHESIZE_KEYWORD, ConnectionKeyword.CacheSize);
+            hashtable.Add(CASESENSITIVELIKE_KEYWORD, ConnectionKeyword.CaseSensitiveLike);
+            hashtable.Add(COUNTCHANGES_KEYWORD, ConnectionKeyword.CountChanges);
+            hashtable.Add(FULLCOLUMNNAMES_KEYWORD, ConnectionKeyword.FullColumnNames);
+            hashtable.Add(FULLFSYNC_KEYWORD, ConnectionKeyword.FullFSync);
+            hashtable.Add(LEGACYFILEFORMAT_KEYWORD, ConnectionKeyword.LegacyFileFormat);
+            hashtable.Add(LOCKING_KEYWORD, ConnectionKeyword.Locking);
+            hashtable.Add(PAGESIZE_KEYWORD, ConnectionKeyword.PageSize);
+            hashtable.Add(MAXPAGECOUNT_KEYWORD, ConnectionKeyword.MaxPageCount);
+            hashtable.Add(READUNCOMMITTED_KEYWORD, ConnectionKeyword.ReadUncommitted);
+            hashtable.Add(SHORTCOLUMNNAMES_KEYWORD, ConnectionKeyword.ShortColumnNames);
+            hashtable.Add(SYNCMODE_KEYWORD, ConnectionKeyword.Synchronous);
+            hashtable.Add(SYNCHRONOUS_KEYWORD, ConnectionKeyword.Synchronous);
+            hashtable.Add(TEMPSTORE_KEYWORD, ConnectionKeyword.TempStore);
+            hashtable.Add(TEMPSTOREDIR_KEYWORD, ConnectionKeyword.TempStoreDirectory);
+            hashtable.Add(DATETIME_PRETTY_KEYWORD, ConnectionKeyword.DateTimeFormat);
+            hashtable.Add(DATETIMEFORMAT_KEYWORD, ConnectionKeyword.DateTimeFormat);
+            hashtable.Add(FAILIFMISSING_KEYWORD, ConnectionKeyword.FailIfMissing);
+            hashtable.Add(ATTACH_KEYWORD, ConnectionKeyword.Attach);
 
             keywordCache = hashtable;
         }
@@ -268,59 +268,59 @@ namespace JallaRel.SQLite
         {
             switch (index)
             {
-                case ConnectionKeyword.ConnectionTimeout2:
+                case ConnectionKeyword.ConnectionTimeout:
                     return ConnectionTimeout;
-                case ConnectionKeyword.Pooling2:
+                case ConnectionKeyword.Pooling:
                     return Pooling;
-                case ConnectionKeyword.MinPoolSize2:
+                case ConnectionKeyword.MinPoolSize:
                     return MinPoolSize;
-                case ConnectionKeyword.MaxPoolSize2:
+                case ConnectionKeyword.MaxPoolSize:
                     return MaxPoolSize;
-                case ConnectionKeyword.ConnectionLifetime2:
+                case ConnectionKeyword.ConnectionLifetime:
                     return ConnectionLifetime;
-                case ConnectionKeyword.Version2:
+                case ConnectionKeyword.Version:
                     return Version;
-                case ConnectionKeyword.UTF162:
+                case ConnectionKeyword.UTF16:
                     return UTF16;
                 case ConnectionKeyword.BinaryGuid:
                     return BinaryGUID;
-                case ConnectionKeyword.DataSource2:
+                case ConnectionKeyword.DataSource:
                     return DataSource;
-                case ConnectionKeyword.AutoVacuum2:
+                case ConnectionKeyword.AutoVacuum:
                     return AutoVacuum;
-                case ConnectionKeyword.CacheSize2:
+                case ConnectionKeyword.CacheSize:
                     return CacheSize;
-                case ConnectionKeyword.CaseSensitiveLike2:
+                case ConnectionKeyword.CaseSensitiveLike:
                     return CaseSensitiveLike;
-                case ConnectionKeyword.CountChanges2:
+                case ConnectionKeyword.CountChanges:
                     return CountChanges;
-                case ConnectionKeyword.FullColumnNames2:
+                case ConnectionKeyword.FullColumnNames:
                     return FullColumnNames;
-                case ConnectionKeyword.FullFSync2:
+                case ConnectionKeyword.FullFSync:
                     return FullFSync;
-                case ConnectionKeyword.LegacyFileFormat2:
+                case ConnectionKeyword.LegacyFileFormat:
                     return LegacyFileFormat;
-                case ConnectionKeyword.Locking2:
+                case ConnectionKeyword.Locking:
                     return Locking;
-                case ConnectionKeyword.PageSize2:
+                case ConnectionKeyword.PageSize:
                     return PageSize;
-                case ConnectionKeyword.MaxPageCount2:
+                case ConnectionKeyword.MaxPageCount:
                     return MaxPageCount;
-                case ConnectionKeyword.ReadUncommitted2:
+                case ConnectionKeyword.ReadUncommitted:
                     return ReadUncommitted;
-                case ConnectionKeyword.ShortColumnNames2:
+                case ConnectionKeyword.ShortColumnNames:
                     return ShortColumnNames;
-                case ConnectionKeyword.Synchronous2:
+                case ConnectionKeyword.Synchronous:
                     return Synchronous;
-                case ConnectionKeyword.TempStore2:
+                case ConnectionKeyword.TempStore:
                     return TempStore;
-                case ConnectionKeyword.TempStoreDirectory2:
+                case ConnectionKeyword.TempStoreDirectory:
                     return TempStoreDirectory;
-                case ConnectionKeyword.DateTimeFormat2:
+                case ConnectionKeyword.DateTimeFormat:
                     return DateTimeFormat;
-                case ConnectionKeyword.FailIfMissing2:
+                case ConnectionKeyword.FailIfMissing:
                     return FailIfMissing;
-                case ConnectionKeyword.Attach2:
+                case ConnectionKeyword.Attach:
                     return Attach;
                 default:
                     // Every declared ConnectionKeyword has a case above, so this branch is reached
@@ -410,88 +410,88 @@ namespace JallaRel.SQLite
         {
             switch (index)
             {
-                case ConnectionKeyword.Pooling2:
+                case ConnectionKeyword.Pooling:
                     this.pooling = true;
                     break;
-                case ConnectionKeyword.MinPoolSize2:
+                case ConnectionKeyword.MinPoolSize:
                     this.minPoolSize = 0;
                     break;
-                case ConnectionKeyword.MaxPoolSize2:
+                case ConnectionKeyword.MaxPoolSize:
                     this.maxPoolSize = 100;
                     break;
-                case ConnectionKeyword.ConnectionLifetime2:
+                case ConnectionKeyword.ConnectionLifetime:
                     this.connectionLifeTime = 0;
                     break;
-                case ConnectionKeyword.ConnectionTimeout2:
+                case ConnectionKeyword.ConnectionTimeout:
                     this.connectionTimeout = 15;
                     break;
-                case ConnectionKeyword.Version2:
+                case ConnectionKeyword.Version:
                     this.version = 3;
                     break;
-                case ConnectionKeyword.UTF162:
+                case ConnectionKeyword.UTF16:
                     this.utf16 = false;
                     break;
                 case ConnectionKeyword.BinaryGuid:
                     this.binaryGUID = true;
                     break;
-                case ConnectionKeyword.DataSource2:
+                case ConnectionKeyword.DataSource:
                     this.dataSource = "";
                     break;
-                case ConnectionKeyword.AutoVacuum2:
+                case ConnectionKeyword.AutoVacuum:
                     this.autoVacuum = AutoVacuumMode.None;
                     break;
-                case ConnectionKeyword.CacheSize2:
+                case ConnectionKeyword.CacheSize:
                     this.cacheSize = 2000;
                     break;
-                case ConnectionKeyword.CaseSensitiveLike2:
+                case ConnectionKeyword.CaseSensitiveLike:
                     this.caseSensitiveLike = false;
                     break;
-                case ConnectionKeyword.CountChanges2:
+                case ConnectionKeyword.CountChanges:
                     this.countChanges = false;
                     break;
-                case ConnectionKeyword.FullColumnNames2:
+                case ConnectionKeyword.FullColumnNames:
                     this.fullColumnNames = false;
                     break;
-                case ConnectionKeyword.FullFSync2:
+                case ConnectionKeyword.FullFSync:
                     this.fullFSync = false;
                     break;
-                case ConnectionKeyword.LegacyFileFormat2:
+                case ConnectionKeyword.LegacyFileFormat:
                     this.legacyFileFormat = true;
                     break;
-                case ConnectionKeyword.Locking2:
+                case ConnectionKeyword.Locking:
                     this.locking = LockingMode.Normal;
                     break;
-                case ConnectionKeyword.PageSize2:
+                case ConnectionKeyword.PageSize:
                     this.pageSize = 1024;
                     break;
-                case ConnectionKeyword.MaxPageCount2:
+                case ConnectionKeyword.MaxPageCount:
                     this.maxPageCount = 0;
                     break;
-                case ConnectionKeyword.ReadUncommitted2:
+                case ConnectionKeyword.ReadUncommitted:
                     this.readUncommitted = false;
                     break;
-                case ConnectionKeyword.ShortColumnNames2:
+                case ConnectionKeyword.ShortColumnNames:
                     this.shortColumnNames = false;
                     break;
-                case ConnectionKeyword.Synchronous2:
+                case ConnectionKeyword.Synchronous:
                     // Normal here matches the value that an empty string produces in
                     // ParseSynchronizationMode.
                     this.synchronous = SynchronizationMode.Normal;
                     break;
-                case ConnectionKeyword.TempStore2:
+                case ConnectionKeyword.TempStore:
                     this.tempStore = TempStoreMode.Default;
                     break;
-                case ConnectionKeyword.TempStoreDirectory2:
+                case ConnectionKeyword.TempStoreDirectory:
                     this.tempStoreDirectory = "";
                     break;
-                case ConnectionKeyword.DateTimeFormat2:
+                case ConnectionKeyword.DateTimeFormat:
                     // ISO8601 is also what an empty string or "1" parses to.
                     this.dateTimeFormat = SQLiteDateFormats.ISO8601;
                     break;
-                case ConnectionKeyword.FailIfMissing2:
+                case ConnectionKeyword.FailIfMissing:
                     this.failIfMissing = true;
                     break;
-                case ConnectionKeyword.Attach2:
+                case ConnectionKeyword.Attach:
                     this.attachString = String.Empty;
                     break;
                 default:
@@ -601,88 +601,88 @@ namespace JallaRel.SQLite
                     // GetIndex throws for an unknown keyword before any conversion runs.
                     switch (GetIndex(keyword))
                     {
-                        case ConnectionKeyword.Pooling2:
+                        case ConnectionKeyword.Pooling:
                             Pooling = SQLiteInnerConnection.ToBoolean(value);
                             break;
-                        case ConnectionKeyword.MinPoolSize2:
+                        case ConnectionKeyword.MinPoolSize:
                             MinPoolSize = SQLiteInnerConnection.ToInt32(value);
                             break;
-                        case ConnectionKeyword.MaxPoolSize2:
+                        case ConnectionKeyword.MaxPoolSize:
                             MaxPoolSize = SQLiteInnerConnection.ToInt32(value);
                             break;
-                        case ConnectionKeyword.ConnectionLifetime2:
+                        case ConnectionKeyword.ConnectionLifetime:
                             ConnectionLifetime = SQLiteInnerConnection.ToInt32(value);
                             break;
-                        case ConnectionKeyword.ConnectionTimeout2:
+                        case ConnectionKeyword.ConnectionTimeout:
                             ConnectionTimeout = SQLiteInnerConnection.ToInt32(value);
                             break;
-                        case ConnectionKeyword.Version2:
+                        case ConnectionKeyword.Version:
                             Version = SQLiteInnerConnection.ToInt32(value);
                             break;
-                        case ConnectionKeyword.UTF162:
+                        case ConnectionKeyword.UTF16:
                             UTF16 = SQLiteInnerConnection.ToBoolean(value);
                             break;
                         case ConnectionKeyword.BinaryGuid:
                             BinaryGUID = SQLiteInnerConnection.ToBoolean(value);
                             break;
-                        case ConnectionKeyword.DataSource2:
+                        case ConnectionKeyword.DataSource:
                             DataSource = SQLiteInnerConnection.ToText(value);
                             break;
-                        case ConnectionKeyword.AutoVacuum2:
+                        case ConnectionKeyword.AutoVacuum:
                             // Enum settings accept either the enum value itself or text. The text
                             // may be a case-insensitive name or the digit form produced when the
                             // value was stored.
                             AutoVacuum = ParseAutoVacuumMode(value);
                             break;
-                        case ConnectionKeyword.CacheSize2:
+                        case ConnectionKeyword.CacheSize:
                             CacheSize = SQLiteInnerConnection.ToInt32(value);
                             break;
-                        case ConnectionKeyword.CaseSensitiveLike2:
+                        case ConnectionKeyword.CaseSensitiveLike:
                             CaseSensitiveLike = SQLiteInnerConnection.ToBoolean(value);
                             break;
-                        case ConnectionKeyword.CountChanges2:
+                        case ConnectionKeyword.CountChanges:
                             CountChanges = SQLiteInnerConnection.ToBoolean(value);
                             break;
-                        case ConnectionKeyword.FullColumnNames2:
+                        case ConnectionKeyword.FullColumnNames:
                             FullColumnNames = SQLiteInnerConnection.ToBoolean(value);
                             break;
-                        case ConnectionKeyword.FullFSync2:
+                        case ConnectionKeyword.FullFSync:
                             FullFSync = SQLiteInnerConnection.ToBoolean(value);
                             break;
-                        case ConnectionKeyword.LegacyFileFormat2:
+                        case ConnectionKeyword.LegacyFileFormat:
                             LegacyFileFormat = SQLiteInnerConnection.ToBoolean(value);
                             break;
-                        case ConnectionKeyword.Locking2:
+                        case ConnectionKeyword.Locking:
                             Locking = ParseLockingMode(value);
                             break;
-                        case ConnectionKeyword.PageSize2:
+                        case ConnectionKeyword.PageSize:
                             PageSize = SQLiteInnerConnection.ToInt32(value);
                             break;
-                        case ConnectionKeyword.MaxPageCount2:
+                        case ConnectionKeyword.MaxPageCount:
                             MaxPageCount = SQLiteInnerConnection.ToInt32(value);
                             break;
-                        case ConnectionKeyword.ReadUncommitted2:
+                        case ConnectionKeyword.ReadUncommitted:
                             ReadUncommitted = SQLiteInnerConnection.ToBoolean(value);
                             break;
-                        case ConnectionKeyword.ShortColumnNames2:
+                        case ConnectionKeyword.ShortColumnNames:
                             ShortColumnNames = SQLiteInnerConnection.ToBoolean(value);
                             break;
-                        case ConnectionKeyword.Synchronous2:
+                        case ConnectionKeyword.Synchronous:
                             Synchronous = ParseSynchronizationMode(value);
                             break;
-                        case ConnectionKeyword.TempStore2:
+                        case ConnectionKeyword.TempStore:
                             TempStore = ParseTempStoreMode(value);
                             break;
-                        case ConnectionKeyword.TempStoreDirectory2:
+                        case ConnectionKeyword.TempStoreDirectory:
                             TempStoreDirectory = SQLiteInnerConnection.ToText(value);
                             break;
-                        case ConnectionKeyword.DateTimeFormat2:
+                        case ConnectionKeyword.DateTimeFormat:
                             DateTimeFormat = ParseDateFormat(value);
                             break;
-                        case ConnectionKeyword.FailIfMissing2:
+                        case ConnectionKeyword.FailIfMissing:
                             FailIfMissing = SQLiteInnerConnection.ToBoolean(value);
                             break;
-                        case ConnectionKeyword.Attach2:
+                        case ConnectionKeyword.Attach:
                             Attach = SQLiteInnerConnection.ToText(value);
                             break;
                         default:
