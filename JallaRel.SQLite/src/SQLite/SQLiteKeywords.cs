@@ -72,7 +72,7 @@ namespace JallaRel.SQLite
     /// <summary>
     /// Mapping of quote string to numeric token.
     /// </summary>
-    public static readonly Hashtable keywordCodes;
+    public static readonly Hashtable symbolCodes;
 
     /// <summary>
     /// Mapping of token strings to numeric tokens.
@@ -102,7 +102,7 @@ namespace JallaRel.SQLite
       // throws on a duplicate key, so a name already in the shared table cannot be added here
       // again.
       keywordNames = new Hashtable(JallaRel.Common.SqlTokens.KeywordCodes);
-      keywordCodes = new Hashtable(JallaRel.Common.SqlTokens.SymbolCodes);
+      symbolCodes = new Hashtable(JallaRel.Common.SqlTokens.SymbolCodes);
       // Only the double quote is treated as a quote character here.
       quoteTrimChars = new char[] { '"' };
       quoteSplitChars = new char[] { '"' };
@@ -203,7 +203,7 @@ namespace JallaRel.SQLite
       keywordNames.Add("WHEN", 77);
 
       // Maps the double quote string to its quote token code.
-      keywordCodes.Add("\"", 10002);
+      symbolCodes.Add("\"", 10002);
     }
 
     #endregion Constructors

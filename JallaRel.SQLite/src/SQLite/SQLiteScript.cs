@@ -20,7 +20,7 @@ namespace JallaRel.SQLite
 		}
 
 		public SQLiteScript(string scriptText, SQLiteConnection connection)
-			: base(new Lexer(scriptText, SQLiteKeywords.keywordCodes, SQLiteKeywords.keywordNames, LexerBehavior.HaveNational | LexerBehavior.LimitNameLength))
+			: base(new Lexer(scriptText, SQLiteKeywords.symbolCodes, SQLiteKeywords.keywordNames, LexerBehavior.HaveNational | LexerBehavior.LimitNameLength))
 		{
 			Connection = connection;
 			ScriptText = scriptText;
@@ -35,13 +35,13 @@ namespace JallaRel.SQLite
 		}
 
 		public SQLiteScript(Stream stream, SQLiteConnection connection)
-			: base(new Lexer(new StreamReader(stream, Encoding.Default), SQLiteKeywords.keywordCodes, SQLiteKeywords.keywordNames, LexerBehavior.HaveNational))
+			: base(new Lexer(new StreamReader(stream, Encoding.Default), SQLiteKeywords.symbolCodes, SQLiteKeywords.keywordNames, LexerBehavior.HaveNational))
 		{
 			Connection = connection;
 		}
 
 		public SQLiteScript(TextReader reader, SQLiteConnection connection)
-			: base(new Lexer(reader, SQLiteKeywords.keywordCodes, SQLiteKeywords.keywordNames, LexerBehavior.HaveNational))
+			: base(new Lexer(reader, SQLiteKeywords.symbolCodes, SQLiteKeywords.keywordNames, LexerBehavior.HaveNational))
 		{
 			Connection = connection;
 		}

@@ -113,7 +113,7 @@ namespace JallaRel.SQLite
 		/// </summary>
 		protected override object CreateLexer()
 		{
-			var lexer = new Lexer(_statementText, SQLiteKeywords.keywordCodes, SQLiteKeywords.keywordNames, _statementlexerBehavior)
+			var lexer = new Lexer(_statementText, SQLiteKeywords.symbolCodes, SQLiteKeywords.keywordNames, _statementlexerBehavior)
 			{
 				DecimalSeparator = NumberFormatInfo.InvariantInfo.NumberDecimalSeparator
 			};
