@@ -480,7 +480,7 @@ namespace JallaRel.SQLite
 
 		#region Internal Properties
 
-		internal bool BinaryGuid
+		internal bool BinaryGUID
 		{
 			get
 			{

@@ -95,7 +95,7 @@ namespace JallaRel.SQLite
             ConnectionLifetime,
             Version,
             UTF16,
-            BinaryGuid,
+            BinaryGUID,
             DataSource,
             AutoVacuum,
             CacheSize,
@@ -138,7 +138,7 @@ namespace JallaRel.SQLite
             array[(int)ConnectionKeyword.ConnectionLifetime] = CONNECTIONLIFETIME_KEYWORD;
             array[(int)ConnectionKeyword.Version] = VERSION_KEYWORD;
             array[(int)ConnectionKeyword.UTF16] = UTF16_KEYWORD;
-            array[(int)ConnectionKeyword.BinaryGuid] = BINARYGUID_KEYWORD;
+            array[(int)ConnectionKeyword.BinaryGUID] = BINARYGUID_KEYWORD;
             array[(int)ConnectionKeyword.DataSource] = DATASOURCE_KEYWORD;
             array[(int)ConnectionKeyword.AutoVacuum] = AUTOVACUUM_KEYWORD;
             array[(int)ConnectionKeyword.CacheSize] = CACHESIZE_KEYWORD;
@@ -178,8 +178,8 @@ namespace JallaRel.SQLite
             hashtable.Add(CONNECTION_TIMEOUT_PRETTY_KEYWORD, ConnectionKeyword.ConnectionTimeout);
             hashtable.Add(VERSION_KEYWORD, ConnectionKeyword.Version);
             hashtable.Add(UTF16_KEYWORD, ConnectionKeyword.UTF16);
-            hashtable.Add(BINARYGUID_KEYWORD, ConnectionKeyword.BinaryGuid);
-            hashtable.Add("BinaryGUID", ConnectionKeyword.BinaryGuid);
+            hashtable.Add(BINARYGUID_KEYWORD, ConnectionKeyword.BinaryGUID);
+            hashtable.Add("BinaryGUID", ConnectionKeyword.BinaryGUID);
             hashtable.Add(AUTOVACUUM_KEYWORD, ConnectionKeyword.AutoVacuum);
             hashtable.Add(CACHESIZE_KEYWORD, ConnectionKeyword.CacheSize);
             hashtable.Add(CASESENSITIVELIKE_KEYWORD, ConnectionKeyword.CaseSensitiveLike);
@@ -282,7 +282,7 @@ namespace JallaRel.SQLite
                     return Version;
                 case ConnectionKeyword.UTF16:
                     return UTF16;
-                case ConnectionKeyword.BinaryGuid:
+                case ConnectionKeyword.BinaryGUID:
                     return BinaryGUID;
                 case ConnectionKeyword.DataSource:
                     return DataSource;
@@ -431,7 +431,7 @@ namespace JallaRel.SQLite
                 case ConnectionKeyword.UTF16:
                     this.utf16 = false;
                     break;
-                case ConnectionKeyword.BinaryGuid:
+                case ConnectionKeyword.BinaryGUID:
                     this.binaryGUID = true;
                     break;
                 case ConnectionKeyword.DataSource:
@@ -622,7 +622,7 @@ namespace JallaRel.SQLite
                         case ConnectionKeyword.UTF16:
                             UTF16 = SQLiteInnerConnection.ToBoolean(value);
                             break;
-                        case ConnectionKeyword.BinaryGuid:
+                        case ConnectionKeyword.BinaryGUID:
                             BinaryGUID = SQLiteInnerConnection.ToBoolean(value);
                             break;
                         case ConnectionKeyword.DataSource:
