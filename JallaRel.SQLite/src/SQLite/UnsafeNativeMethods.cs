@@ -42,14 +42,11 @@ namespace JallaRel.SQLite
 	internal enum SelectOption : int
 	{
 		/// <summary>
-		/// These are bit flags, so ReadOnly | ReadWrite combines to 3.
+		/// These are bit flags, so All | Distinct combines to 3.
 		/// </summary>
 		None		= 0,
-		ReadOnly	= 1,
-		ReadWrite	= 2,
-		// The names the SELECT parser uses for its ALL and DISTINCT options.
-		All			= ReadOnly,
-		Distinct	= ReadWrite
+		All			= 1,
+		Distinct	= 2
 	}
 
 	#endregion
