@@ -373,10 +373,9 @@ namespace JallaRel.SQLite
 			{
 				if (this.UTF16 != value)
 				{
-					ConnectionState connectionState = this.State;
 					// Changing the text encoding closes an open connection and does not reopen it.
 					// The caller must call Open again.
-					if (connectionState != ConnectionState.Closed)
+					if (this.State != ConnectionState.Closed)
 						this.Close();
 
 					this.SetConnectionStringPropertyValue("UTF16", value);
