@@ -347,8 +347,7 @@ namespace JallaRel.SQLite
             }
 			// Every non-empty path, with or without the prefix, is made absolute; relative paths
 			// resolve against the current directory.
-			sFile = Path.GetFullPath( sFile );
-			return sFile;
+			return Path.GetFullPath( sFile );
 		}
 
 		public SQLiteConvert()
