@@ -32,7 +32,7 @@ namespace JallaRel.SQLite
 		/// Object, 2 DBNull, 3 Boolean, 4 Char, and on to 16 DateTime, then an unused slot at 17
 		/// and String at 18. For example, Char (4) maps to Int64 and Decimal (15) maps to Double.
 		/// </summary>
-		private static SQLiteType[] m_DbTypeList = {
+		private static SQLiteType[] m_SQLiteTypeList = {
 			SQLiteType.Null, SQLiteType.Blob, SQLiteType.Null, SQLiteType.Int64, SQLiteType.Int64,
 			SQLiteType.Int64, SQLiteType.Int64, SQLiteType.Int16, SQLiteType.Int16, SQLiteType.Int32,
 			SQLiteType.Int32, SQLiteType.Int64, SQLiteType.Int64, SQLiteType.Double,
@@ -118,7 +118,7 @@ namespace JallaRel.SQLite
 			}
 
 			// Example: typeof(int) has TypeCode Int32 (9) and yields SQLiteType.Int32.
-			return m_DbTypeList[ (int)tc ];
+			return m_SQLiteTypeList[ (int)tc ];
 		}
 
 		static internal Type DbTypeToClrType( DbType type )
@@ -198,18 +198,18 @@ namespace JallaRel.SQLite
 					{
 						if ( s[ 0 ] != '[' || s[ len - 1 ] != ']' )
 						{
-							bool hasnondigits = true; // Set while every character is a digit
+							bool allDigits = true; // Set while every character is a digit
 							for ( int x = 0; x < len; x++ )
 							{
 								ch1 = s[ x ];
-								if ( hasnondigits && !( Char.IsDigit( ch1 ) ) )
-									hasnondigits = false; // There is at least one non-digit
+								if ( allDigits && !( Char.IsDigit( ch1 ) ) )
+									allDigits = false; // There is at least one non-digit
 								// Aside from letter, digits and underlines all quoted
 								if ( !Char.IsLetterOrDigit( ch1 ) && ch1 != '_' && ch1 != '$' )
 									return true;
 							}
 							// A name made of digits only, or starting with one, is quoted
-							if ( hasnondigits || Char.IsDigit( s[ 0 ] ) )
+							if ( allDigits || Char.IsDigit( s[ 0 ] ) )
 								return true;
 						}
 					}
@@ -260,15 +260,13 @@ namespace JallaRel.SQLite
 				throw new ArgumentNullException( "version" );
 
 			// The three dot-separated parts; a missing part reads as 0.
-			string Build = version;
-
 			int Start = 0;
 
-			int major = Utils.TryParseInt( Build, ref Start );
+			int major = Utils.TryParseInt( version, ref Start );
 			Start++;
-			int minor = Utils.TryParseInt( Build, ref Start );
+			int minor = Utils.TryParseInt( version, ref Start );
 			Start++;
-			int build = Utils.TryParseInt( Build, ref Start );
+			int build = Utils.TryParseInt( version, ref Start );
 			// Each part is padded to at least two digits, so 7 becomes "07".
 			return major.ToString( "00" ) + "." + minor.ToString( "00" ) + "." + build.ToString( "00" );
 		}
@@ -349,8 +347,7 @@ namespace JallaRel.SQLite
             }
 			// Every non-empty path, with or without the prefix, is made absolute; relative paths
 			// resolve against the current directory.
-			sFile = Path.GetFullPath( sFile );
-			return sFile;
+			return Path.GetFullPath( sFile );
 		}
 
 		public SQLiteConvert()

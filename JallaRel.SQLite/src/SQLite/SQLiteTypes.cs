@@ -99,14 +99,13 @@ namespace JallaRel.SQLite
 		internal static object GetDbTypePrecision(DbType inType)
 		{
 			// The precision table has 25 entries, so DbType.Xml (25) is out of range here.
-			return _ToSqlType[(int)inType];
+			return _ToDbTypePrecision[(int)inType];
 		}
 
 		internal static object GetDbTypeScale( DbType inType )
 		{
-			// Despite its name, this table holds the scale. Like the precision table it stops
-			// before DbType.Xml.
-			return _ToDecltypeSqlType[ (int)inType ];
+			// Like the precision table, the scale table stops before DbType.Xml.
+			return _ToDbTypeScale[ (int)inType ];
 		}
 
 		internal static object ConvertToSQLiteValue(object inValue, SQLiteType inTargetAffinity)
@@ -346,29 +345,29 @@ namespace JallaRel.SQLite
 		/// <summary>
 		/// This array is indexed by DbType value.  It will return the precision of the type
 		/// </summary>
-		private static object[] _ToSqlType = new object[]
+		private static object[] _ToDbTypePrecision = new object[]
 		{
 			System.Convert.DBNull,	// AnsiString
 			System.Convert.DBNull,	// Binary			
-			(int) 3,	// Byte
+			3,	// Byte
 			System.Convert.DBNull,	// Boolean
-			(int) 19,	// Currency
+			19,	// Currency
 			System.Convert.DBNull, // Date
 			System.Convert.DBNull,	// DateTime
 			53, // Decimal
 			53, // Double
 			System.Convert.DBNull,	// Guid
-			(int) 5,	// Int16
-			(int) 10,	// Int32
-			(int)19,	// Int64
+			5,	// Int16
+			10,	// Int32
+			19,	// Int64
 			System.Convert.DBNull,	// Object
-			(int) 3,	// SByte
-			(int) 24,	// Single
+			3,	// SByte
+			24,	// Single
 			System.Convert.DBNull,	// String
 			System.Convert.DBNull,	// Time
-			(int) 5,	// UInt16 
-			(int) 10,	// UInt32
-			(int) 19,	// UInt64
+			5,	// UInt16 
+			10,	// UInt32
+			19,	// UInt64
 			53,	// VarNumeric
 			System.Convert.DBNull,	// AnsiStringFixedLength
 			System.Convert.DBNull,	// StringFixedLength
@@ -378,30 +377,30 @@ namespace JallaRel.SQLite
 		/// <summary>
 		/// This array is indexed by DbType value.  It will return the scale of the type
 		/// </summary>
-		private static object[] _ToDecltypeSqlType = new object[]
+		private static object[] _ToDbTypeScale = new object[]
 		{
 			System.Convert.DBNull,	// AnsiString			
 			System.Convert.DBNull,	// Binary
-			(int) 0,		// Byte
+			0,		// Byte
 			System.Convert.DBNull,	// Boolean 
-			(int) 4,		// Currency
+			4,		// Currency
 			System.Convert.DBNull,	// Date
 			System.Convert.DBNull,  // DateTime
 			System.Convert.DBNull,	// Decimal
 			System.Convert.DBNull,	// Double
 			System.Convert.DBNull,	// Guid
-			(int) 0,		// Int16
-			(int) 0, 		// Int32
-			(int) 0,		// Int64
+			0,		// Int16
+			0, 		// Int32
+			0,		// Int64
 			System.Convert.DBNull,	// Object
-			(int) 0,		// SByte
+			0,		// SByte
 			System.Convert.DBNull,	// Single
 			System.Convert.DBNull,	// String
 			System.Convert.DBNull,	// Time
-			(int) 0,		// UInt16
-			(int) 0,		// UInt32
-			(int) 0,		// UInt64
-			(int) 0,		// VarNumeric
+			0,		// UInt16
+			0,		// UInt32
+			0,		// UInt64
+			0,		// VarNumeric
 			System.Convert.DBNull,	// AnsiStringFixedLength		
 			System.Convert.DBNull,	// StringFixedLength	
 			System.Convert.DBNull	// unused
