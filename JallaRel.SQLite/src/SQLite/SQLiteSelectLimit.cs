@@ -9,13 +9,6 @@ namespace JallaRel.SQLite
 	/// </summary>
 	public sealed class SQLiteSelectLimit : SelectStatementNode
 	{
-		/// <summary>
-		/// Token ids as the lexer assigns them to the OFFSET and LIMIT keywords; they must match
-		/// the ids used in SQLiteSelectStatement.
-		/// </summary>
-		private const int OffsetTokenId = 3008;
-		private const int LimitTokenId = 3010;
-
 		private LimitValue _offset;
 		private LimitValue _count;
 
@@ -233,7 +226,7 @@ namespace JallaRel.SQLite
 				// accepted but stores nothing. Because the constructor below takes the locals in
 				// swapped order, the number after LIMIT ends up as Count and the one after OFFSET
 				// as Offset.
-				if (lexer.PeekPreviousToken().Id == LimitTokenId)
+				if (lexer.PeekPreviousToken().Id == SQLiteKeywords.LimitCode)
 				{
 					if (token.ToString().ToUpper() != "ALL" && !CreateCountOffsetPart(lexer, ref token, offset))
 						return null;
@@ -245,7 +238,7 @@ namespace JallaRel.SQLite
 				}
 
 				token = lexer.GetNextToken();
-				if (token.Type == TokenType.Keyword && token.Id == OffsetTokenId)
+				if (token.Type == TokenType.Keyword && token.Id == SQLiteKeywords.OffsetCode)
 				{
 					token = lexer.GetNextToken();
 

@@ -21,20 +21,6 @@ namespace JallaRel.SQLite
 		private const string All = "all";
 		private const string Distinct = "distinct";
 
-		private const int RightBracketTokenId = 1008;
-		private const int LeftBracketTokenId = 1009;
-		private const int SelectTokenId = 2002;
-		private const int GroupTokenId = 2003;
-		private const int OrderTokenId = 2005;
-		private const int ByTokenId = 2006;
-		private const int AllTokenId = 2008;
-		private const int DistinctTokenId = 2009;
-		private const int FromTokenId = 2022;
-		private const int OffsetTokenId = 3008;
-		private const int LimitTokenId = 3010;
-		private const int UnionTokenId = 3011;
-		private const int UnionAllTokenId = 3012;
-
 		private SQLiteSelectLimit _limit;
 		private LexerBehavior _statementlexerBehavior;
 		private ArrayList _using;
@@ -43,7 +29,7 @@ namespace JallaRel.SQLite
 		/// Token ids the base parser should let through once without error. Each id is removed
 		/// after its first use, so a second LIMIT is not consumed here.
 		/// </summary>
-		private ArrayList _unhandledKeywords = new ArrayList(new int[] { LimitTokenId });
+		private ArrayList _unhandledKeywords = new ArrayList(new int[] { SQLiteKeywords.LimitCode });
 
 		/// <summary>
 		/// Constructor.
@@ -136,14 +122,14 @@ namespace JallaRel.SQLite
 			{
 				switch (lexer1.Current.Id)
 				{
-					case ByTokenId:
-					case FromTokenId:
-					case UnionTokenId:
-					case UnionAllTokenId:
+					case SqlTokens.Union:
+					case SqlTokens.Having:
+					case SQLiteKeywords.IntersectCode:
+					case SQLiteKeywords.ExceptCode:
 						lexer1.GetNextToken();
 						break;
-					case OffsetTokenId:
-					case LimitTokenId:
+					case SQLiteKeywords.OffsetCode:
+					case SQLiteKeywords.LimitCode:
 						// ParseLimit returns null for a clause it cannot read; _limit is then left
 						// null, but parsing still succeeds.
 						_limit = SQLiteSelectLimit.ParseLimit(lexer1);
@@ -157,53 +143,53 @@ namespace JallaRel.SQLite
 		}
 
 		/// <summary>
-		/// Parses the beginning of SELECT or FROM statement
+		/// Parses the condition of a WHERE or HAVING clause
 		/// </summary>
 		/// <param name="lexer">Lexer</param>		
-		/// <param name="select"><b>true</b> for checking of the SELECT statement; <b>false</b> for checking of the FROM statement</param>
+		/// <param name="where"><b>true</b> for checking of the WHERE clause; <b>false</b> for checking of the HAVING clause</param>
 		/// <returns>
 		/// <b>true</b> if statement is valid; otherwise <b>false</b> 
 		/// </returns>
-		protected override bool ParseUntilClauseEnd(object lexer, bool select)
+		protected override bool ParseUntilClauseEnd(object lexer, bool where)
 		{
 			var lexer1 = (Lexer)lexer;
-			Token Token = lexer1.Current;
-			// Skips tokens until FROM, LIMIT, OFFSET or a token ParseTail takes appears outside
+			Token token = lexer1.Current;
+			// Skips tokens until HAVING, LIMIT, OFFSET or a token ParseTail takes appears outside
 			// brackets, or until the next token is BY after GROUP or ORDER. It returns true at the
 			// end of the text as well.
-			if (Token.Id == (select ? SelectTokenId : FromTokenId))
+			if (token.Id == (where ? SqlTokens.Where : SqlTokens.Having))
 			{
 				bool Continue = true;
 				int parenth = 0;
 				string keywordEnd = string.Empty;
-				Token = lexer1.GetNextToken();
+				token = lexer1.GetNextToken();
 				while (Continue)
 				{
-					if (Token.Type == TokenType.EOS)
+					if (token.Type == TokenType.EOS)
 						return true;
-					switch (Token.Type)
+					switch (token.Type)
 					{
 						case TokenType.Keyword:
 							if (parenth == 0)
-								switch (Token.Id)
+								switch (token.Id)
 								{
-									case FromTokenId:
-									case OffsetTokenId:
-									case LimitTokenId:
-									case ByTokenId:
-									case UnionTokenId:
-									case UnionAllTokenId:
+									case SqlTokens.Having:
+									case SQLiteKeywords.OffsetCode:
+									case SQLiteKeywords.LimitCode:
+									case SqlTokens.Union:
+									case SQLiteKeywords.IntersectCode:
+									case SQLiteKeywords.ExceptCode:
 										return true;
-									case GroupTokenId:
-									case OrderTokenId:
+									case SqlTokens.Order:
+									case SqlTokens.Group:
 										keywordEnd = "BY";
 										break;
 								}
 							break;
 						case TokenType.Separator:
-							if (Token.Id == LeftBracketTokenId)
+							if (token.Id == SqlTokens.OpenParen)
 								parenth++;
-							else if (Token.Id == RightBracketTokenId)
+							else if (token.Id == SqlTokens.CloseParen)
 							{
 								parenth--;
 								if (parenth < 0)
@@ -214,7 +200,7 @@ namespace JallaRel.SQLite
 					if (keywordEnd.Length != 0 && lexer1.PeekNextToken().Value is string
 						&& String.Compare(keywordEnd, (string)lexer1.PeekNextToken().Value, true) == 0)
 						return true;
-					Token = lexer1.GetNextToken();
+					token = lexer1.GetNextToken();
 				}
 			}
 			return true;
@@ -232,7 +218,7 @@ namespace JallaRel.SQLite
 			// LIMIT is handled by ParseTail, so the base parser has to reject it here.
 			switch (id)
 			{
-				case LimitTokenId:
+				case SQLiteKeywords.LimitCode:
 					return false;
 			}
 			return true;
@@ -403,10 +389,10 @@ namespace JallaRel.SQLite
 			SelectOption option = SelectOption.None;
 			switch (tokenId)
 			{
-				case AllTokenId:
+				case SqlTokens.All:
 					option = SelectOption.All;
 					break;
-				case DistinctTokenId:
+				case SqlTokens.Distinct:
 					option = SelectOption.Distinct;
 					break;
 			}
