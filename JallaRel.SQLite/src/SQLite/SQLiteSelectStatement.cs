@@ -22,9 +22,9 @@ namespace JallaRel.SQLite
 		private const string Distinct = "distinct";
 
 		private SQLiteSelectLimit _limit;
-		private LexerBehavior _statementlexerBehavior;
-		private ArrayList _using;
-		private SelectOption _sqliteselectOptions = SelectOption.None;
+		private LexerBehavior _lexerBehavior;
+		private ArrayList _optionSpans;
+		private SelectOption _selectOptions = SelectOption.None;
 		/// <summary>
 		/// Token ids the base parser should let through once without error. Each id is removed
 		/// after its first use, so a second LIMIT is not consumed here.
@@ -63,7 +63,7 @@ namespace JallaRel.SQLite
 		private static bool TryParse(string text, ParserBehavior behavior, LexerBehavior lexerBehavior, bool throwError, out SQLiteSelectStatement statement)
 		{
 			statement = new SQLiteSelectStatement();
-			statement._statementlexerBehavior = lexerBehavior;
+			statement._lexerBehavior = lexerBehavior;
 			statement._statementText = text;
 			statement._throwError = throwError;
 			return statement.TryParse(behavior);
@@ -99,7 +99,7 @@ namespace JallaRel.SQLite
 		/// </summary>
 		protected override object CreateLexer()
 		{
-			var lexer = new Lexer(_statementText, SQLiteKeywords.keywordCodes, SQLiteKeywords.keywordNames, _statementlexerBehavior)
+			var lexer = new Lexer(_statementText, SQLiteKeywords.keywordCodes, SQLiteKeywords.keywordNames, _lexerBehavior)
 			{
 				DecimalSeparator = NumberFormatInfo.InvariantInfo.NumberDecimalSeparator
 			};
@@ -296,7 +296,7 @@ namespace JallaRel.SQLite
 		}
 
 		/// <summary>
-		/// Keeps the ALL/DISTINCT words after SELECT in line with _sqliteselectOptions. _using
+		/// Keeps the ALL/DISTINCT words after SELECT in line with _selectOptions. _optionSpans
 		/// holds the span of each option word now in the text; endPos is the place where new words
 		/// are inserted.
 		/// </summary>
@@ -304,32 +304,32 @@ namespace JallaRel.SQLite
 		{
 			// Distinct stands for the DISTINCT word, which takes the place of ALL; clearing it
 			// leaves ALL as parsed.
-			_sqliteselectOptions = base.Distinct ? SelectOption.Distinct : _sqliteselectOptions & ~SelectOption.Distinct;
-			if (_sqliteselectOptions == SelectOption.None && _using == null)
+			_selectOptions = base.Distinct ? SelectOption.Distinct : _selectOptions & ~SelectOption.Distinct;
+			if (_selectOptions == SelectOption.None && _optionSpans == null)
 				return;
-			if (_sqliteselectOptions == SelectOption.None && _using != null)
+			if (_selectOptions == SelectOption.None && _optionSpans != null)
 			{
 				// remove all options from DISTINCT clause
-				int start = ((OptionSpan)_using[0])._begin;
-				int end = ((OptionSpan)_using[_using.Count - 1])._end;
+				int start = ((OptionSpan)_optionSpans[0])._begin;
+				int end = ((OptionSpan)_optionSpans[_optionSpans.Count - 1])._end;
 
 				// Removes everything from the first option word to the last, in one piece.
 				text.Remove(start, end - start);
 
-				_using = null;
+				_optionSpans = null;
 				delta += start - end;
 				endPos = start;
 				return;
 			}
-			if (_sqliteselectOptions != SelectOption.None && _using == null)
+			if (_selectOptions != SelectOption.None && _optionSpans == null)
 			{
 				// add new options to DISTINCT clause
-				_using = new ArrayList();
-				string str = BuildOptionsString(_sqliteselectOptions, _using);
+				_optionSpans = new ArrayList();
+				string str = BuildOptionsString(_selectOptions, _optionSpans);
 				// Spans from BuildOptionsString are relative to the inserted string, so endPos is
 				// added to make them positions in the text.
 				text.Insert(endPos, str);
-				foreach (OptionSpan tokenPos in _using)
+				foreach (OptionSpan tokenPos in _optionSpans)
 				{
 					tokenPos._begin += endPos;
 					tokenPos._end += endPos;
@@ -337,15 +337,15 @@ namespace JallaRel.SQLite
 				delta += str.Length;
 				endPos += str.Length;
 			}
-			else if (_sqliteselectOptions != SelectOption.None && _using != null)
+			else if (_selectOptions != SelectOption.None && _optionSpans != null)
 			{
-				SelectOption options = _sqliteselectOptions;
-				endPos = ((OptionSpan)_using[_using.Count - 1])._end;
-				for (int i = 0; i < _using.Count; i++)
+				SelectOption options = _selectOptions;
+				endPos = ((OptionSpan)_optionSpans[_optionSpans.Count - 1])._end;
+				for (int i = 0; i < _optionSpans.Count; i++)
 				{
-					OptionSpan tokenPos = (OptionSpan)_using[i];
+					OptionSpan tokenPos = (OptionSpan)_optionSpans[i];
 					SelectOption option = tokenPos.Flag;
-					if ((_sqliteselectOptions & option) != 0)
+					if ((_selectOptions & option) != 0)
 					{
 						// A word that stays moves back by the words removed before it.
 						options &= ~tokenPos.Flag;
@@ -358,7 +358,7 @@ namespace JallaRel.SQLite
 						text.Remove(tokenPos._begin + delta, tokenPos._end - tokenPos._begin);
 						delta -= tokenPos._end - tokenPos._begin;
 						endPos -= tokenPos._end - tokenPos._begin;
-						_using.RemoveAt(i--);
+						_optionSpans.RemoveAt(i--);
 					}
 				}
 
@@ -373,13 +373,13 @@ namespace JallaRel.SQLite
 						tokenPos._begin += endPos;
 						tokenPos._end += endPos;
 					}
-					_using.AddRange(newOptions);
+					_optionSpans.AddRange(newOptions);
 					text.Insert(endPos, str);
 					endPos += str.Length;
 					delta += str.Length;
 				}
 
-				if (_sqliteselectOptions == SelectOption.Distinct)
+				if (_selectOptions == SelectOption.Distinct)
 					base.Distinct = true;
 			}
 		}
@@ -455,16 +455,16 @@ namespace JallaRel.SQLite
 			SelectOption option = GetCommandOptions(token1.Id);
 			if (option != SelectOption.None)
 			{
-				if (_using == null)
-					_using = new ArrayList();
+				if (_optionSpans == null)
+					_optionSpans = new ArrayList();
 
 				// Records where the word lies in the text, so later changes to the options can
 				// remove or keep it precisely.
 				var tokenPos = new OptionSpan(option);
 				tokenPos._begin = token1.StartPosition;
 				tokenPos._end = token1.EndPosition;
-				_using.Add(tokenPos);
-				_sqliteselectOptions |= option;
+				_optionSpans.Add(tokenPos);
+				_selectOptions |= option;
 				return true;
 			}
 			return false;
@@ -531,8 +531,8 @@ namespace JallaRel.SQLite
 
 		internal SelectOption SelectOptions
 		{
-			get { return _sqliteselectOptions; }
-			set { _sqliteselectOptions = value; base.Distinct = (value & SelectOption.Distinct) != 0; }
+			get { return _selectOptions; }
+			set { _selectOptions = value; base.Distinct = (value & SelectOption.Distinct) != 0; }
 		}
 
 		/// <summary>
@@ -542,7 +542,7 @@ namespace JallaRel.SQLite
 		{
 			base.Clear();
 			_limit = null;
-			_using = null;
+			_optionSpans = null;
 			SelectOptions = SelectOption.None;
 		}
 
