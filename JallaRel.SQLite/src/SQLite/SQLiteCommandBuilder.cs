@@ -39,12 +39,11 @@ namespace JallaRel.SQLite
         }
 
         /// <summary>
-        /// Passes the adapter's typed event to the base handler. The cast always succeeds because
-        /// SQLiteRowUpdatingEventArgs derives from RowUpdatingEventArgs.
+        /// Passes the adapter's typed event to the base handler.
         /// </summary>
         private void RowUpdatingHandler(object sender, SQLiteRowUpdatingEventArgs e)
         {
-            base.RowUpdatingHandler((RowUpdatingEventArgs)e);
+            base.RowUpdatingHandler(e);
         }
 
         /// <summary>
@@ -100,8 +99,7 @@ namespace JallaRel.SQLite
             object typeObject = datarow["ProviderType", DataRowVersion.Default];
             if (typeObject is int)
             {
-                SQLiteType type = (SQLiteType)typeObject;
-                p.SQLiteType = type;
+                p.SQLiteType = (SQLiteType)typeObject;
                 return;
             }
 

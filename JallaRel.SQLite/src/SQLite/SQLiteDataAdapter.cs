@@ -119,7 +119,7 @@ namespace JallaRel.SQLite
         /// </summary>
         internal int FillTable(DataTable dataTable, IDataReader dataReader)
         {
-            return FillTableBase(dataTable, (DbDataReader)dataReader);
+            return FillTableBase(dataTable, dataReader);
         }
 
         protected override RowUpdatingEventArgs CreateRowUpdatingEvent(DataRow dataRow,
@@ -188,8 +188,7 @@ namespace JallaRel.SQLite
 
         protected override int Fill(DataSet dataSet, string srcTable, IDataReader dataReader, int startRecord, int maxRecords)
         {
-            int result = FillFromReader(dataSet, srcTable, dataReader, startRecord, maxRecords);
-            return result;
+            return FillFromReader(dataSet, srcTable, dataReader, startRecord, maxRecords);
         }
 
         /// <summary>
@@ -230,9 +229,7 @@ namespace JallaRel.SQLite
 
         protected override int Fill(DataTable table, IDataReader dataReader)
         {
-            int result = FillFromReader(table, dataReader);
-
-            return result;
+            return FillFromReader(table, dataReader);
         }
 
         private int FillFromReader(DataTable dataTable, IDataReader dataReader)

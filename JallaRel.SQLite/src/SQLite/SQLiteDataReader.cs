@@ -589,9 +589,7 @@ namespace JallaRel.SQLite
         {
             AssertReaderIsOpen("GetValues");
 
-            int ColumnIndex = Stmt.GetParameterIndex(name);
-
-            return ColumnIndex;
+            return Stmt.GetParameterIndex(name);
         }
 
         public SQLiteType GetSQLiteType(int i)
@@ -889,8 +887,7 @@ namespace JallaRel.SQLite
             // GetChar is allowed only where SByte is accepted, which is text columns. It reads the
             // value as an Int32 code and converts it to a char.
             VerifyCastType(i, DbType.SByte);
-            int temp = Stmt.GetIntValue(i);
-            return Convert.ToChar(temp);
+            return Convert.ToChar(Stmt.GetIntValue(i));
         }
 
         public override long GetChars(int i, long fieldoffset, char[] buffer,
@@ -909,9 +906,7 @@ namespace JallaRel.SQLite
             SQLiteType type = GetSQLiteType(i);
             // The name returned is the statement's declared type. The type computed on the line
             // above is overwritten by the out argument.
-            string ss = Stmt.GetStringAndType(i, out type);
-
-            return ss;
+            return Stmt.GetStringAndType(i, out type);
         }
 
         public override DateTime GetDateTime(int i)

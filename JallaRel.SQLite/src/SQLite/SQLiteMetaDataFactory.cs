@@ -22,8 +22,7 @@ namespace JallaRel.SQLite
         {
             // This returns null when the resource name does not match an embedded resource. The
             // base constructor receives that stream as is.
-            Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream("JallaRel.SQLite.MetaData.xml");
-            return stream;
+            return Assembly.GetExecutingAssembly().GetManifestResourceStream("JallaRel.SQLite.MetaData.xml");
         }
 
         public SQLiteMetaDataFactory(string providerSchemaFile, string providerManifestToken)

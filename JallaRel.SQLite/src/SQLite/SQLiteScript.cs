@@ -11,7 +11,7 @@ namespace JallaRel.SQLite
     [ResourceDescription("DbScript_Description")]
 	public class SQLiteScript : DbScript
 	{
-		public SQLiteScript() : this((string)null, (SQLiteConnection)null)
+		public SQLiteScript() : this((string)null, null)
 		{
 		}
 
@@ -26,11 +26,11 @@ namespace JallaRel.SQLite
 			ScriptText = scriptText;
 		}
 
-		public SQLiteScript(Stream stream) : this(stream, (SQLiteConnection)null)
+		public SQLiteScript(Stream stream) : this(stream, null)
 		{
 		}
 		
-		public SQLiteScript(TextReader reader) : this(reader, (SQLiteConnection)null)
+		public SQLiteScript(TextReader reader) : this(reader, null)
 		{
 		}
 

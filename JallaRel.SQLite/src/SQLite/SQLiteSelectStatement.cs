@@ -99,11 +99,10 @@ namespace JallaRel.SQLite
 		/// </summary>
 		protected override object CreateLexer()
 		{
-			var lexer = new Lexer(_statementText, SQLiteKeywords.keywordCodes, SQLiteKeywords.keywordNames, _lexerBehavior)
+			return new Lexer(_statementText, SQLiteKeywords.keywordCodes, SQLiteKeywords.keywordNames, _lexerBehavior)
 			{
 				DecimalSeparator = NumberFormatInfo.InvariantInfo.NumberDecimalSeparator
 			};
-			return lexer;
 		}
 
 		/// <summary>
@@ -273,8 +272,7 @@ namespace JallaRel.SQLite
 			var statementText = new StringBuilder(_statementText);
 			int delta = 0;
 
-			int optionEndPos = 0;
-			optionEndPos = SelectToken.EndPosition;
+			int optionEndPos = SelectToken.EndPosition;
 
 			TransformDistinctOptions(statementText, ref delta, ref optionEndPos);
 
