@@ -18,7 +18,7 @@ namespace JallaRel.SQLite
         #region Fields
 
         private SQLiteConnection Conn;
-        private SQLiteInnerConnection FRuns;
+        private SQLiteInnerConnection FInnerConnection;
         private SQLiteStatement Stmt;
         private ArrayList FResults;
         private string FCommandText;
@@ -49,7 +49,7 @@ namespace JallaRel.SQLite
             this.Stmt = stmt;
             this.FCommandType = cmd.CommandType;
             Conn = cmd.Connection;
-            FRuns = Conn.GetInnerConnection();
+            FInnerConnection = Conn.GetInnerConnection();
             this.FResults = new ArrayList();
             // The reader holds its command while it is open, for the command's next statement.
             this.FCommandRef = cmd;
@@ -60,12 +60,12 @@ namespace JallaRel.SQLite
         /// A reader made straight from an inner handle has no connection. Close then closes that
         /// handle itself.
         /// </summary>
-        internal SQLiteDataReader(SQLiteInnerConnection Runs, SQLiteStatement stmt)
+        internal SQLiteDataReader(SQLiteInnerConnection innerConnection, SQLiteStatement stmt)
             : base(CommandBehavior.Default)
         {
             this.Stmt = stmt;
             Conn = null;
-            FRuns = Runs;
+            FInnerConnection = innerConnection;
             this.FResults = new ArrayList();
             this.FLoadState = -1;
         }
@@ -97,7 +97,7 @@ namespace JallaRel.SQLite
                 // Errors are logged and reported to the connection's inner handle before the
                 // exception is rethrown unchanged. Only SQLiteException instances are also passed
                 // to the connection's OnError, when the reader has a connection.
-                SQLiteInnerConnection rs = this.FRuns;
+                SQLiteInnerConnection rs = this.FInnerConnection;
                 SQLiteMonitor.TraceException(exp, rs);
 
                 SQLiteException we = exp as SQLiteException;
@@ -178,9 +178,9 @@ namespace JallaRel.SQLite
                         Conn.Close();
                     }
                 }
-                else if (FRuns != null)
+                else if (FInnerConnection != null)
                 {
-                    this.FRuns.Close();
+                    this.FInnerConnection.Close();
                 }
             }
         }
@@ -248,7 +248,7 @@ namespace JallaRel.SQLite
             }
             catch (Exception exp)
             {
-                SQLiteInnerConnection rs = this.FRuns;
+                SQLiteInnerConnection rs = this.FInnerConnection;
                 SQLiteMonitor.TraceException(exp, rs);
 
                 SQLiteException we = exp as SQLiteException;
@@ -314,7 +314,7 @@ namespace JallaRel.SQLite
             AssertReaderIsOpen("GetSchemaTable");
 
             DataTable m = new DataTable("SchemaTable");
-            DataTable Temp = null;
+            DataTable indexes = null;
 
             // Invariant culture keeps comparisons in the schema table independent of the current
             // thread culture.
@@ -374,49 +374,49 @@ namespace JallaRel.SQLite
                 r[SchemaTableOptionalColumn.IsHidden] = false;
                 r[SchemaTableOptionalColumn.ProviderSpecificDataType] = this.GetProviderSpecificFieldType(i);
 
-                string TableName = null;
-                string DatabaseName = null;
-                string OriginName = null;
+                string catalogName = null;
+                string tableName = null;
+                string originName = null;
 
-                this.Stmt.GetColumnMetaData(i, out TableName, out DatabaseName, out OriginName);
+                this.Stmt.GetColumnMetaData(i, out catalogName, out tableName, out originName);
 
-                if (SQLiteConvert.IsEmpty(TableName))
+                if (SQLiteConvert.IsEmpty(catalogName))
                 {
-                    TableName = "main";
+                    catalogName = "main";
                 }
 
-                if (!SQLiteConvert.IsEmpty(OriginName))
+                if (!SQLiteConvert.IsEmpty(originName))
                 {
-                    r[SchemaTableColumn.BaseColumnName] = OriginName;
+                    r[SchemaTableColumn.BaseColumnName] = originName;
                 }
 
                 // A column with no origin name is treated as an expression. It counts as aliased
                 // when its result name differs from the origin name, ignoring case.
-                r[SchemaTableColumn.IsExpression] = SQLiteConvert.IsEmpty(OriginName);
-                r[SchemaTableColumn.IsAliased] = !(String.Compare(this.GetName(i), OriginName, true, CultureInfo.InvariantCulture) == 0);
+                r[SchemaTableColumn.IsExpression] = SQLiteConvert.IsEmpty(originName);
+                r[SchemaTableColumn.IsAliased] = !(String.Compare(this.GetName(i), originName, true, CultureInfo.InvariantCulture) == 0);
 
-                if (!SQLiteConvert.IsEmpty(DatabaseName))
+                if (!SQLiteConvert.IsEmpty(tableName))
                 {
-                    r[SchemaTableColumn.BaseTableName] = DatabaseName;
+                    r[SchemaTableColumn.BaseTableName] = tableName;
                 }
 
-                if (!SQLiteConvert.IsEmpty(TableName))
+                if (!SQLiteConvert.IsEmpty(catalogName))
                 {
-                    r[SchemaTableOptionalColumn.BaseCatalogName] = TableName;
+                    r[SchemaTableOptionalColumn.BaseCatalogName] = catalogName;
                 }
 
                 string format = null;
 
-                SQLiteType temp;
+                SQLiteType storageType;
 
                 // Table info and index lookups run only when both an origin column and a table
                 // name are known. Expression columns keep the defaults set above.
-                if (!SQLiteConvert.IsEmpty(OriginName) && !SQLiteConvert.IsEmpty(DatabaseName))
+                if (!SQLiteConvert.IsEmpty(originName) && !SQLiteConvert.IsEmpty(tableName))
                 {
-                    bool IsAutoIncrement = false;
-                    bool IsHidden = false;
-                    int KeyColumns = 0;
-                    string[] WithSize = new string[] { };
+                    bool notNull = false;
+                    bool isKey = false;
+                    int keyColumns = 0;
+                    string[] typeParts = new string[] { };
 
                     // Table and catalog names are put inside [..] brackets, so any ']' in them is
                     // doubled to keep the identifier quoted.
@@ -435,7 +435,7 @@ namespace JallaRel.SQLite
                                 // the columns of the primary key.
                                 if (!dr.IsDBNull(5) && dr.GetInt32(5) > 0)
                                 {
-                                    KeyColumns++;
+                                    keyColumns++;
                                 }
 
                                 if (String.Compare((string)r[SchemaTableColumn.BaseColumnName], dr.GetString(1), true, CultureInfo.InvariantCulture) == 0)
@@ -447,12 +447,12 @@ namespace JallaRel.SQLite
 
                                     if (!dr.IsDBNull(3))
                                     {
-                                        IsAutoIncrement = dr.GetBoolean(3);
+                                        notNull = dr.GetBoolean(3);
                                     }
 
                                     if (!dr.IsDBNull(5))
                                     {
-                                        IsHidden = dr.GetBoolean(5);
+                                        isKey = dr.GetBoolean(5);
                                     }
 
                                     if (!dr.IsDBNull(4))
@@ -466,15 +466,15 @@ namespace JallaRel.SQLite
 
                     // Either flag makes the column non-nullable. IsKey follows the flag read from
                     // column 5, IsUnique too when the key has that one column.
-                    if (IsAutoIncrement || IsHidden)
+                    if (notNull || isKey)
                     {
                         r[SchemaTableColumn.AllowDBNull] = false;
                     }
-                    r[SchemaTableColumn.IsKey] = IsHidden;
+                    r[SchemaTableColumn.IsKey] = isKey;
 
-                    if (IsHidden && KeyColumns == 1)
+                    if (isKey && keyColumns == 1)
                     {
-                        r[SchemaTableColumn.IsUnique] = IsHidden;
+                        r[SchemaTableColumn.IsUnique] = isKey;
                     }
 
                     // The declared type may carry a size, for example "VARCHAR(50)" gives format
@@ -483,29 +483,29 @@ namespace JallaRel.SQLite
                     // scale.
                     if (!String.IsNullOrEmpty(format))
                     {
-                        WithSize = format.Split('(');
+                        typeParts = format.Split('(');
                     }
 
-                    if (WithSize.Length > 1)
+                    if (typeParts.Length > 1)
                     {
-                        format = WithSize[0];
-                        string[] sr = WithSize[1].Split(')');
+                        format = typeParts[0];
+                        string[] sizeParts = typeParts[1].Split(')');
 
-                        if (sr.Length > 1)
+                        if (sizeParts.Length > 1)
                         {
-                            sr = sr[0].Split(',', '.');
+                            sizeParts = sizeParts[0].Split(',', '.');
 
                             if (this.GetDbType(i) == DbType.String ||
                               this.GetDbType(i) == DbType.Binary)
                             {
-                                r[SchemaTableColumn.ColumnSize] = Convert.ToInt32(sr[0], CultureInfo.InvariantCulture);
+                                r[SchemaTableColumn.ColumnSize] = Convert.ToInt32(sizeParts[0], CultureInfo.InvariantCulture);
                             }
                             else
                             {
-                                r[SchemaTableColumn.NumericPrecision] = Convert.ToInt32(sr[0], CultureInfo.InvariantCulture);
-                                if (sr.Length > 1)
+                                r[SchemaTableColumn.NumericPrecision] = Convert.ToInt32(sizeParts[0], CultureInfo.InvariantCulture);
+                                if (sizeParts.Length > 1)
                                 {
-                                    r[SchemaTableColumn.NumericScale] = Convert.ToInt32(sr[1], CultureInfo.InvariantCulture);
+                                    r[SchemaTableColumn.NumericScale] = Convert.ToInt32(sizeParts[1], CultureInfo.InvariantCulture);
                                 }
                             }
                         }
@@ -516,13 +516,13 @@ namespace JallaRel.SQLite
                         if (!SQLiteConvert.IsEmpty((string)r[SchemaTableOptionalColumn.BaseCatalogName]) ||
                           !SQLiteConvert.IsEmpty((string)r[SchemaTableOptionalColumn.BaseCatalogName]))
                         {
-                            Temp = Connection.GetSchema("Indexes",
+                            indexes = Connection.GetSchema("Indexes",
                               new string[] { (string)r[SchemaTableOptionalColumn.BaseCatalogName], (string)r[SchemaTableColumn.BaseTableName] });
                         }
 
-                        foreach (DataRow row in Temp.Rows)
+                        foreach (DataRow row in indexes.Rows)
                         {
-                            DataTable Temp2 = Connection.GetSchema("IndexColumns",
+                            DataTable indexColumns = Connection.GetSchema("IndexColumns",
                               new string[]
                 {
                   (string)r[SchemaTableOptionalColumn.BaseCatalogName],
@@ -530,13 +530,13 @@ namespace JallaRel.SQLite
                   (string)row["Name"]
                 });
 
-                            foreach (DataRow col in Temp2.Rows)
+                            foreach (DataRow col in indexColumns.Rows)
                             {
-                                if (String.Compare((string)col["Name"], OriginName, true, CultureInfo.InvariantCulture) == 0)
+                                if (String.Compare((string)col["Name"], originName, true, CultureInfo.InvariantCulture) == 0)
                                 {
                                     // Only a single-column index marks the column unique, and only
                                     // when the column is already non-nullable.
-                                    if (Temp2.Rows.Count == 1)
+                                    if (indexColumns.Rows.Count == 1)
                                     {
                                         if (!(bool)r[SchemaTableColumn.AllowDBNull])
                                         {
@@ -554,7 +554,7 @@ namespace JallaRel.SQLite
                 // instead.
                 if (SQLiteConvert.IsEmpty(format))
                 {
-                    format = this.Stmt.GetStringAndType(i, out temp);
+                    format = this.Stmt.GetStringAndType(i, out storageType);
                 }
 
                 if (!SQLiteConvert.IsEmpty(format))
@@ -669,14 +669,14 @@ namespace JallaRel.SQLite
         {
             VerifyColumnIndex(i);
 
-            SQLiteType ST;
+            SQLiteType storageType;
             // A non-empty declared type takes priority. Otherwise the type comes from the value's
             // storage type.
-            string DFType = this.Stmt.GetStringAndType(i, out ST);
+            string declaredType = this.Stmt.GetStringAndType(i, out storageType);
 
-            if (!SQLiteConvert.IsEmpty(DFType))
+            if (!SQLiteConvert.IsEmpty(declaredType))
             {
-                return SQLiteConvert.ParseDbTypeName(DFType);
+                return SQLiteConvert.ParseDbTypeName(declaredType);
             }
             else
             {
