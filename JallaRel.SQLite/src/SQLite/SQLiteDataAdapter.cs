@@ -34,7 +34,7 @@ namespace JallaRel.SQLite
         private SQLiteCommand deleteCommand;
         private ArrayList _batch;
 
-        private DataColumn _indentityColumn;
+        private DataColumn _identityColumn;
 
         /// <summary>
         /// Each ShouldSerialize* method returns true when its flag is set or its command is
@@ -174,9 +174,9 @@ namespace JallaRel.SQLite
 
             DataRow dataRow = value.Row;
             if (dataRow != null && dataRow.RowState != DataRowState.Deleted &&
-                dataRow.Table.Columns.IndexOf(_indentityColumn) >= 0)
+                dataRow.Table.Columns.IndexOf(_identityColumn) >= 0)
             {
-                dataRow[_indentityColumn] = ((SQLiteCommand)value.Command).InsertID;
+                dataRow[_identityColumn] = ((SQLiteCommand)value.Command).InsertID;
                 dataRow.AcceptChanges();
             }
         }
@@ -317,8 +317,8 @@ namespace JallaRel.SQLite
             for (int i = 0; i < numfields; i++)
             {
                 string columnName = dataReader.GetName(i);
-                int count = readerColumnNames.IndexOf(columnName);
-                if (count >= 0)
+                int index = readerColumnNames.IndexOf(columnName);
+                if (index >= 0)
                 {
                     int suffix = 1;
 
@@ -327,10 +327,10 @@ namespace JallaRel.SQLite
                         string uniqueName = columnName + suffix.ToString();
 
                         // check existance in datatable and reader
-                        bool find = false;
+                        bool found = false;
                         if (dataTable.Columns[uniqueName] != null || readerColumnNames.IndexOf(uniqueName) >= 0)
                         {
-                            find = true;
+                            found = true;
                         }
                         else
                         {
@@ -338,13 +338,13 @@ namespace JallaRel.SQLite
                             {
                                 if (dataReader.GetName(j) == uniqueName)
                                 {
-                                    find = true;
+                                    found = true;
                                     break;
                                 }
                             }
                         }
 
-                        if (!find)
+                        if (!found)
                         {
                             break;
                         }

@@ -300,12 +300,12 @@ namespace JallaRel.SQLite
 							{
 								// Only a boolean true counts. DBNull or any other value leaves the
 								// column out.
-								object Temp = row[SchemaTableColumn.IsKey];
-								if (Temp is Boolean && (bool)Temp)
+								object isKey = row[SchemaTableColumn.IsKey];
+								if (isKey is Boolean && (bool)isKey)
 									keyColumns.Add(column);
 							}
-							object Temp2 = row[SchemaTableColumn.IsUnique];
-							if (Temp2 is Boolean && (bool)Temp2)
+							object isUnique = row[SchemaTableColumn.IsUnique];
+							if (isUnique is Boolean && (bool)isUnique)
 								uniqueColumns.Add(column);
 
 							// These casts assume both schema cells hold booleans. A DBNull in
@@ -393,11 +393,11 @@ namespace JallaRel.SQLite
 			for (int i = 0; i < count; i++)
 			{
 				// A reader ordinal with no mapping entry is passed on as -1.
-				object ReaderMapping = readerMappings[i];
-				int temp = -1;
-				if (ReaderMapping != null)
-					temp = (int)ReaderMapping;
-				GetField(row, temp, reader, i);
+				object mapping = readerMappings[i];
+				int columnIndex = -1;
+				if (mapping != null)
+					columnIndex = (int)mapping;
+				GetField(row, columnIndex, reader, i);
 			}
 		}
 

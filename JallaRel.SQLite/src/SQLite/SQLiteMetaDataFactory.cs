@@ -613,8 +613,8 @@ namespace JallaRel.SQLite
             DataTable ret = cnn.GetSchema("indexes", restrictions);
             ret.TableName = "UniqueKeys";
 
-            DataRow[] notPrimaryKeys = ret.Select("Unique <> true");
-            foreach (DataRow notIndex in notPrimaryKeys)
+            DataRow[] notUniqueKeys = ret.Select("Unique <> true");
+            foreach (DataRow notIndex in notUniqueKeys)
             {
                 ret.Rows.Remove(notIndex);
             }
@@ -667,13 +667,11 @@ namespace JallaRel.SQLite
                             while (rdrdr.Read())
                             {
                                 DataRow row = ret.NewRow();
-                                // Despite its name, refCat holds the unquoted name of the source
-                                // table, not a catalog.
-                                string refCat = SQLiteConvert.Unquote(rdr.GetString(2));
+                                string tableName = SQLiteConvert.Unquote(rdr.GetString(2));
                                 string refTbl = SQLiteConvert.Unquote(rdrdr.GetString(2));
-                                row["Name"] = string.Format(CultureInfo.InvariantCulture, "FK_{0}_{1}_{2}", new object[] { refCat, refTbl, rdrdr.GetString(0) }); ;
+                                row["Name"] = string.Format(CultureInfo.InvariantCulture, "FK_{0}_{1}_{2}", new object[] { tableName, refTbl, rdrdr.GetString(0) }); ;
                                 row["Catalog"] = cat;
-                                row["Table"] = refCat;
+                                row["Table"] = tableName;
                                 row["ReferencedCatalog"] = cat;
                                 row["ReferencedTable"] = refTbl;
 
@@ -692,21 +690,21 @@ namespace JallaRel.SQLite
                                 
                                 if (SQLiteConvert.IsEmpty(constr) || (string.Compare(constr, row["Name"].ToString(), true, CultureInfo.InvariantCulture) == 0))
                                 {
-                                    bool notFound = false;
+                                    bool duplicate = false;
                                     // This ordinal, case-sensitive name check collapses the
                                     // per-column rows of a multi-column key into one ForeignKeys
                                     // row. The scan is linear, so the cost grows with the square
                                     // of the number of keys.
-                                    foreach (DataRow dupesrch in ret.Rows)
+                                    foreach (DataRow existing in ret.Rows)
                                     {
-                                        if (string.Compare(dupesrch["Name"] as string, row["Name"] as string) == 0)
+                                        if (string.Compare(existing["Name"] as string, row["Name"] as string) == 0)
                                         {
-                                            notFound = true;
+                                            duplicate = true;
                                             break;
                                         }
                                     }
 
-                                    if (!notFound)
+                                    if (!duplicate)
                                         ret.Rows.Add(row);
                                 }
                             }
@@ -759,13 +757,13 @@ namespace JallaRel.SQLite
             {
                 while (rdr.Read())
                 {
-                    string restr = SQLiteConvert.Unquote(rdr.GetString(2));
+                    string tableName = SQLiteConvert.Unquote(rdr.GetString(2));
 
-                    if (SQLiteConvert.IsEmpty(tbl) || (string.Compare(tbl, restr, true, CultureInfo.InvariantCulture) == 0))
+                    if (SQLiteConvert.IsEmpty(tbl) || (string.Compare(tbl, tableName, true, CultureInfo.InvariantCulture) == 0))
                     {
-                        using (SQLiteCommand toprows = new SQLiteCommand(string.Format(CultureInfo.InvariantCulture, "SELECT * FROM [{0}].[{1}]", new object[] { EscapeIdentifier(cat), EscapeIdentifier(restr) }), (SQLiteConnection)cnn))
+                        using (SQLiteCommand toprows = new SQLiteCommand(string.Format(CultureInfo.InvariantCulture, "SELECT * FROM [{0}].[{1}]", new object[] { EscapeIdentifier(cat), EscapeIdentifier(tableName) }), (SQLiteConnection)cnn))
                         using (SQLiteDataReader restrdr = toprows.ExecuteReader(CommandBehavior.SchemaOnly))
-                        using (SQLiteCommand fk = new SQLiteCommand(string.Format(CultureInfo.InvariantCulture, "PRAGMA [{0}].foreign_key_list([{1}])", new object[] { EscapeIdentifier(cat), EscapeIdentifier(restr) }), (SQLiteConnection)cnn))
+                        using (SQLiteCommand fk = new SQLiteCommand(string.Format(CultureInfo.InvariantCulture, "PRAGMA [{0}].foreign_key_list([{1}])", new object[] { EscapeIdentifier(cat), EscapeIdentifier(tableName) }), (SQLiteConnection)cnn))
                         using (SQLiteDataReader fkrdr = fk.ExecuteReader())
                         {
                             while (fkrdr.Read())
@@ -774,7 +772,7 @@ namespace JallaRel.SQLite
 
                                 DataRow row = ret.NewRow();
                                 row["Catalog"] = cat;
-                                row["Table"] = restr;
+                                row["Table"] = tableName;
                                 row["Name"] = SQLiteConvert.Unquote(fkrdr.GetString(3));
                                 // Column 1 of foreign_key_list is the column's sequence within the
                                 // key, so every column of one key shares the same ForeignKey name.
@@ -782,7 +780,7 @@ namespace JallaRel.SQLite
                                 // This must build the same FK_<table>_<refTable>_<id> format as
                                 // GetForeignKeys, so that a KeyName restriction matches across
                                 // both collections.
-                                row["ForeignKey"] = string.Format(CultureInfo.InvariantCulture, "FK_{0}_{1}_{2}", new object[] { restr, refTbl, fkrdr.GetString(0) });
+                                row["ForeignKey"] = string.Format(CultureInfo.InvariantCulture, "FK_{0}_{1}_{2}", new object[] { tableName, refTbl, fkrdr.GetString(0) });
                                 row["ReferencedCatalog"] = cat;
                                 row["ReferencedTable"] = refTbl;
                                 row["ReferencedColumn"] = SQLiteConvert.Unquote(fkrdr.GetString(4));
