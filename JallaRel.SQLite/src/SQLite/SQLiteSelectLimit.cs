@@ -222,18 +222,16 @@ namespace JallaRel.SQLite
 			// try to parse count
 			if (IsCountOffsetToken(token) || token.ToString().ToUpper() == "ALL")
 			{
-				// After LIMIT, the first operand is read into the local named offset, and "ALL" is
-				// accepted but stores nothing. Because the constructor below takes the locals in
-				// swapped order, the number after LIMIT ends up as Count and the one after OFFSET
-				// as Offset.
+				// After LIMIT, the first operand is the count, and "ALL" is accepted but stores
+				// nothing.
 				if (lexer.PeekPreviousToken().Id == SQLiteKeywords.LimitCode)
 				{
-					if (token.ToString().ToUpper() != "ALL" && !CreateCountOffsetPart(lexer, ref token, offset))
+					if (token.ToString().ToUpper() != "ALL" && !CreateCountOffsetPart(lexer, ref token, count))
 						return null;
 				}
 				else
 				{
-					if (!CreateCountOffsetPart(lexer, ref token, count))
+					if (!CreateCountOffsetPart(lexer, ref token, offset))
 						return null;
 				}
 
@@ -244,7 +242,7 @@ namespace JallaRel.SQLite
 
 					if (IsCountOffsetToken(token))
 					{
-						if (!CreateCountOffsetPart(lexer, ref token, count))
+						if (!CreateCountOffsetPart(lexer, ref token, offset))
 							return null;
 						// The stored end is inclusive, one less than the token's end position.
 						tokenEnd = token.EndPosition - 1;
@@ -259,9 +257,7 @@ namespace JallaRel.SQLite
 			}
 			else return null;
 
-			// The arguments are passed in swapped order on purpose; see the note on the LIMIT
-			// branch above.
-			return new SQLiteSelectLimit(tokenBegin, tokenEnd, count, offset);
+			return new SQLiteSelectLimit(tokenBegin, tokenEnd, offset, count);
 		}
 
 		/// <summary>
