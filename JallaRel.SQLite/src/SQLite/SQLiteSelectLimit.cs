@@ -9,13 +9,6 @@ namespace JallaRel.SQLite
 	/// </summary>
 	public sealed class SQLiteSelectLimit : SelectStatementNode
 	{
-		/// <summary>
-		/// Token ids as the lexer assigns them to the OFFSET and LIMIT keywords; they must match
-		/// the ids used in SQLiteSelectStatement.
-		/// </summary>
-		private const int OffsetTokenId = 3008;
-		private const int LimitTokenId = 3010;
-
 		private LimitValue _offset;
 		private LimitValue _count;
 
@@ -229,29 +222,27 @@ namespace JallaRel.SQLite
 			// try to parse count
 			if (IsCountOffsetToken(token) || token.ToString().ToUpper() == "ALL")
 			{
-				// After LIMIT, the first operand is read into the local named offset, and "ALL" is
-				// accepted but stores nothing. Because the constructor below takes the locals in
-				// swapped order, the number after LIMIT ends up as Count and the one after OFFSET
-				// as Offset.
-				if (lexer.PeekPreviousToken().Id == LimitTokenId)
+				// After LIMIT, the first operand is the count, and "ALL" is accepted but stores
+				// nothing.
+				if (lexer.PeekPreviousToken().Id == SQLiteKeywords.LimitCode)
 				{
-					if (token.ToString().ToUpper() != "ALL" && !CreateCountOffsetPart(lexer, ref token, offset))
+					if (token.ToString().ToUpper() != "ALL" && !CreateCountOffsetPart(lexer, ref token, count))
 						return null;
 				}
 				else
 				{
-					if (!CreateCountOffsetPart(lexer, ref token, count))
+					if (!CreateCountOffsetPart(lexer, ref token, offset))
 						return null;
 				}
 
 				token = lexer.GetNextToken();
-				if (token.Type == TokenType.Keyword && token.Id == OffsetTokenId)
+				if (token.Type == TokenType.Keyword && token.Id == SQLiteKeywords.OffsetCode)
 				{
 					token = lexer.GetNextToken();
 
 					if (IsCountOffsetToken(token))
 					{
-						if (!CreateCountOffsetPart(lexer, ref token, count))
+						if (!CreateCountOffsetPart(lexer, ref token, offset))
 							return null;
 						// The stored end is inclusive, one less than the token's end position.
 						tokenEnd = token.EndPosition - 1;
@@ -266,9 +257,7 @@ namespace JallaRel.SQLite
 			}
 			else return null;
 
-			// The arguments are passed in swapped order on purpose; see the note on the LIMIT
-			// branch above.
-			return new SQLiteSelectLimit(tokenBegin, tokenEnd, count, offset);
+			return new SQLiteSelectLimit(tokenBegin, tokenEnd, offset, count);
 		}
 
 		/// <summary>

@@ -21,29 +21,15 @@ namespace JallaRel.SQLite
 		private const string All = "all";
 		private const string Distinct = "distinct";
 
-		private const int RightBracketTokenId = 1008;
-		private const int LeftBracketTokenId = 1009;
-		private const int SelectTokenId = 2002;
-		private const int GroupTokenId = 2003;
-		private const int OrderTokenId = 2005;
-		private const int ByTokenId = 2006;
-		private const int AllTokenId = 2008;
-		private const int DistinctTokenId = 2009;
-		private const int FromTokenId = 2022;
-		private const int OffsetTokenId = 3008;
-		private const int LimitTokenId = 3010;
-		private const int UnionTokenId = 3011;
-		private const int UnionAllTokenId = 3012;
-
 		private SQLiteSelectLimit _limit;
-		private LexerBehavior _statementlexerBehavior;
-		private ArrayList _using;
-		private SelectOption _sqliteselectOptions = SelectOption.None;
+		private LexerBehavior _lexerBehavior;
+		private ArrayList _optionSpans;
+		private SelectOption _selectOptions = SelectOption.None;
 		/// <summary>
 		/// Token ids the base parser should let through once without error. Each id is removed
 		/// after its first use, so a second LIMIT is not consumed here.
 		/// </summary>
-		private ArrayList _unhandledKeywords = new ArrayList(new int[] { LimitTokenId });
+		private ArrayList _unhandledKeywords = new ArrayList(new int[] { SQLiteKeywords.LimitCode });
 
 		/// <summary>
 		/// Constructor.
@@ -77,7 +63,7 @@ namespace JallaRel.SQLite
 		private static bool TryParse(string text, ParserBehavior behavior, LexerBehavior lexerBehavior, bool throwError, out SQLiteSelectStatement statement)
 		{
 			statement = new SQLiteSelectStatement();
-			statement._statementlexerBehavior = lexerBehavior;
+			statement._lexerBehavior = lexerBehavior;
 			statement._statementText = text;
 			statement._throwError = throwError;
 			return statement.TryParse(behavior);
@@ -113,11 +99,10 @@ namespace JallaRel.SQLite
 		/// </summary>
 		protected override object CreateLexer()
 		{
-			var lexer = new Lexer(_statementText, SQLiteKeywords.symbolCodes, SQLiteKeywords.keywordNames, _statementlexerBehavior)
+			return new Lexer(_statementText, SQLiteKeywords.symbolCodes, SQLiteKeywords.keywordNames, _lexerBehavior)
 			{
 				DecimalSeparator = NumberFormatInfo.InvariantInfo.NumberDecimalSeparator
 			};
-			return lexer;
 		}
 
 		/// <summary>
@@ -136,14 +121,14 @@ namespace JallaRel.SQLite
 			{
 				switch (lexer1.Current.Id)
 				{
-					case ByTokenId:
-					case FromTokenId:
-					case UnionTokenId:
-					case UnionAllTokenId:
+					case SqlTokens.Union:
+					case SqlTokens.Having:
+					case SQLiteKeywords.IntersectCode:
+					case SQLiteKeywords.ExceptCode:
 						lexer1.GetNextToken();
 						break;
-					case OffsetTokenId:
-					case LimitTokenId:
+					case SQLiteKeywords.OffsetCode:
+					case SQLiteKeywords.LimitCode:
 						// ParseLimit returns null for a clause it cannot read; _limit is then left
 						// null, but parsing still succeeds.
 						_limit = SQLiteSelectLimit.ParseLimit(lexer1);
@@ -157,53 +142,53 @@ namespace JallaRel.SQLite
 		}
 
 		/// <summary>
-		/// Parses the beginning of SELECT or FROM statement
+		/// Parses the condition of a WHERE or HAVING clause
 		/// </summary>
 		/// <param name="lexer">Lexer</param>		
-		/// <param name="select"><b>true</b> for checking of the SELECT statement; <b>false</b> for checking of the FROM statement</param>
+		/// <param name="where"><b>true</b> for checking of the WHERE clause; <b>false</b> for checking of the HAVING clause</param>
 		/// <returns>
 		/// <b>true</b> if statement is valid; otherwise <b>false</b> 
 		/// </returns>
-		protected override bool ParseUntilClauseEnd(object lexer, bool select)
+		protected override bool ParseUntilClauseEnd(object lexer, bool where)
 		{
 			var lexer1 = (Lexer)lexer;
-			Token Token = lexer1.Current;
-			// Skips tokens until FROM, LIMIT, OFFSET or a token ParseTail takes appears outside
+			Token token = lexer1.Current;
+			// Skips tokens until HAVING, LIMIT, OFFSET or a token ParseTail takes appears outside
 			// brackets, or until the next token is BY after GROUP or ORDER. It returns true at the
 			// end of the text as well.
-			if (Token.Id == (select ? SelectTokenId : FromTokenId))
+			if (token.Id == (where ? SqlTokens.Where : SqlTokens.Having))
 			{
 				bool Continue = true;
 				int parenth = 0;
 				string keywordEnd = string.Empty;
-				Token = lexer1.GetNextToken();
+				token = lexer1.GetNextToken();
 				while (Continue)
 				{
-					if (Token.Type == TokenType.EOS)
+					if (token.Type == TokenType.EOS)
 						return true;
-					switch (Token.Type)
+					switch (token.Type)
 					{
 						case TokenType.Keyword:
 							if (parenth == 0)
-								switch (Token.Id)
+								switch (token.Id)
 								{
-									case FromTokenId:
-									case OffsetTokenId:
-									case LimitTokenId:
-									case ByTokenId:
-									case UnionTokenId:
-									case UnionAllTokenId:
+									case SqlTokens.Having:
+									case SQLiteKeywords.OffsetCode:
+									case SQLiteKeywords.LimitCode:
+									case SqlTokens.Union:
+									case SQLiteKeywords.IntersectCode:
+									case SQLiteKeywords.ExceptCode:
 										return true;
-									case GroupTokenId:
-									case OrderTokenId:
+									case SqlTokens.Order:
+									case SqlTokens.Group:
 										keywordEnd = "BY";
 										break;
 								}
 							break;
 						case TokenType.Separator:
-							if (Token.Id == LeftBracketTokenId)
+							if (token.Id == SqlTokens.OpenParen)
 								parenth++;
-							else if (Token.Id == RightBracketTokenId)
+							else if (token.Id == SqlTokens.CloseParen)
 							{
 								parenth--;
 								if (parenth < 0)
@@ -214,7 +199,7 @@ namespace JallaRel.SQLite
 					if (keywordEnd.Length != 0 && lexer1.PeekNextToken().Value is string
 						&& String.Compare(keywordEnd, (string)lexer1.PeekNextToken().Value, true) == 0)
 						return true;
-					Token = lexer1.GetNextToken();
+					token = lexer1.GetNextToken();
 				}
 			}
 			return true;
@@ -232,7 +217,7 @@ namespace JallaRel.SQLite
 			// LIMIT is handled by ParseTail, so the base parser has to reject it here.
 			switch (id)
 			{
-				case LimitTokenId:
+				case SQLiteKeywords.LimitCode:
 					return false;
 			}
 			return true;
@@ -287,8 +272,7 @@ namespace JallaRel.SQLite
 			var statementText = new StringBuilder(_statementText);
 			int delta = 0;
 
-			int optionEndPos = 0;
-			optionEndPos = SelectToken.EndPosition;
+			int optionEndPos = SelectToken.EndPosition;
 
 			TransformDistinctOptions(statementText, ref delta, ref optionEndPos);
 
@@ -310,7 +294,7 @@ namespace JallaRel.SQLite
 		}
 
 		/// <summary>
-		/// Keeps the ALL/DISTINCT words after SELECT in line with _sqliteselectOptions. _using
+		/// Keeps the ALL/DISTINCT words after SELECT in line with _selectOptions. _optionSpans
 		/// holds the span of each option word now in the text; endPos is the place where new words
 		/// are inserted.
 		/// </summary>
@@ -318,32 +302,32 @@ namespace JallaRel.SQLite
 		{
 			// Distinct stands for the DISTINCT word, which takes the place of ALL; clearing it
 			// leaves ALL as parsed.
-			_sqliteselectOptions = base.Distinct ? SelectOption.Distinct : _sqliteselectOptions & ~SelectOption.Distinct;
-			if (_sqliteselectOptions == SelectOption.None && _using == null)
+			_selectOptions = base.Distinct ? SelectOption.Distinct : _selectOptions & ~SelectOption.Distinct;
+			if (_selectOptions == SelectOption.None && _optionSpans == null)
 				return;
-			if (_sqliteselectOptions == SelectOption.None && _using != null)
+			if (_selectOptions == SelectOption.None && _optionSpans != null)
 			{
 				// remove all options from DISTINCT clause
-				int start = ((OptionSpan)_using[0])._begin;
-				int end = ((OptionSpan)_using[_using.Count - 1])._end;
+				int start = ((OptionSpan)_optionSpans[0])._begin;
+				int end = ((OptionSpan)_optionSpans[_optionSpans.Count - 1])._end;
 
 				// Removes everything from the first option word to the last, in one piece.
 				text.Remove(start, end - start);
 
-				_using = null;
+				_optionSpans = null;
 				delta += start - end;
 				endPos = start;
 				return;
 			}
-			if (_sqliteselectOptions != SelectOption.None && _using == null)
+			if (_selectOptions != SelectOption.None && _optionSpans == null)
 			{
 				// add new options to DISTINCT clause
-				_using = new ArrayList();
-				string str = BuildOptionsString(_sqliteselectOptions, _using);
+				_optionSpans = new ArrayList();
+				string str = BuildOptionsString(_selectOptions, _optionSpans);
 				// Spans from BuildOptionsString are relative to the inserted string, so endPos is
 				// added to make them positions in the text.
 				text.Insert(endPos, str);
-				foreach (OptionSpan tokenPos in _using)
+				foreach (OptionSpan tokenPos in _optionSpans)
 				{
 					tokenPos._begin += endPos;
 					tokenPos._end += endPos;
@@ -351,15 +335,15 @@ namespace JallaRel.SQLite
 				delta += str.Length;
 				endPos += str.Length;
 			}
-			else if (_sqliteselectOptions != SelectOption.None && _using != null)
+			else if (_selectOptions != SelectOption.None && _optionSpans != null)
 			{
-				SelectOption options = _sqliteselectOptions;
-				endPos = ((OptionSpan)_using[_using.Count - 1])._end;
-				for (int i = 0; i < _using.Count; i++)
+				SelectOption options = _selectOptions;
+				endPos = ((OptionSpan)_optionSpans[_optionSpans.Count - 1])._end;
+				for (int i = 0; i < _optionSpans.Count; i++)
 				{
-					OptionSpan tokenPos = (OptionSpan)_using[i];
+					OptionSpan tokenPos = (OptionSpan)_optionSpans[i];
 					SelectOption option = tokenPos.Flag;
-					if ((_sqliteselectOptions & option) != 0)
+					if ((_selectOptions & option) != 0)
 					{
 						// A word that stays moves back by the words removed before it.
 						options &= ~tokenPos.Flag;
@@ -372,7 +356,7 @@ namespace JallaRel.SQLite
 						text.Remove(tokenPos._begin + delta, tokenPos._end - tokenPos._begin);
 						delta -= tokenPos._end - tokenPos._begin;
 						endPos -= tokenPos._end - tokenPos._begin;
-						_using.RemoveAt(i--);
+						_optionSpans.RemoveAt(i--);
 					}
 				}
 
@@ -387,13 +371,13 @@ namespace JallaRel.SQLite
 						tokenPos._begin += endPos;
 						tokenPos._end += endPos;
 					}
-					_using.AddRange(newOptions);
+					_optionSpans.AddRange(newOptions);
 					text.Insert(endPos, str);
 					endPos += str.Length;
 					delta += str.Length;
 				}
 
-				if (_sqliteselectOptions == SelectOption.Distinct)
+				if (_selectOptions == SelectOption.Distinct)
 					base.Distinct = true;
 			}
 		}
@@ -403,10 +387,10 @@ namespace JallaRel.SQLite
 			SelectOption option = SelectOption.None;
 			switch (tokenId)
 			{
-				case AllTokenId:
+				case SqlTokens.All:
 					option = SelectOption.All;
 					break;
-				case DistinctTokenId:
+				case SqlTokens.Distinct:
 					option = SelectOption.Distinct;
 					break;
 			}
@@ -469,16 +453,16 @@ namespace JallaRel.SQLite
 			SelectOption option = GetCommandOptions(token1.Id);
 			if (option != SelectOption.None)
 			{
-				if (_using == null)
-					_using = new ArrayList();
+				if (_optionSpans == null)
+					_optionSpans = new ArrayList();
 
 				// Records where the word lies in the text, so later changes to the options can
 				// remove or keep it precisely.
 				var tokenPos = new OptionSpan(option);
 				tokenPos._begin = token1.StartPosition;
 				tokenPos._end = token1.EndPosition;
-				_using.Add(tokenPos);
-				_sqliteselectOptions |= option;
+				_optionSpans.Add(tokenPos);
+				_selectOptions |= option;
 				return true;
 			}
 			return false;
@@ -545,8 +529,8 @@ namespace JallaRel.SQLite
 
 		internal SelectOption SelectOptions
 		{
-			get { return _sqliteselectOptions; }
-			set { _sqliteselectOptions = value; base.Distinct = (value & SelectOption.Distinct) != 0; }
+			get { return _selectOptions; }
+			set { _selectOptions = value; base.Distinct = (value & SelectOption.Distinct) != 0; }
 		}
 
 		/// <summary>
@@ -556,7 +540,7 @@ namespace JallaRel.SQLite
 		{
 			base.Clear();
 			_limit = null;
-			_using = null;
+			_optionSpans = null;
 			SelectOptions = SelectOption.None;
 		}
 
