@@ -196,8 +196,8 @@ namespace JallaRel.SQLite.Entity.Design.Tests
 			var onFile = Generator(file, Shop).schemaGenerator.GenerateStoreSchema(Allow("customer"));
 			var inMemory = Generator(":memory:", Shop).schemaGenerator.GenerateStoreSchema(Allow("customer"));
 
-			Assert.Equal(Path.GetFileNameWithoutExtension(file), onFile.Rows[0][onFile.l()]);
-			Assert.Equal("memory", inMemory.Rows[0][inMemory.l()]);
+			Assert.Equal(Path.GetFileNameWithoutExtension(file), onFile.Rows[0][onFile.CatalogNameColumn()]);
+			Assert.Equal("memory", inMemory.Rows[0][inMemory.CatalogNameColumn()]);
 		}
 
 		[Fact]

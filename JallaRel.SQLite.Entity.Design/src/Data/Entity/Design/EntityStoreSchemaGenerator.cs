@@ -129,8 +129,8 @@ namespace JallaRel.Data.Entity.Design
 		{
 			List<string> tableNames = new List<string>();
 			foreach (DataRow row in columns.Rows)
-				if (!tableNames.Contains((string)row[columns.e()]))
-					tableNames.Add((string)row[columns.e()]);
+				if (!tableNames.Contains((string)row[columns.TableNameColumn()]))
+					tableNames.Add((string)row[columns.TableNameColumn()]);
 
 			foreach (string tableName in tableNames)
 			{
@@ -140,24 +140,24 @@ namespace JallaRel.Data.Entity.Design
 				string schema = null;
 				foreach (DataRow row in columns.Select(string.Format(CultureInfo.InvariantCulture, "TableName = '{0}'", tableName.Replace("'", "''"))))
 				{
-					schema = row[columns.m()] as string;
-					string columnName = (string)row[columns.d()];
+					schema = row[columns.SchemaNameColumn()] as string;
+					string columnName = (string)row[columns.ColumnNameColumn()];
 					PrimitiveType type;
-					if (!types.TryGetValue(row[columns.i()] as string ?? string.Empty, out type))
+					if (!types.TryGetValue(row[columns.DataTypeColumn()] as string ?? string.Empty, out type))
 					{
-						errors.Add(CreateWarning(6005, string.Format(CultureInfo.CurrentCulture, "The data type '{0}' of column '{1}' in table '{2}' is not supported; the column has been excluded.", row[columns.i()], columnName, tableName)));
+						errors.Add(CreateWarning(6005, string.Format(CultureInfo.CurrentCulture, "The data type '{0}' of column '{1}' in table '{2}' is not supported; the column has been excluded.", row[columns.DataTypeColumn()], columnName, tableName)));
 						continue;
 					}
-					bool isKey = row[columns.k()] != DBNull.Value;
+					bool isKey = row[columns.KeyOrdinalColumn()] != DBNull.Value;
 					List<Facet> facets = new List<Facet>();
-					facets.Add(CreateFacet("Nullable", PrimitiveTypeKind.Boolean, true, isKey ? false : row[columns.g()]));
+					facets.Add(CreateFacet("Nullable", PrimitiveTypeKind.Boolean, true, isKey ? false : row[columns.IsNullableColumn()]));
 					if ((bool)row["IsIdentity"])
 						facets.Add(CreateFacet(StoreGeneratedPattern, PrimitiveTypeKind.String, null, System.Data.Metadata.Edm.StoreGeneratedPattern.Identity));
 					TypeUsage typeUsage = ReflectionHelper.Create<TypeUsage>(new Type[] { typeof(EdmType), typeof(IEnumerable<Facet>) }, type, facets);
 					members.Add(ReflectionHelper.Create<EdmProperty>(columnName, typeUsage));
 					if (isKey)
 					{
-						keys[(int)row[columns.k()]] = columnName;
+						keys[(int)row[columns.KeyOrdinalColumn()]] = columnName;
 						keyColumns.Add(columnName);
 					}
 				}
@@ -187,14 +187,14 @@ namespace JallaRel.Data.Entity.Design
 		{
 			List<string> names = new List<string>();
 			foreach (DataRow row in relationships.Rows)
-				if (!names.Contains((string)row[relationships.j()]))
-					names.Add((string)row[relationships.j()]);
+				if (!names.Contains((string)row[relationships.RelationshipNameColumn()]))
+					names.Add((string)row[relationships.RelationshipNameColumn()]);
 
 			foreach (string name in names)
 			{
 				DataRow[] rows = relationships.Select(string.Format(CultureInfo.InvariantCulture, "RelationshipName = '{0}'", name.Replace("'", "''")), "Ordinal");
 				EntitySet pkSet, fkSet;
-				if (!sets.TryGetValue((string)rows[0][relationships.di()], out pkSet) || !sets.TryGetValue((string)rows[0][relationships.i()], out fkSet))
+				if (!sets.TryGetValue((string)rows[0][relationships.PkTableColumn()], out pkSet) || !sets.TryGetValue((string)rows[0][relationships.FkTableColumn()], out fkSet))
 				{
 					errors.Add(CreateWarning(6035, string.Format(CultureInfo.CurrentCulture, "The relationship '{0}' joins a table that has been excluded; it has been excluded.", name)));
 					continue;
@@ -206,8 +206,8 @@ namespace JallaRel.Data.Entity.Design
 				{
 					EdmMember pkColumn, fkColumn;
 					// A foreign key declared without the referenced columns references the key.
-					string pkName = row[relationships.g()] as string ?? (rows.Length == pkSet.ElementType.KeyMembers.Count ? pkSet.ElementType.KeyMembers[(int)row[relationships.c()] - 1].Name : string.Empty);
-					if (pkSet.ElementType.KeyMembers.TryGetValue(pkName, false, out pkColumn) && fkSet.ElementType.Members.TryGetValue((string)row[relationships.h()], false, out fkColumn))
+					string pkName = row[relationships.PkColumnColumn()] as string ?? (rows.Length == pkSet.ElementType.KeyMembers.Count ? pkSet.ElementType.KeyMembers[(int)row[relationships.OrdinalColumn()] - 1].Name : string.Empty);
+					if (pkSet.ElementType.KeyMembers.TryGetValue(pkName, false, out pkColumn) && fkSet.ElementType.Members.TryGetValue((string)row[relationships.FkColumnColumn()], false, out fkColumn))
 					{
 						pkColumns.Add((EdmProperty)pkColumn);
 						fkColumns.Add((EdmProperty)fkColumn);

@@ -78,26 +78,26 @@ namespace JallaRel.SQLite.Entity.Design {
                             // Adds a row with every column at its default, then fills the columns
                             // one by one.
                             System.Data.DataRow newRow = generator.Rows.Add(new object[0]);
-                            newRow[generator.l()] = GetCatalogName(GetStoreConnection() as SQLiteConnection);
-                            newRow[generator.m()] = viewColumn["Catalog"];
-                            newRow[generator.e()] = viewColumn["View"];
-                            newRow[generator.d()] = viewColumn["Name"];
-                            newRow[generator.g()] = true;
+                            newRow[generator.CatalogNameColumn()] = GetCatalogName(GetStoreConnection() as SQLiteConnection);
+                            newRow[generator.SchemaNameColumn()] = viewColumn["Catalog"];
+                            newRow[generator.TableNameColumn()] = viewColumn["View"];
+                            newRow[generator.ColumnNameColumn()] = viewColumn["Name"];
+                            newRow[generator.IsNullableColumn()] = true;
 
                             // Type and key come from the base table column named by TableName and
                             // TableColumn on the view column. A computed column has none: it gets
                             // the type of no declared type and is no key member.
                             if (SQLiteConvert.IsEmpty(viewColumn["TableColumn"] as string)) {
-                                newRow[generator.i()] = SQLiteTypeMapper.a(null);
+                                newRow[generator.DataTypeColumn()] = SQLiteTypeMapper.a(null);
                                 continue;
                             }
                             System.Data.DataTable tableDetails = GetStoreConnection().GetSchema(SQLiteMetaDataCollectionNames.Columns, new[] { "main", viewColumn["TableName"] as string, viewColumn["TableColumn"] as string });
 
                             // Rows[0] is the base column that the lookup names.
-                            newRow[generator.i()] = SQLiteTypeMapper.a(tableDetails.Rows[0]["TypeName"] as string);
+                            newRow[generator.DataTypeColumn()] = SQLiteTypeMapper.a(tableDetails.Rows[0]["TypeName"] as string);
                             if ((bool)tableDetails.Rows[0]["PrimaryKey"]) {
                                 // Stored one-based, so Position 0 becomes 1.
-                                newRow[generator.k()] = System.Convert.ToInt32(tableDetails.Rows[0]["Position"]) + 1;
+                                newRow[generator.KeyOrdinalColumn()] = System.Convert.ToInt32(tableDetails.Rows[0]["Position"]) + 1;
                             }
                         }
                     }
@@ -129,13 +129,13 @@ namespace JallaRel.SQLite.Entity.Design {
                         System.Data.DataTable indexDetails = GetStoreConnection().GetSchema(SQLiteMetaDataCollectionNames.IndexColumns, new[] { "main", tableName });
                         foreach (System.Data.DataRow tableColumn in tableDetails.Rows) {
                             System.Data.DataRow newRow = generator.Rows.Add(new object[0]);
-                            newRow[generator.l()] = GetCatalogName(GetStoreConnection() as SQLiteConnection);
-                            newRow[generator.m()] = tableColumn["Catalog"];
-                            newRow[generator.e()] = tableColumn["Table"];
-                            newRow[generator.d()] = tableColumn["Name"];
-                            newRow[generator.n()] = System.Convert.ToInt32(tableColumn["Position"]) + 1;
-                            newRow[generator.g()] = tableColumn["Nullable"];
-                            newRow[generator.i()] = SQLiteTypeMapper.a(tableColumn["TypeName"] as string);
+                            newRow[generator.CatalogNameColumn()] = GetCatalogName(GetStoreConnection() as SQLiteConnection);
+                            newRow[generator.SchemaNameColumn()] = tableColumn["Catalog"];
+                            newRow[generator.TableNameColumn()] = tableColumn["Table"];
+                            newRow[generator.ColumnNameColumn()] = tableColumn["Name"];
+                            newRow[generator.OrdinalColumn()] = System.Convert.ToInt32(tableColumn["Position"]) + 1;
+                            newRow[generator.IsNullableColumn()] = tableColumn["Nullable"];
+                            newRow[generator.DataTypeColumn()] = SQLiteTypeMapper.a(tableColumn["TypeName"] as string);
                             bool isIndex = false;
                             bool isIdentity = false;
                             // A primary-key column counts as a key when an index-column row has
@@ -151,7 +151,7 @@ namespace JallaRel.SQLite.Entity.Design {
                             }
                             // A key column reuses its one-based column ordinal as its key ordinal,
                             // so the third column (Position 2) gets 3. Other columns get DBNull.
-                            newRow[generator.k()] = isIndex ? newRow[generator.n()] : System.DBNull.Value;
+                            newRow[generator.KeyOrdinalColumn()] = isIndex ? newRow[generator.OrdinalColumn()] : System.DBNull.Value;
                             newRow["IsIdentity"] = isIdentity;
                         }
                     }
@@ -194,19 +194,19 @@ namespace JallaRel.SQLite.Entity.Design {
                                 // the comparison is ordinal and case-sensitive.
                                 if (foreignKeyColumn["ForeignKey"].ToString() == foreignKeyName) {
                                     System.Data.DataRow newRow = generator.Rows.Add(new object[0]);
-                                    newRow[generator.e()] = foreignCatalogName;
-                                    newRow[generator.l()] = foreignKey["ReferencedCatalog"];
-                                    newRow[generator.di()] = primaryTableName;
-                                    newRow[generator.g()] = foreignKeyColumn["ReferencedColumn"];
-                                    newRow[generator.n()] = primaryCatalogName;
-                                    newRow[generator.m()] = foreignKey["Catalog"];
-                                    newRow[generator.i()] = catalogName;
-                                    newRow[generator.h()] = foreignKeyColumn["Name"];
+                                    newRow[generator.FkCatalogColumn()] = foreignCatalogName;
+                                    newRow[generator.PkSchemaColumn()] = foreignKey["ReferencedCatalog"];
+                                    newRow[generator.PkTableColumn()] = primaryTableName;
+                                    newRow[generator.PkColumnColumn()] = foreignKeyColumn["ReferencedColumn"];
+                                    newRow[generator.PkCatalogColumn()] = primaryCatalogName;
+                                    newRow[generator.FkSchemaColumn()] = foreignKey["Catalog"];
+                                    newRow[generator.FkTableColumn()] = catalogName;
+                                    newRow[generator.FkColumnColumn()] = foreignKeyColumn["Name"];
                                     // One-based position within the key, so Position 0 becomes 1
                                     // and the columns of a multi-column key keep their order.
-                                    newRow[generator.c()] = System.Convert.ToInt32(foreignKeyColumn["Position"]) + 1;
-                                    newRow[generator.j()] = foreignKeyColumn["ForeignKey"];
-                                    newRow[generator.k()] = false;
+                                    newRow[generator.OrdinalColumn()] = System.Convert.ToInt32(foreignKeyColumn["Position"]) + 1;
+                                    newRow[generator.RelationshipNameColumn()] = foreignKeyColumn["ForeignKey"];
+                                    newRow[generator.IsCascadeDeleteColumn()] = false;
                                 }
                             }
                         }

@@ -4,8 +4,8 @@ namespace JallaRel.Data.Entity.Design.SsdlGenerator {
     using System.Data.Metadata.Edm;
 
     /// <summary>
-    /// The column rows a schema loader reads: one row a table or view column. Each one-letter
-    /// accessor names a column of the table.
+    /// The column rows a schema loader reads: one row a table or view column. Each accessor
+    /// returns a column of the table.
     /// </summary>
     internal class SsdlSchema : DataTable {
         public SsdlSchema() : base("TableDetails") {
@@ -21,14 +21,14 @@ namespace JallaRel.Data.Entity.Design.SsdlGenerator {
             Columns.Add("IsIdentity", typeof(bool)).DefaultValue = false;
         }
 
-        public DataColumn l() { return Columns["CatalogName"]; }
-        public DataColumn m() { return Columns["SchemaName"]; }
-        public DataColumn e() { return Columns["TableName"]; }
-        public DataColumn d() { return Columns["ColumnName"]; }
-        public DataColumn n() { return Columns["Ordinal"]; }
-        public DataColumn g() { return Columns["IsNullable"]; }
-        public DataColumn i() { return Columns["DataType"]; }
-        public DataColumn k() { return Columns["KeyOrdinal"]; }
+        public DataColumn CatalogNameColumn() { return Columns["CatalogName"]; }
+        public DataColumn SchemaNameColumn() { return Columns["SchemaName"]; }
+        public DataColumn TableNameColumn() { return Columns["TableName"]; }
+        public DataColumn ColumnNameColumn() { return Columns["ColumnName"]; }
+        public DataColumn OrdinalColumn() { return Columns["Ordinal"]; }
+        public DataColumn IsNullableColumn() { return Columns["IsNullable"]; }
+        public DataColumn DataTypeColumn() { return Columns["DataType"]; }
+        public DataColumn KeyOrdinalColumn() { return Columns["KeyOrdinal"]; }
     }
 
     /// <summary>
@@ -50,17 +50,17 @@ namespace JallaRel.Data.Entity.Design.SsdlGenerator {
             Columns.Add("IsCascadeDelete", typeof(bool)).DefaultValue = false;
         }
 
-        public DataColumn n() { return Columns["PkCatalog"]; }
-        public DataColumn l() { return Columns["PkSchema"]; }
-        public DataColumn di() { return Columns["PkTable"]; }
-        public DataColumn g() { return Columns["PkColumn"]; }
-        public DataColumn e() { return Columns["FkCatalog"]; }
-        public DataColumn m() { return Columns["FkSchema"]; }
-        public DataColumn i() { return Columns["FkTable"]; }
-        public DataColumn h() { return Columns["FkColumn"]; }
-        public DataColumn c() { return Columns["Ordinal"]; }
-        public DataColumn j() { return Columns["RelationshipName"]; }
-        public DataColumn k() { return Columns["IsCascadeDelete"]; }
+        public DataColumn PkCatalogColumn() { return Columns["PkCatalog"]; }
+        public DataColumn PkSchemaColumn() { return Columns["PkSchema"]; }
+        public DataColumn PkTableColumn() { return Columns["PkTable"]; }
+        public DataColumn PkColumnColumn() { return Columns["PkColumn"]; }
+        public DataColumn FkCatalogColumn() { return Columns["FkCatalog"]; }
+        public DataColumn FkSchemaColumn() { return Columns["FkSchema"]; }
+        public DataColumn FkTableColumn() { return Columns["FkTable"]; }
+        public DataColumn FkColumnColumn() { return Columns["FkColumn"]; }
+        public DataColumn OrdinalColumn() { return Columns["Ordinal"]; }
+        public DataColumn RelationshipNameColumn() { return Columns["RelationshipName"]; }
+        public DataColumn IsCascadeDeleteColumn() { return Columns["IsCascadeDelete"]; }
     }
 
     /// <summary>
