@@ -13,7 +13,7 @@ namespace JallaRel.SQLite
 		/// prefix match, so "VARCHAR(50)" is TEXT). Bytes take the smallest integer type and
 		/// decimals REAL; a missing or unknown type is a BLOB, as SQLite stores such values as given.
 		/// </summary>
-		internal static string a(string declaredType)
+		internal static string GetStoreTypeName(string declaredType)
 		{
 			switch (SQLiteConvert.ParseDbTypeName(declaredType))
 			{

@@ -88,13 +88,13 @@ namespace JallaRel.SQLite.Entity.Design {
                             // TableColumn on the view column. A computed column has none: it gets
                             // the type of no declared type and is no key member.
                             if (SQLiteConvert.IsEmpty(viewColumn["TableColumn"] as string)) {
-                                newRow[generator.DataTypeColumn()] = SQLiteTypeMapper.a(null);
+                                newRow[generator.DataTypeColumn()] = SQLiteTypeMapper.GetStoreTypeName(null);
                                 continue;
                             }
                             System.Data.DataTable tableDetails = GetStoreConnection().GetSchema(SQLiteMetaDataCollectionNames.Columns, new[] { "main", viewColumn["TableName"] as string, viewColumn["TableColumn"] as string });
 
                             // Rows[0] is the base column that the lookup names.
-                            newRow[generator.DataTypeColumn()] = SQLiteTypeMapper.a(tableDetails.Rows[0]["TypeName"] as string);
+                            newRow[generator.DataTypeColumn()] = SQLiteTypeMapper.GetStoreTypeName(tableDetails.Rows[0]["TypeName"] as string);
                             if ((bool)tableDetails.Rows[0]["PrimaryKey"]) {
                                 // Stored one-based, so Position 0 becomes 1.
                                 newRow[generator.KeyOrdinalColumn()] = System.Convert.ToInt32(tableDetails.Rows[0]["Position"]) + 1;
@@ -135,7 +135,7 @@ namespace JallaRel.SQLite.Entity.Design {
                             newRow[generator.ColumnNameColumn()] = tableColumn["Name"];
                             newRow[generator.OrdinalColumn()] = System.Convert.ToInt32(tableColumn["Position"]) + 1;
                             newRow[generator.IsNullableColumn()] = tableColumn["Nullable"];
-                            newRow[generator.DataTypeColumn()] = SQLiteTypeMapper.a(tableColumn["TypeName"] as string);
+                            newRow[generator.DataTypeColumn()] = SQLiteTypeMapper.GetStoreTypeName(tableColumn["TypeName"] as string);
                             bool isIndex = false;
                             bool isIdentity = false;
                             // A primary-key column counts as a key when an index-column row has
