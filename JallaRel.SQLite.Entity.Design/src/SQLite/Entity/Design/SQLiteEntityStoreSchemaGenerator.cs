@@ -26,8 +26,7 @@ namespace JallaRel.SQLite.Entity.Design {
             }
 
             internal override System.Collections.Generic.IList<StoreSchemaItem> GetStoreItems(System.Collections.Generic.IEnumerable<EntityStoreSchemaFilterEntry> filters) {
-                var list = new System.Collections.Generic.List<StoreSchemaItem>();
-                return list;
+                return new System.Collections.Generic.List<StoreSchemaItem>();
             }
 
             /// <summary>

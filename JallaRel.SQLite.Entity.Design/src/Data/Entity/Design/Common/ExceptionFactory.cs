@@ -13,9 +13,7 @@ namespace JallaRel.Data.Entity.Design.Common
 	{
 		internal static ArgumentNullException CreateArgumentNullException(String parameterName)
 		{
-			ArgumentNullException e = new ArgumentNullException(parameterName);
-
-			return e;
+			return new ArgumentNullException(parameterName);
 		}
 
 		/// <summary>
