@@ -42,11 +42,11 @@ namespace JallaRel.Data.Entity.Design.Common
 			}
 		}
 
-		internal static ArgumentException CreateDuplicateContainerException(string customType, string firstReferencingEntity)
+		internal static ArgumentException CreateDuplicateContainerException(string containerName, string otherContainerName)
 		{
 			return new ArgumentException(string.Format(
 				"An EntityContainer with the name '{0}' already exists in the EdmItemCollection containing the EntityContainer '{1}'. Please choose a different model EntityContainer name.",
-				customType, firstReferencingEntity));
+				containerName, otherContainerName));
 		}
 
 		internal static ArgumentException CreateSystemNamespaceException(string namespaceName)
@@ -126,9 +126,9 @@ namespace JallaRel.Data.Entity.Design.Common
 		/// <summary>
 		/// The second argument is placed where the message names the table.
 		/// </summary>
-		internal static StrongTypingException CreateNullColumnValueException(string col, string row, Exception innerException)
+		internal static StrongTypingException CreateNullColumnValueException(string col, string table, Exception innerException)
 		{
-			return CreateStrongTypingException(string.Format("The value for column '{0}' in table '{1}' is DBNull", col, row), innerException);
+			return CreateStrongTypingException(string.Format("The value for column '{0}' in table '{1}' is DBNull", col, table), innerException);
 		}
 
 		internal static StrongTypingException CreateStrongTypingException(string message, Exception innerException)
