@@ -193,8 +193,8 @@ namespace JallaRel.SQLite.Entity.Design.Tests
 		{
 			string file = Path.Combine(Path.GetTempPath(), "shop-" + Guid.NewGuid().ToString("N") + ".db");
 			SQLiteConnection.CreateFile(file);
-			var onFile = Generator(file, Shop).schemaGenerator.GenerateStoreSchema(Allow("customer"));
-			var inMemory = Generator(":memory:", Shop).schemaGenerator.GenerateStoreSchema(Allow("customer"));
+			var onFile = Generator(file, Shop).schemaGenerator.LoadTableDetails(Allow("customer"));
+			var inMemory = Generator(":memory:", Shop).schemaGenerator.LoadTableDetails(Allow("customer"));
 
 			Assert.Equal(Path.GetFileNameWithoutExtension(file), onFile.Rows[0][onFile.CatalogNameColumn()]);
 			Assert.Equal("memory", inMemory.Rows[0][inMemory.CatalogNameColumn()]);

@@ -72,9 +72,9 @@ namespace JallaRel.Data.Entity.Design
 			List<GlobalItem> items = new List<GlobalItem>();
 			try
 			{
-				SsdlSchema tables = schemaGenerator.GenerateStoreSchema(filters);
-				SsdlSchema views = schemaGenerator.GenerateSsdlSchema(filters);
-				SsdlDocument relationships = schemaGenerator.BuildSsdlDocument(filters);
+				SsdlSchema tables = schemaGenerator.LoadTableDetails(filters);
+				SsdlSchema views = schemaGenerator.LoadViewDetails(filters);
+				SsdlDocument relationships = schemaGenerator.LoadRelationshipDetails(filters);
 				DbConnection connection = schemaGenerator.GetStoreConnection();
 				providerManifestToken = connection.ServerVersion;
 				Dictionary<string, PrimitiveType> types = CreateStoreTypes(connection.GetSchema(DbMetaDataCollectionNames.DataTypes));

@@ -15,11 +15,11 @@ namespace JallaRel.Data.Entity.Design
 	{
 		private EntityConnection connection;
 
-		internal abstract SsdlDocument BuildSsdlDocument(System.Collections.Generic.IEnumerable<EntityStoreSchemaFilterEntry> filters);
+		internal abstract SsdlDocument LoadRelationshipDetails(System.Collections.Generic.IEnumerable<EntityStoreSchemaFilterEntry> filters);
 		internal abstract IList<StoreSchemaItem> GetStoreItems(IEnumerable<EntityStoreSchemaFilterEntry> filters);
-		internal abstract SsdlSchema GenerateStoreSchema(IEnumerable<EntityStoreSchemaFilterEntry> filters);
+		internal abstract SsdlSchema LoadTableDetails(IEnumerable<EntityStoreSchemaFilterEntry> filters);
 		
-		internal abstract SsdlSchema GenerateSsdlSchema(IEnumerable<EntityStoreSchemaFilterEntry> filters);
+		internal abstract SsdlSchema LoadViewDetails(IEnumerable<EntityStoreSchemaFilterEntry> filters);
 
 		protected StoreSchemaGeneratorBase(string providerInvariantName, string connectionString)
 		{

@@ -50,7 +50,7 @@ namespace JallaRel.SQLite.Entity.Design {
                 return dataSource;
             }
 
-            internal override SsdlSchema GenerateSsdlSchema(System.Collections.Generic.IEnumerable<EntityStoreSchemaFilterEntry> filters) {
+            internal override SsdlSchema LoadViewDetails(System.Collections.Generic.IEnumerable<EntityStoreSchemaFilterEntry> filters) {
                 GetStoreConnection().Open();
                 SsdlSchema columns = new SsdlSchema();
                 SQLiteConnection connection = (SQLiteConnection)GetStoreConnection();
@@ -104,7 +104,7 @@ namespace JallaRel.SQLite.Entity.Design {
                 return columns;
             }
 
-            internal override SsdlSchema GenerateStoreSchema(System.Collections.Generic.IEnumerable<EntityStoreSchemaFilterEntry> filters) {
+            internal override SsdlSchema LoadTableDetails(System.Collections.Generic.IEnumerable<EntityStoreSchemaFilterEntry> filters) {
                 GetStoreConnection().Open();
                 SsdlSchema columns = new SsdlSchema();
                 SQLiteConnection connection = (SQLiteConnection)GetStoreConnection();
@@ -158,7 +158,7 @@ namespace JallaRel.SQLite.Entity.Design {
                 return columns;
             }
 
-            internal override SsdlDocument BuildSsdlDocument(System.Collections.Generic.IEnumerable<EntityStoreSchemaFilterEntry> filters) {
+            internal override SsdlDocument LoadRelationshipDetails(System.Collections.Generic.IEnumerable<EntityStoreSchemaFilterEntry> filters) {
                 SsdlDocument relationships = new SsdlDocument();
                 GetStoreConnection().Open();
                 SQLiteConnection connection = (SQLiteConnection)GetStoreConnection();
