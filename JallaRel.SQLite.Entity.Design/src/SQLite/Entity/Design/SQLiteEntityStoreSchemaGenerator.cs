@@ -186,7 +186,7 @@ namespace JallaRel.SQLite.Entity.Design {
                             string primaryCatalogName = GetCatalogName(GetStoreConnection() as SQLiteConnection);
                             string foreignCatalogName = GetCatalogName(GetStoreConnection() as SQLiteConnection);
                             string primaryTableName = foreignKey["ReferencedTable"].ToString();
-                            string primaryTableColumnName = foreignKey["ReferencedKey"].ToString();
+                            string primaryKeyName = foreignKey["ReferencedKey"].ToString();
                             System.Data.DataTable foreignKeyColumns = GetStoreConnection().GetSchema("ForeignKeyColumns", new[] { "main", foreignTableName, foreignKeyName });
                             foreach (System.Data.DataRow foreignKeyColumn in foreignKeyColumns.Rows) {
                                 // Rows whose ForeignKey differs from this key's name are skipped;
