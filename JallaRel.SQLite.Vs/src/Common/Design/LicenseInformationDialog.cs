@@ -1348,7 +1348,7 @@ namespace JallaRel.Common.Design
             // Help button do nothing.
             if (this.HelpUrl != null && this.HelpUrl != string.Empty && m_dte != null)
             {
-                Microsoft.VisualStudio.Help.Interop.IHelp help = m_dte.GetObject("Help") as Microsoft.VisualStudio.Help.Interop.IHelp;
+                Microsoft.VisualStudio.VSHelp.Help help = m_dte.GetObject("Help") as Microsoft.VisualStudio.VSHelp.Help;
                 if (help != null)
                 {
                     help.DisplayTopicFromURL(this.HelpUrl);
